@@ -1,0 +1,30 @@
+using System;
+
+using Quest.Schema.MSSQL.Interfaces;
+using Quest.Schema.Common.Interfaces;
+using Quest.Schema.Common.Interfaces.Comparison;
+using Quest.Schema.Common.Interfaces.Actions;
+using Quest.Schema.Common.Interfaces.Actions.Sync;
+using Quest.Schema.Common.Interfaces.Context;
+using Quest.Schema.Common.Interfaces.Messaging;
+using Quest.Schema.Common.Interfaces.Model.Base;
+using Quest.Schema.Common.Interfaces.Model.Pair;
+
+namespace Quest.Schema.MSSQL.Sync.Workers.Depends
+{
+	internal class DependWorkerColumn : DependWorkerOwnedSubObject
+	{
+		/// <summary>
+		/// Any differing column property except OrderIndex makes the change critical for
+		/// dependents; a move alone falls through to the base rule.
+		/// </summary>
+		protected override bool IsSyncCriticalChange(ISyncPairModel model, ISyncPairObject obj) {
+			foreach (var item in obj.Properties) {
+				if (item.Key.Index != ObjProperty.Infos.OrderIndex.Index) 
+					if (SyncHelper.IsDifferent(item.Value.Status))
+						return true;
+			}
+			return base.IsSyncCriticalChange(model, obj);
+		}
+	}
+}

@@ -1,0 +1,14 @@
+using Quest.Schema.Common.Interfaces.DependModel.Collection;
+using Quest.Schema.Common.Interfaces.ObjectModel;
+using Quest.Schema.MSSQL.Interfaces.Objects;
+
+namespace Quest.Schema.MSSQL.Sync.Workers.Depends
+{
+    /// <summary>
+    /// Adds nothing to the owned sub-object dependency handling, so a table trigger's dependencies
+    /// follow its owner's rules.
+    /// </summary>
+    internal class DependWorkerDMLTrigger : DependWorkerOwnedSubObject
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using Quest.Schema.MSSQL.Sync.Workers.Depends.Context;
+using Quest.Shared.Patterns.Dependency;
+
+namespace Quest.Schema.MSSQL.Sync.Workers.Depends
+{
+    // object partition scheme
+    internal class DependWorkerPartitionScheme : DependWorker
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using Quest.Schema.Common.Interfaces;
+using Quest.Schema.MSSQL.Sync.Workers.Sync.Context;
+using Quest.Schema.MSSQL.Sync.Workers.Sync.ObjectProperties;
+
+namespace Quest.Schema.MSSQL.Sync.Workers.Sync
+{
+    /// <summary>
+    /// Adds nothing to the base sync worker.
+    /// </summary>
+    internal class SyncWorkerXmlCollection : SyncWorker
+    {
+    }
+}
