@@ -44,7 +44,6 @@ using Quest.Schema.MSSQL.ActionGen;
 using Quest.Schema.MSSQL.Actions;
 using Quest.Schema.MSSQL.Actions.AddElement;
 using Quest.Schema.MSSQL.Actions.Base;
-using Quest.Schema.MSSQL.Common.Helpers;
 using Quest.Schema.MSSQL.Actions.Base.Elements;
 using Quest.Schema.MSSQL.Actions.Base.Elements.CreateElement;
 using Quest.Schema.MSSQL.Actions.ObjectSequence;
@@ -65,14 +64,8 @@ using Quest.Shared.MSSQL;
 using Quest.Shared.MSSQL.Scripting;
 using Quest.Shared.MSSQL.Sql;
 using C = Quest.Schema.MSSQL.ActionConverter.Converters;
-using Quest.Schema.MSSQL.Sync.Workers.Internal;
-using Quest.Schema.MSSQL.Sync.Workers.Sync.CompleteScript;
 using Quest.Schema.MSSQL.Sync.Workers.Sync.Context;
-using Quest.Schema.MSSQL.Sync.Workers.Sync.Script;
-using Quest.Schema.MSSQL.Sync.Workers.Sync.SimpleSync;
 using Quest.Schema.MSSQL.SchemaClient.Properties;
-using Quest.Schema.MSSQL.Sync.Workers.Sync.SyncActions;
-using Quest.Schema.MSSQL.Sync.Workers.Sync.Tasks;
 
 namespace Quest.Schema.MSSQL.Sync.SyncLegacy {
 public partial class Sync

@@ -230,7 +230,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 
 
                     // Statuses not matched below produce no action.
-                    if (grant.Status == CompareStatuses.Missing)
+                    if (grant.Status == CompareStatuses.Added)
                     {
                         foreach (int action in SyncManager.GenerateActionsCreateGrant(m_context, parentObject.Source, grant.Source))
                             yield return action;

@@ -55,7 +55,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 		/// the target model, including alters whose matching sub-action drop does. The lists are
 		/// changed in place.
 		/// </summary>
-		private IEnumerable<int> SuppressDropCreateMethodsEnumerator(List<int>[] actions)
+		private IEnumerable<int> ExtractDropNamedSubObjects(List<int>[] actions)
 		{
 			for (int i = 0; i < actions.Length; i++)
 			{

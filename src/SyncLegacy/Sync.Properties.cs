@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Quest.Schema.MSSQL.Sync.Synchronization;
 using Quest.Schema.Common.Interfaces;
 using Quest.Schema.Common.Interfaces.Messaging;
 using Quest.Schema.Common.Interfaces.Model.Pair;

@@ -7,7 +7,6 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Depends
 	using Quest.Schema.MSSQL.Compare.Context;
 	using Quest.Schema.MSSQL.Interfaces;
 	using Quest.Schema.MSSQL.Interfaces.ScriptActions;
-	using Quest.Schema.MSSQL.Sync.Workers.Depends.CompareParams;
 
 	/// <summary>
 	/// Adds nothing to DependWorker; it exists so DDL triggers get their own worker type.

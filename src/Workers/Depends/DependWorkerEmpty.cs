@@ -2,7 +2,6 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Depends
 {
     using Quest.Schema.Common.Interfaces;
     using Quest.Schema.Common.Interfaces.ObjectProperties.PropertyValues;
-    using Quest.Schema.MSSQL.Sync.Workers.Depends.CompareParams;
     using Quest.Shared;
     using Quest.Shared.Local;
 

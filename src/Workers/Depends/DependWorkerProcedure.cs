@@ -1,6 +1,4 @@
 using Quest.Schema.Common.Interfaces.Model.Pair;
-using Quest.Schema.MSSQL.Sync.Workers.Depends.Context;
-using Quest.Schema.MSSQL.Sync.Workers.Depends.Misc;
 using Quest.Shared.Patterns.Dependency;
 
 namespace Quest.Schema.MSSQL.Sync.Workers.Depends

@@ -18,7 +18,6 @@ using Quest.Schema.MSSQL.Interfaces.Options.Model;
 using Quest.Schema.MSSQL.Interfaces.Actions.SetSessionOption.Options;
 using Quest.Schema.MSSQL.Interfaces.ObjProperty;
 using Quest.Schema.MSSQL.Sync.Workers.Sync.Context;
-using Quest.Schema.MSSQL.Sync.Workers.Sync.Interfaces;
 using Quest.Schema.MSSQL.Actions.ActionEdits;
 using Quest.Schema.Common.Interfaces.Tree.Search;
 namespace Quest.Schema.MSSQL.Sync.Workers.Sync
@@ -89,7 +88,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 		        : SyncWorkerEmpty.Instance;
 		}
 
-		internal static Message AddActionMessage(SyncContext context, Message message)
+		internal static Message AddActionMessage(this SyncContext context, Message message)
 		{
 			// A message whose arguments fail CheckArguments is rejected with an exception before
 			// it can be queued.

@@ -315,6 +315,37 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
         }
         #endregion
 
+        /// <summary>
+        /// Alters the object with every property whose compare status is NotEqual; the owner is
+        /// left to the authorization alter that SyncManager appends.
+        /// </summary>
+        public virtual IEnumerable<Int32> GenerateActionsAlter(SyncContext context, ISyncPairObject syncObject)
+        {
+            DDLPropActionEdit action = CreateDDLActionEditor(context, syncObject.Source.GetSearchLevels(), ScriptActions.Infos.Alter);
+            SetNonEqualProperties(context, action, syncObject, syncObject.Properties.Keys.Where(p => p != ObjProperty.Infos.AuthorizationPrincipal).ToArray());
+            return SyncManager.SaveInContainer(context, action);
+        }
+
+        public virtual IEnumerable<Int32> GenerateActionsUnbind(SyncContext context, IModelObject mainObject, IModelObject refObject)
+        {
+            throw new NotSupportedException();
+        }
+
+        public virtual IEnumerable<Int32> GenerateActionsBind(SyncContext context, IModelObject mainObject, SearchLevels<string> refObject)
+        {
+            throw new NotSupportedException();
+        }
+
+        public virtual IEnumerable<Int32> GenerateActionsCreateStub(SyncContext context, IModelObject obj)
+        {
+            throw new NotSupportedException();
+        }
+
+        public virtual IEnumerable<Int32> GenerateActionsAlterStub(SyncContext context, IModelObject obj)
+        {
+            throw new NotSupportedException();
+        }
+
         public virtual IEnumerable<Int32> GenerateActionsRecompile(SyncContext context, IModelObject obj)
         {
             IActionEdit action = context.ActionParent.CreateAction(ScriptActions.Infos.Recompile);

@@ -78,7 +78,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 						case NullToNotNullValueStrategies.Corrective:
 							break;
 						case NullToNotNullValueStrategies.Default:
-							if (SyncColumnsWorker.GetDefaultOrConstant(pairObj.Source) != DefaultOrConstant.NoOne)
+							if (SyncColumnsWorker.GetDefaultOrConstant(pairObj.Source) != DefaultOrConstant.Insert)
 								return SyncMethods.DropCreate;
 							break;
 						case NullToNotNullValueStrategies.Drop:

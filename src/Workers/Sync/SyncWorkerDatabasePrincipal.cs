@@ -27,7 +27,6 @@ using Quest.Schema.MSSQL.ActionGen.Factory.Create;
 using Quest.Schema.MSSQL.ActionGen.Factory.Alter;
 using Quest.Schema.MSSQL.ActionGen.Factory.Drop;
 using Quest.Schema.MSSQL.Sync.Workers.Sync.Context;
-using Quest.Schema.MSSQL.Sync.Workers.Sync.Context.GenMethods;
 using Quest.Schema.MSSQL.Interfaces;
 using Quest.Schema.MSSQL.Interfaces.Actions.Infos;
 using Quest.Schema.MSSQL.Interfaces.Enums;

@@ -4,8 +4,6 @@ using Quest.Schema.Common.Interfaces.Tree.Search;
 using Quest.Schema.MSSQL.Interfaces;
 using System;
 using Quest.Schema.MSSQL.Sync.Workers.Sync.Context;
-using Quest.Schema.MSSQL.Sync.Workers.Sync.Misc;
-using Quest.Schema.MSSQL.Sync.Workers.Sync.ObjectProperties;
 
 namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 {

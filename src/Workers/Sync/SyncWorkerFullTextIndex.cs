@@ -1,6 +1,5 @@
 using Quest.Schema.Common.Interfaces;
 using Quest.Schema.MSSQL.Sync.Workers.Sync.Context;
-using Quest.Schema.MSSQL.Sync.Workers.Sync.ObjectProperties;
 
 namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 {

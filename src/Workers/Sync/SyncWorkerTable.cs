@@ -769,7 +769,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                     50331648,
                     12582912))
             {
-                SearchLevels levels = child.GetSearchLevels();
+                SearchLevels<string> levels = child.GetSearchLevels();
                 context.ChangeState(levels, ObjectSyncState.Dropped);
             }
 
@@ -1051,11 +1051,11 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 
                                                 switch (code)
                                                 {
-                                                    case DefaultOrConstant.IfConstant:
+                                                    case DefaultOrConstant.Constant:
                                                         // add temporary default for newColumns
                                                         _addTempDefault = true;
                                                         break;
-                                                    case DefaultOrConstant.IfDefault:
+                                                    case DefaultOrConstant.Default:
                                                         {
                                                             // add temporary default for newColumns
                                                             _addTempDefault = true;
@@ -1068,7 +1068,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                                                             SyncManager.AddActionMessage(context, message);
                                                         }
                                                         break;
-                                                    case DefaultOrConstant.NoDefault:
+                                                    case DefaultOrConstant.Insert:
                                                         {
                                                             var message = new Message(Messages.Synchronizer.ErrorOccuredIfColumnDataContainsNullValues);
                                                             message.Add(CommonMsgArguments.Obj, _newColumn.GetSearchLevels());
@@ -1908,7 +1908,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                             !sourceNullable.Value &&
                             column.Target.Properties.TryGetNotNullProperty(ObjProperty.Infos.IsNullable, out targetNullable) &&
                             targetNullable.Value &&
-                            SyncColumnsWorker.GetDefaultOrConstant(column.Source, out defaultBody) == DefaultOrConstant.IfConstant &&
+                            SyncColumnsWorker.GetDefaultOrConstant(column.Source, out defaultBody) == DefaultOrConstant.Constant &&
                             defaultBody.IndexOf("NEWSEQUENTIALID()", StringComparison.OrdinalIgnoreCase) >= 0)
                         {
                             var message = new Message(CommonMessages.Synchronizer.LosingData);
@@ -2030,7 +2030,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                     50331648,
                     12582912))
             {
-                SearchLevels levels = child.GetSearchLevels();
+                SearchLevels<string> levels = child.GetSearchLevels();
                 context.ChangeState(levels, ObjectSyncState.ParentRenamed);
             }
             return base.GenerateActionsRename(context, syncObject, oldName, newName);
@@ -2178,7 +2178,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
         }
 
         /// <summary>
-        /// Target-only columns have no conversion, so nothing is reported for them. NoConvert
+        /// Target-only columns have no conversion, so nothing is reported for them. NotAllowed
         /// raises a cannot-convert message, and ImplicitTruncate raises a truncation message. Other
         /// conversion kinds raise nothing.
         /// </summary>
@@ -2189,7 +2189,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
             SqlTypeConvert.ConvertType action = SyncColumnsWorker.GetColumnConvertType(context, column);
             switch (action)
             {
-                case SqlTypeConvert.ConvertType.NoConvert:
+                case SqlTypeConvert.ConvertType.NotAllowed:
                     {
                         var message = new Message(Messages.Synchronizer.ColumnCannotConvert);
                         message.Add(CommonMsgArguments.Obj, column.Target.GetSearchLevels());

@@ -14,6 +14,8 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync.Context
 		Altered = 4,
 		Recompiled = 8,
 		Renamed = 16,
-		ParentRenamed = 32
+		ParentRenamed = 32,
+		Recreated = 64,
+		Parent = 128
 	}
 }

@@ -346,6 +346,52 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync.SyncTable
       return GetDefaultOrConstant(column, out constant);
     }
 
+    /// <summary>
+    /// Constant when the column has a default of its own, Default when the zero value of its
+    /// native type has to stand in, Insert when its type has none.
+    /// </summary>
+    public static DefaultOrConstant GetDefaultOrConstant(IModelObject column, out string constant)
+    {
+      IModelObject columnDefault = SyncHelper.GetRefObjectIfExists(column, QuestMSSQL.ObjProperty.Infos.Default);
+      if (!ReferenceEquals(columnDefault, null))
+      {
+        constant = ActionGenerationHelper.Column.GetDefaultValue(columnDefault);
+        return DefaultOrConstant.Constant;
+      }
+
+      constant = null;
+      IPropertyValue<NativeTypes> nativeType;
+      if (column.Properties.TryGetNotNullProperty(QuestMSSQL.ObjProperty.Infos.NativeType, out nativeType))
+      {
+        switch (nativeType.Value)
+        {
+          case NativeTypes.bit: case NativeTypes.tinyint: case NativeTypes.smallint: case NativeTypes.int_: case NativeTypes.bigint:
+          case NativeTypes.decimal_: case NativeTypes.numeric: case NativeTypes.float_: case NativeTypes.real: case NativeTypes.money: case NativeTypes.smallmoney:
+            constant = "0";
+            break;
+          case NativeTypes.char_: case NativeTypes.varchar: case NativeTypes.text:
+            constant = "''";
+            break;
+          case NativeTypes.nchar: case NativeTypes.nvarchar: case NativeTypes.ntext:
+            constant = "N''";
+            break;
+          case NativeTypes.binary: case NativeTypes.varbinary: case NativeTypes.image:
+            constant = "0x";
+            break;
+          case NativeTypes.datetime: case NativeTypes.smalldatetime: case NativeTypes.date: case NativeTypes.datetime2: case NativeTypes.datetimeoffset:
+            constant = "'19000101'";
+            break;
+          case NativeTypes.time:
+            constant = "'00:00:00'";
+            break;
+          case NativeTypes.uniqueidentifier:
+            constant = "'00000000-0000-0000-0000-000000000000'";
+            break;
+        }
+      }
+      return constant == null ? DefaultOrConstant.Insert : DefaultOrConstant.Default;
+    }
+
     public static string ConvertColumnData(SyncContext context, ISyncPairObject column, Dictionary<string, string> renameList)
     {
       ConvertType convertType = GetColumnConvertType(context, column);
