@@ -1,4 +1,5 @@
-// Stand-in for the host: Quest.Shared.Memorizing, a cache that makes each value on first use.
+// Stand-in for the host: Quest.Shared.Memorizing, a cache that makes each value on first use, and a
+// holder that makes its one value on first use, once across threads.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -30,5 +31,18 @@ namespace Quest.Shared.Memorizing
 
 		public IEnumerator<TValue> GetEnumerator() => m_values.Values.GetEnumerator();
 		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+	}
+
+	/// <summary>The value is made by the factory on the first read of Value, once even when threads race.</summary>
+	public sealed class ThreadSafeObjectHolder<T>
+	{
+		private readonly Lazy<T> m_value;
+
+		public ThreadSafeObjectHolder(Func<T> factory)
+		{
+			m_value = new Lazy<T>(factory, true);
+		}
+
+		public T Value => m_value.Value;
 	}
 }

@@ -1,0 +1,272 @@
+// Stand-in for the host: turning model objects into actions for a target server
+// (Quest.Schema.MSSQL.ActionGen ObjectToActionGenerator, Quest.Schema.MSSQL.ActionGen.ExistsCondition,
+// Quest.Schema.Common.Interfaces.ObjectToAction, Quest.Shared.Filtering), the converter that checks
+// each action saved against the target server (Quest.Schema.MSSQL.ActionConverter), and how an
+// action behaves when the script is applied (Quest.Schema.MSSQL.ActionConverter.ActionBehaviour).
+using System.Collections.Generic;
+using System.Linq;
+using Quest.Schema.Common.Interfaces;
+using Quest.Schema.Common.Interfaces.Actions;
+using Quest.Schema.Common.Interfaces.Actions.Contents;
+using Quest.Schema.Common.Interfaces.ObjectProperties.Collection;
+using Quest.Schema.Common.Interfaces.ObjectToAction;
+using Quest.Schema.Common.Interfaces.Tree.Search;
+using Quest.Schema.MSSQL.ActionGen.ExistsCondition;
+using Quest.Schema.MSSQL.Interfaces;
+using Quest.Schema.MSSQL.Interfaces.Divisors;
+using Quest.Shared.Filtering;
+using Quest.Shared.MSSQL.Helper;
+using MssqlDivisor = Quest.Schema.Common.Interfaces.TwoPartDivisor<Quest.Schema.Common.Interfaces.IntervalDivisor<System.Version>, Quest.Schema.Common.Interfaces.ArrayDivisor<Quest.Schema.MSSQL.Interfaces.ServerEngineEditions>>;
+
+namespace Quest.Shared.Filtering
+{
+	/// <summary>A list of items (property indexes of objects whose type index is a TType) that are left out, or the only ones let in.</summary>
+	public sealed class FilterList<TType, TItem>
+	{
+		private readonly HashSet<TItem> m_items = new HashSet<TItem>();
+		private readonly bool m_exclude;
+
+		public FilterList(bool exclude)
+		{
+			m_exclude = exclude;
+		}
+
+		public void Add(TItem item)
+		{
+			m_items.Add(item);
+		}
+
+		public bool Allows(TItem item) => m_items.Contains(item) != m_exclude;
+	}
+}
+
+namespace Quest.Schema.Common.Interfaces.ObjectToAction
+{
+	public sealed class ActionGenerationContext
+	{
+		public ActionGenerationContext(FilterList<int, short> propertyFilter)
+		{
+			PropertyFilter = propertyFilter;
+		}
+
+		/// <summary>Which properties of an object its generated action carries.</summary>
+		public FilterList<int, short> PropertyFilter { get; }
+	}
+}
+
+namespace Quest.Schema.MSSQL.ActionGen.ExistsCondition
+{
+	public sealed class ExistsConditionContextMSSQL
+	{
+		public static readonly ExistsConditionContextMSSQL Instance = new ExistsConditionContextMSSQL();
+
+		private ExistsConditionContextMSSQL()
+		{
+		}
+	}
+
+	/// <summary>A T-SQL test whether an object of one kind exists on the target server.</summary>
+	public sealed class ObjectExistsCondition
+	{
+		private readonly string m_catalog;
+		private readonly string m_nameColumn;
+
+		/// <param name="catalog">The catalog view to look in by name; null to look up the object's id.</param>
+		public ObjectExistsCondition(string catalog, string nameColumn)
+		{
+			m_catalog = catalog;
+			m_nameColumn = nameColumn;
+		}
+
+		public string GetNotExistsCondition(SearchLevels<string> levels, ExistsConditionContextMSSQL context) =>
+			m_catalog == null
+				? "OBJECT_ID(" + SQLServerHelper.GetQuotedName(SQLServerHelper.BrackedName.GetMultiName(levels.Select(l => l.Index))) + ") IS NULL"
+				: "NOT EXISTS (SELECT * FROM " + m_catalog + " WHERE " + m_nameColumn + " = " + SQLServerHelper.GetQuotedName(levels.LastLevel.Index) + ")";
+	}
+}
+
+namespace Quest.Schema.MSSQL.ActionGen
+{
+	public enum GenerationModes
+	{
+		/// <summary>One action for each object, its properties set on it.</summary>
+		OneActionChunk,
+	}
+
+	/// <summary>Makes actions from model objects for the target server of the divisor.</summary>
+	public sealed class ObjectToActionGenerator
+	{
+		private const int BaseTypeMask = 0x7FFFC000;
+		private const int ClrFlag = 64;
+
+		// Object kinds by base type: the first major version that has them, and whether Azure has them.
+		private static readonly Dictionary<int, (int SinceMajor, bool OnAzure)> ms_kinds = new Dictionary<int, (int, bool)>
+		{
+			{ 2621440, (9, true) },     // schema
+			{ 5242880, (9, true) },     // synonym
+			{ 8519680, (9, true) },     // XML schema collection
+			{ 2228224, (9, true) },     // DDL trigger
+			{ 402653184, (11, true) },  // sequence
+			{ 2162688, (9, false) },    // partition function
+			{ 1572864, (9, false) },    // partition scheme
+			{ 655360, (9, false) },     // assembly
+			{ 786432, (9, false) },     // assembly file
+			{ 67633152, (9, false) },   // aggregate
+			{ 150994944, (8, false) },  // full-text index
+		};
+
+		private readonly MssqlDivisor m_divisor;
+		private readonly GenerationModes m_mode;
+
+		public ObjectToActionGenerator(MssqlDivisor divisor, GenerationModes mode)
+		{
+			m_divisor = divisor;
+			m_mode = mode;
+		}
+
+		/// <summary>The path an action on the object keeps: its own copy, so later changes to the caller's path don't reach it.</summary>
+		public SearchLevels<string> NormalizeObjectName(ActionInfo info, SearchLevels<string> levels) => levels.Clone();
+
+		/// <summary>Whether the target server can have objects of the type, so they can be created or altered; anything can be dropped.</summary>
+		public bool IsSupportType(ActionInfo info, int typeIndex)
+		{
+			if (info == ScriptActions.Infos.Drop)
+			{
+				return true;
+			}
+			bool azure = m_divisor.Second.Values.Contains(ServerEngineEditions.SqlAzure);
+			if (azure && (typeIndex & ClrFlag) != 0)
+			{
+				return false;
+			}
+			return !ms_kinds.TryGetValue(typeIndex & BaseTypeMask, out var kind) ||
+				(m_divisor.First.Value.Major >= kind.SinceMajor && (kind.OnAzure || !azure));
+		}
+
+		/// <summary>
+		/// Saves into the owner one action of the given kind on the object; a create carries the
+		/// object's properties that the context lets in.
+		/// </summary>
+		public void GenerateAction(ActionInfo info, IModelObject obj, ActionOwner owner, ActionGenerationContext context)
+		{
+			var edit = (DDLPropActionEdit)owner.CreateAction(info);
+			edit.SetObject(NormalizeObjectName(info, obj.GetSearchLevels()));
+			if (info != ScriptActions.Infos.Drop)
+			{
+				foreach (PropertyRecord property in obj.Properties.GetAllProperties())
+				{
+					if (property.Value != null && property.Value.Value != null && context.PropertyFilter.Allows(property.Info.Index))
+					{
+						edit.Properties.SetProperty(property.Info, property.Value);
+					}
+				}
+			}
+			owner.SaveAction(edit);
+		}
+
+		public ObjectExistsCondition GetExistsCondition(int typeIndex)
+		{
+			switch (typeIndex & BaseTypeMask)
+			{
+				case 17301504: // login
+					if (Divisors.Conditions.All.Only8.IsTrue(m_divisor))
+						return new ObjectExistsCondition("master.dbo.syslogins", "loginname");
+					if (Divisors.Conditions.AllAzure.More10.IsTrue(m_divisor))
+						return new ObjectExistsCondition("sys.sql_logins", "name");
+					return new ObjectExistsCondition("sys.server_principals", "name");
+				default:
+					return new ObjectExistsCondition(null, null);
+			}
+		}
+	}
+}
+
+namespace Quest.Schema.MSSQL.ActionConverter.ActionBehaviour
+{
+	public enum ActionBehaviours
+	{
+		None,
+		/// <summary>The action cannot run inside a user transaction.</summary>
+		NullOnApplying,
+	}
+
+	public delegate ActionBehaviours ActionBehaviourStrategy(ModelAction action);
+
+	/// <summary>A set that finds the object it holds for a key.</summary>
+	public interface ISet<TKey, TObject>
+	{
+		bool TryGetObject(TKey key, out TObject obj);
+	}
+
+	/// <summary>One set for each of some keys.</summary>
+	public sealed class SetSelector<TKey, TSet>
+	{
+		private readonly Dictionary<TKey, TSet> m_sets = new Dictionary<TKey, TSet>();
+
+		public void Add(TKey key, TSet set)
+		{
+			m_sets.Add(key, set);
+		}
+
+		public bool TryGetSet(TKey key, out TSet set) => m_sets.TryGetValue(key, out set);
+	}
+
+	/// <summary>The strategies for actions on objects, by the base type of the action's object.</summary>
+	public sealed class ObjectTypeStrategies : ISet<ModelAction, ActionBehaviourStrategy>
+	{
+		private readonly Dictionary<int, ActionBehaviourStrategy> m_strategies = new Dictionary<int, ActionBehaviourStrategy>();
+
+		public void Add(int baseType, ActionBehaviourStrategy strategy)
+		{
+			m_strategies.Add(baseType, strategy);
+		}
+
+		public bool TryGetObject(ModelAction action, out ActionBehaviourStrategy strategy)
+		{
+			strategy = null;
+			return action.Content is DDLActionContent content && content.Obj != null &&
+				m_strategies.TryGetValue(content.Obj.LastLevelStrongTypeIndex, out strategy);
+		}
+	}
+
+	public static class Selectors
+	{
+		/// <summary>
+		/// How the actions behave on the divisor's server: full-text indexes can't be created,
+		/// altered or dropped inside a user transaction.
+		/// </summary>
+		public static SetSelector<ActionInfo, ISet<ModelAction, ActionBehaviourStrategy>> GetSelector(MssqlDivisor divisor)
+		{
+			var selector = new SetSelector<ActionInfo, ISet<ModelAction, ActionBehaviourStrategy>>();
+			foreach (ActionInfo info in new[] { ScriptActions.Infos.Create, ScriptActions.Infos.Alter, ScriptActions.Infos.Drop })
+			{
+				var strategies = new ObjectTypeStrategies();
+				strategies.Add(150994944, action => ActionBehaviours.NullOnApplying);
+				selector.Add(info, strategies);
+			}
+			return selector;
+		}
+	}
+}
+
+namespace Quest.Schema.MSSQL.ActionConverter
+{
+	using Quest.Schema.MSSQL.ActionGen;
+
+	/// <summary>Checks each action as it is saved against the target server.</summary>
+	public sealed class ActionVirtualConverter
+	{
+		private readonly ObjectToActionGenerator m_generator;
+
+		public ActionVirtualConverter(MssqlDivisor divisor)
+		{
+			m_generator = new ObjectToActionGenerator(divisor, GenerationModes.OneActionChunk);
+		}
+
+		/// <summary>An action on an object the target server can't have is not saved.</summary>
+		public SavingActionStatuses Convert(IActionEdit edit) =>
+			edit.Action.Content is DDLActionContent content && content.Obj != null && !m_generator.IsSupportType(edit.Info, content.Obj.LastLevelTypeIndex)
+				? SavingActionStatuses.Skip
+				: SavingActionStatuses.Save;
+	}
+}
