@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using Quest.Schema.Common.Interfaces.Model.Dependencies;
 
 namespace Quest.Schema.Common.Interfaces.Tree.Search
 {
@@ -42,6 +43,10 @@ namespace Quest.Schema.Common.Interfaces.Tree.Search
 		public abstract int LastLevelTypeIndex { get; }
 		public abstract string FullName { get; }
 		public int LastLevelStrongTypeIndex => LastLevelTypeIndex & BaseTypeMask;
+		/// <summary>The object the path was made from, when it came from a model; null otherwise.</summary>
+		public virtual DirectLink Link => null;
+		/// <summary>Restricted levels are taken as they are, the others are resolved from an object.</summary>
+		public SearchLevelsTypes Type { get; set; }
 		public int ObjectLevel => BeginTreeLevel + Count - 1;
 
 		public override string ToString() => FullName;
@@ -76,7 +81,11 @@ namespace Quest.Schema.Common.Interfaces.Tree.Search
 		public void Insert(int position, SearchLevel<T> level) => m_levels.Insert(position, level);
 		public void RemoveLastLevel() => m_levels.RemoveAt(m_levels.Count - 1);
 
-		public SearchLevels<T> Clone() => new SearchLevels<T>(m_begin, m_levels.ToArray());
+		public SearchLevels<T> Clone() => new SearchLevels<T>(m_begin, m_levels.ToArray()) { Type = Type };
+
+		/// <summary>The names, one per level.</summary>
+		public T[] Indexes => m_levels.Select(l => l.Index).ToArray();
+		public T[] ToIndexArray() => Indexes;
 
 		/// <summary>The path of the parent: every level but the last.</summary>
 		public SearchLevels<T> GetParentLevels() => new SearchLevels<T>(m_begin, m_levels.Take(Math.Max(0, m_levels.Count - 1)).ToArray());
@@ -106,5 +115,27 @@ namespace Quest.Schema.Common.Interfaces.Tree.Search
 				hash.Add(level);
 			return hash.ToHashCode();
 		}
+	}
+
+	public enum SearchLevelsTypes
+	{
+		Normal = 0,
+		Restricted,
+	}
+
+	/// <summary>
+	/// A path as a model hands it out: the levels of one of its objects plus the link to that
+	/// object, so that a reference read from a property still knows what it points at.
+	/// </summary>
+	public class SearchLink : SearchLevels<string>
+	{
+		private readonly DirectLink m_link;
+
+		public SearchLink(DirectLink link, SearchLevels<string> levels) : base(levels.BeginTreeLevel, levels.ToArray())
+		{
+			m_link = link;
+		}
+
+		public override DirectLink Link => m_link;
 	}
 }
