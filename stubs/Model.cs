@@ -194,13 +194,13 @@ namespace Quest.Schema.Common.Interfaces.Model.Dependencies
 namespace Quest.Schema.Common.Model
 {
 	/// <summary>A model read from its source (the stand-in reads model files).</summary>
-	public sealed class Model : IModel, IPropertyDeclaration
+	public sealed class DatabaseModel : IModel, IPropertyDeclaration
 	{
 		internal static readonly CollectionComparer<string> NameComparer = new CollectionComparer<string>(StringComparer.OrdinalIgnoreCase);
 
 		private readonly List<ModelObject> m_objects = new List<ModelObject>();
 
-		public Model(Divisor divisor, string serverName)
+		public DatabaseModel(Divisor divisor, string serverName)
 		{
 			Divisor = divisor;
 			Server = new ModelObject(this, null, serverName, ModelTypes.Server);
@@ -342,7 +342,7 @@ namespace Quest.Schema.Common.Model
 		private readonly List<ModelObject> m_children = new List<ModelObject>();
 		private readonly SearchLevels<string> m_levels;
 
-		internal ModelObject(Model model, ModelObject parent, string name, int typeIndex)
+		internal ModelObject(DatabaseModel model, ModelObject parent, string name, int typeIndex)
 		{
 			Model = model;
 			Parent = parent;
@@ -361,7 +361,7 @@ namespace Quest.Schema.Common.Model
 			parent?.m_children.Add(this);
 		}
 
-		public Model Model { get; }
+		public DatabaseModel Model { get; }
 		IModel IModelObject.Model => Model;
 		public string Name { get; }
 		public int TypeIndex { get; }
@@ -370,7 +370,7 @@ namespace Quest.Schema.Common.Model
 		IModelObject IModelObject.Parent => Parent;
 		public PropertyCollection Properties { get; } = new PropertyCollection();
 		public Depends Depends { get; } = new Depends();
-		public CollectionComparer<string> Comparer => Model.NameComparer;
+		public CollectionComparer<string> Comparer => DatabaseModel.NameComparer;
 
 		public ModelObject Add(string name, int typeIndex) => new ModelObject(Model, this, name, typeIndex);
 
@@ -379,7 +379,7 @@ namespace Quest.Schema.Common.Model
 
 		/// <summary>The child of that name and base type.</summary>
 		internal ModelObject Child(string name, int typeIndex) => m_children.FirstOrDefault(c =>
-			(c.TypeIndex & ObjType.Masks.Type) == (typeIndex & ObjType.Masks.Type) && Model.NameComparer.EqualityComparer.Equals(c.Name, name));
+			(c.TypeIndex & ObjType.Masks.Type) == (typeIndex & ObjType.Masks.Type) && DatabaseModel.NameComparer.EqualityComparer.Equals(c.Name, name));
 
 		public IModelObject FindObject(SearchLevels levels) => Model.Find(this, levels);
 

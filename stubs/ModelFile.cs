@@ -27,14 +27,14 @@ namespace Quest.Schema.Common.Model
 			.Where(f => typeof(PropertyInfo).IsAssignableFrom(f.FieldType))
 			.ToDictionary(f => f.Name, f => (PropertyInfo)f.GetValue(null));
 
-		public static Model Read(string path)
+		public static DatabaseModel Read(string path)
 		{
 			using var document = JsonDocument.Parse(File.ReadAllText(path));
 			var root = document.RootElement;
 			var divisor = new TwoPartDivisor<IntervalDivisor<Version>, ArrayDivisor<ServerEngineEditions>>(
 				new IntervalDivisor<Version>(Version.Parse(root.GetProperty("version").GetString())),
 				new ArrayDivisor<ServerEngineEditions>(Enum.Parse<ServerEngineEditions>(root.GetProperty("edition").GetString())));
-			var model = new Model(divisor, root.TryGetProperty("server", out var server) ? server.GetString() : "server");
+			var model = new DatabaseModel(divisor, root.TryGetProperty("server", out var server) ? server.GetString() : "server");
 
 			// Objects first, so that properties and dependencies may point at any of them.
 			var read = new List<(ModelObject Obj, JsonElement Element)>();
@@ -78,7 +78,7 @@ namespace Quest.Schema.Common.Model
 			: int.TryParse(part, out value) ? value
 			: throw new InvalidDataException("Unknown type " + part)));
 
-		static object ReadValue(Model model, ModelObject obj, PropertyInfo info, JsonElement value)
+		static object ReadValue(DatabaseModel model, ModelObject obj, PropertyInfo info, JsonElement value)
 		{
 			var type = info.ValueType;
 			if (value.ValueKind == JsonValueKind.Null)
@@ -103,7 +103,7 @@ namespace Quest.Schema.Common.Model
 
 		/// <summary>A reference: the other object's path from the database, with its link; the
 		/// reference is also a dependency of obj on that object.</summary>
-		static SearchLink Reference(Model model, ModelObject obj, PropertyInfo info, string path)
+		static SearchLink Reference(DatabaseModel model, ModelObject obj, PropertyInfo info, string path)
 		{
 			var target = Resolve(model, path, true);
 			AddDepend(obj, target, info);
@@ -117,14 +117,14 @@ namespace Quest.Schema.Common.Model
 		/// with a leading '/' ("/Login1"). A name may carry its type ("dbo:Schema") where names
 		/// are shared by objects of several types.
 		/// </summary>
-		static ModelObject Resolve(Model model, string path, bool required)
+		static ModelObject Resolve(DatabaseModel model, string path, bool required)
 		{
 			var current = path.StartsWith("/") ? model.Server : (ModelObject)model.GetObject(3);
 			var matches = new List<ModelObject> { current };
 			foreach (var segment in path.TrimStart('/').Split('/'))
 			{
 				var parts = segment.Split(':');
-				matches = current.GetChildren().Cast<ModelObject>().Where(c => Model.NameComparer.EqualityComparer.Equals(c.Name, parts[0]) &&
+				matches = current.GetChildren().Cast<ModelObject>().Where(c => DatabaseModel.NameComparer.EqualityComparer.Equals(c.Name, parts[0]) &&
 					(parts.Length == 1 || (c.TypeIndex & ObjType.Masks.Type) == (ReadType(parts[1]) & ObjType.Masks.Type))).ToList();
 				if (matches.Count > 1)
 					throw new InvalidDataException($"Path {path}: several objects are named {parts[0]}; give the type as {parts[0]}:Type");

@@ -1,6 +1,7 @@
 // Stand-in for the host: the compared pair of models (Quest.Schema.Common.Interfaces.Model.Pair,
-// Quest.Schema.Common.Interfaces.Compare, Quest.Schema.MSSQL.Compare). Two models are paired object
-// by object (same parent, name and base type); each pair and each property gets a compare status.
+// Quest.Schema.Common.Interfaces.Compare, Quest.Schema.MSSQL.Compare) and its tree view
+// (Quest.Schema.Common.Interfaces.Viewer). Two models are paired object by object (same parent,
+// name and base type); each pair and each property gets a compare status.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -235,11 +236,11 @@ namespace Quest.Schema.Common.Model.Pair
 	{
 		private readonly SyncPairObject m_root;
 
-		public SyncPairModel(Quest.Schema.Common.Model.Model source, Quest.Schema.Common.Model.Model target)
+		public SyncPairModel(Quest.Schema.Common.Model.DatabaseModel source, Quest.Schema.Common.Model.DatabaseModel target)
 		{
 			Source = source;
 			Target = target;
-			CompareContext = new CompareContext(Quest.Schema.Common.Model.Model.NameComparer.EqualityComparer);
+			CompareContext = new CompareContext(DatabaseModel.NameComparer.EqualityComparer);
 			m_root = Pair(null, source.Server, target.Server);
 		}
 
@@ -385,5 +386,61 @@ namespace Quest.Schema.Common.Model.Pair
 		public SearchLevels<string> GetStrongSearchLevels() => (Source ?? Target).GetStrongSearchLevels();
 
 		public override string ToString() => GetSearchLevels().FullName + " " + Status;
+	}
+}
+
+namespace Quest.Schema.Common.Interfaces.Viewer
+{
+	/// <summary>A node of a tree view: the path of the object it shows.</summary>
+	public sealed class TreeViewNode<TIndex>
+	{
+		public TreeViewNode(SearchLevels<TIndex> levels)
+		{
+			Levels = levels;
+		}
+
+		public SearchLevels<TIndex> Levels { get; }
+	}
+
+	public interface ITreeView<TIndex, TContent, TOverviewContent>
+	{
+		/// <summary>Every node below the root.</summary>
+		IEnumerable<TreeViewNode<TIndex>> GetItems(TreeViewNode<TIndex> root);
+		TContent GetContent(TreeViewNode<TIndex> node, TreeViewNode<TIndex> root);
+	}
+
+	public sealed class PairModelTreeViewNodeContent
+	{
+		public PairModelTreeViewNodeContent(CompareStatuses status)
+		{
+			Status = status;
+		}
+
+		public CompareStatuses Status { get; }
+	}
+
+	/// <summary>What a view shows for a whole branch; the module reads nothing from it.</summary>
+	public sealed class PairModelTreeViewNodeOverviewContent
+	{
+	}
+
+	/// <summary>The pair model seen as a tree view.</summary>
+	public sealed class PairModelTreeView : ITreeView<string, PairModelTreeViewNodeContent, PairModelTreeViewNodeOverviewContent>
+	{
+		private readonly ISyncPairModel m_model;
+
+		public PairModelTreeView(ISyncPairModel model)
+		{
+			m_model = model;
+		}
+
+		public IEnumerable<TreeViewNode<string>> GetItems(TreeViewNode<string> root) =>
+			Below(m_model.FindObject(root.Levels)).Select(p => new TreeViewNode<string>(p.GetSearchLevels()));
+
+		private static IEnumerable<ISyncPairObject> Below(ISyncPairObject pair) =>
+			pair.GetChildren().SelectMany(c => new[] { c }.Concat(Below(c)));
+
+		public PairModelTreeViewNodeContent GetContent(TreeViewNode<string> node, TreeViewNode<string> root) =>
+			new PairModelTreeViewNodeContent(m_model.FindObject(node.Levels).Status);
 	}
 }
