@@ -1,14 +1,19 @@
 // Stand-in for the host: turning model objects into actions for a target server
-// (Quest.Schema.MSSQL.ActionGen ObjectToActionGenerator, Quest.Schema.MSSQL.ActionGen.ExistsCondition,
+// (Quest.Schema.MSSQL.ActionGen ObjectToActionGenerator and the T-SQL text helpers,
+// Quest.Schema.MSSQL.ActionGen.Declarations, Quest.Schema.MSSQL.ActionGen.ExistsCondition,
 // Quest.Schema.Common.Interfaces.ObjectToAction, Quest.Shared.Filtering), the converter that checks
 // each action saved against the target server (Quest.Schema.MSSQL.ActionConverter), and how an
 // action behaves when the script is applied (Quest.Schema.MSSQL.ActionConverter.ActionBehaviour).
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Microsoft.SqlServer.TransactSql.ScriptDom;
 using Quest.Schema.Common.Interfaces;
 using Quest.Schema.Common.Interfaces.Actions;
 using Quest.Schema.Common.Interfaces.Actions.Contents;
 using Quest.Schema.Common.Interfaces.ObjectProperties.Collection;
+using Quest.Schema.Common.Interfaces.ObjectProperties.PropertyValues;
 using Quest.Schema.Common.Interfaces.ObjectToAction;
 using Quest.Schema.Common.Interfaces.Tree.Search;
 using Quest.Schema.MSSQL.ActionGen.ExistsCondition;
@@ -102,17 +107,17 @@ namespace Quest.Schema.MSSQL.ActionGen
 		// Object kinds by base type: the first major version that has them, and whether Azure has them.
 		private static readonly Dictionary<int, (int SinceMajor, bool OnAzure)> ms_kinds = new Dictionary<int, (int, bool)>
 		{
-			{ 2621440, (9, true) },     // schema
-			{ 5242880, (9, true) },     // synonym
-			{ 8519680, (9, true) },     // XML schema collection
-			{ 2228224, (9, true) },     // DDL trigger
-			{ 402653184, (11, true) },  // sequence
-			{ 2162688, (9, false) },    // partition function
-			{ 1572864, (9, false) },    // partition scheme
-			{ 655360, (9, false) },     // assembly
-			{ 786432, (9, false) },     // assembly file
-			{ 67633152, (9, false) },   // aggregate
-			{ 150994944, (8, false) },  // full-text index
+			{ ObjTypes.Schema, (9, true) },
+			{ ObjTypes.Synonym, (9, true) },
+			{ ObjTypes.XmlCollection, (9, true) },
+			{ ObjTypes.DDLTrigger, (9, true) },
+			{ ObjTypes.Sequence, (11, true) },
+			{ ObjTypes.PartitionFunction, (9, false) },
+			{ ObjTypes.PartitionScheme, (9, false) },
+			{ ObjTypes.Assembly, (9, false) },
+			{ ObjTypes.AssemblyFile, (9, false) },
+			{ ObjTypes.Aggregate, (9, false) },
+			{ ObjTypes.FullTextIndex, (8, false) },
 		};
 
 		private readonly MssqlDivisor m_divisor;
@@ -168,7 +173,7 @@ namespace Quest.Schema.MSSQL.ActionGen
 		{
 			switch (typeIndex & BaseTypeMask)
 			{
-				case 17301504: // login
+				case ObjTypes.ServerPrincipal:
 					if (Divisors.Conditions.All.Only8.IsTrue(m_divisor))
 						return new ObjectExistsCondition("master.dbo.syslogins", "loginname");
 					if (Divisors.Conditions.AllAzure.More10.IsTrue(m_divisor))
@@ -177,6 +182,127 @@ namespace Quest.Schema.MSSQL.ActionGen
 				default:
 					return new ObjectExistsCondition(null, null);
 			}
+		}
+	}
+}
+
+namespace Quest.Schema.MSSQL.ActionGen
+{
+	using Quest.Shared.MSSQL.Types;
+	using Infos = Quest.Schema.MSSQL.Interfaces.ObjProperty.Infos;
+
+	/// <summary>Pieces of T-SQL text made from model objects.</summary>
+	public static class ActionGenerationHelper
+	{
+		public static class Column
+		{
+			/// <summary>The value expression of a default: a default constraint's body, or what follows AS in CREATE DEFAULT.</summary>
+			public static string GetDefaultValue(IModelObject def)
+			{
+				string body = def.Properties.GetProperty(Infos.Body).Value;
+				TSqlFragment script = new TSql160Parser(true).Parse(new StringReader(body), out IList<ParseError> errors);
+				var create = (script as TSqlScript)?.Batches.SelectMany(b => b.Statements).OfType<CreateDefaultStatement>().FirstOrDefault();
+				return create == null ? body : body.Substring(create.Expression.StartOffset, create.Expression.FragmentLength);
+			}
+
+			/// <summary>The column's system type as declared, such as nvarchar(100), decimal(10, 2) or varbinary(max).</summary>
+			public static string GetBaseTypeName(IModelObject column)
+			{
+				IPropertyValue<NativeTypes> native;
+				if (!column.Properties.TryGetNotNullProperty(Infos.NativeType, out native) || native.Value == NativeTypes.ClrType)
+				{
+					return GetRealTypeName(column);
+				}
+				if (native.Value == NativeTypes.VarbinaryMax)
+				{
+					return "varbinary(max)";
+				}
+				SystemTypeDescriptor type = SQLServerHelper.Types.Descriptors.GetDescriptor(native.Value);
+				var facets = new List<string>();
+				IPropertyValue<short> length;
+				IPropertyValue<byte> precision, scale;
+				if (type.HasLength && column.Properties.TryGetNotNullProperty(Infos.Length, out length))
+				{
+					facets.Add(length.Value == -1 ? "max" : length.Value.ToString());
+				}
+				if (type.HasPrecision && column.Properties.TryGetNotNullProperty(Infos.Precision, out precision))
+				{
+					facets.Add(precision.Value.ToString());
+				}
+				if (type.HasScale && column.Properties.TryGetNotNullProperty(Infos.Scale, out scale))
+				{
+					facets.Add(scale.Value.ToString());
+				}
+				return facets.Count == 0 ? type.ScriptName : type.ScriptName + "(" + string.Join(", ", facets) + ")";
+			}
+
+			/// <summary>The column's type by name: a user-defined type by its schema and name, a system type as in GetBaseTypeName.</summary>
+			public static string GetRealTypeName(IModelObject column)
+			{
+				IPropertyValue<SearchLevels> type;
+				if (column.Properties.TryGetNotNullProperty(Infos.Type, out type))
+				{
+					SearchLevels<string> levels = column.ResolveLevels(type.Value);
+					if (levels.LastLevelTypeIndex.ContainsBitMask(512) || !column.Properties.TryGetNotNullProperty(Infos.NativeType, out IPropertyValue<NativeTypes> native))
+					{
+						return SQLServerHelper.BrackedName.GetMultiName(levels.GetParentLevels().LastLevel.Index, levels.LastLevel.Index);
+					}
+				}
+				return GetBaseTypeName(column);
+			}
+		}
+
+		public static class BodyStub
+		{
+			/// <summary>
+			/// The body after AS of a function that does nothing: a scalar function returns NULL, an
+			/// inline one returns its columns as typed NULLs, another table function returns an
+			/// empty table. It starts with a comment: the format filled with the function's name.
+			/// </summary>
+			public static string Function(IPropertyHolder function, string commentFormat)
+			{
+				var obj = (IModelObject)function;
+				string comment = "-- " + string.Format(commentFormat, obj.GetSearchLevels().FullName) + Environment.NewLine;
+				if (!function.TypeIndex.ContainsBitMask(3))
+				{
+					return comment + "BEGIN" + Environment.NewLine + "\tRETURN NULL" + Environment.NewLine + "END";
+				}
+				IPropertyValue<bool> inline;
+				if (function.Properties.TryGetNotNullProperty(Infos.Inline, out inline) && inline.Value)
+				{
+					return comment + "RETURN (SELECT " + string.Join(", ", obj.GetChildren(ObjTypes.Column).OrderByOrderIndex()
+						.Select(c => "CAST(NULL AS " + Column.GetBaseTypeName(c) + ") AS " + SQLServerHelper.BrackedName.GetName(c.Name))) + ")";
+				}
+				return comment + "BEGIN" + Environment.NewLine + "\tRETURN" + Environment.NewLine + "END";
+			}
+		}
+	}
+}
+
+namespace Quest.Schema.MSSQL.ActionGen.Declarations
+{
+	using Quest.Schema.MSSQL.Interfaces;
+	using Infos = Quest.Schema.MSSQL.Interfaces.ObjProperty.Infos;
+
+	/// <summary>How property values of one object are carried over onto an action on another.</summary>
+	public static class MoveProperty
+	{
+		public static class PublicStrategies
+		{
+			/// <summary>The index's data compression; when it has none, NONE if asked for, else null.</summary>
+			public static string PartitionCompression(IModelObject index, bool noneWhenMissing)
+			{
+				IPropertyValue<string> compression;
+				return index.Properties.TryGetNotNullProperty(Infos.PartitionCompression, out compression)
+					? compression.Value
+					: (noneWhenMissing ? "NONE" : null);
+			}
+
+			/// <summary>The index's key columns, each column's path made full from the index.</summary>
+			public static List<IndexColumn> ResolveIndexedColumns(IModelObject index) =>
+				index.Properties.GetProperty(Infos.IndexedColumns).Value
+					.Select(c => new IndexColumn { Column = index.ResolveLevels(c.Column), SortDirection = c.SortDirection })
+					.ToList();
 		}
 	}
 }
@@ -241,7 +367,7 @@ namespace Quest.Schema.MSSQL.ActionConverter.ActionBehaviour
 			foreach (ActionInfo info in new[] { ScriptActions.Infos.Create, ScriptActions.Infos.Alter, ScriptActions.Infos.Drop })
 			{
 				var strategies = new ObjectTypeStrategies();
-				strategies.Add(150994944, action => ActionBehaviours.NullOnApplying);
+				strategies.Add(ObjTypes.FullTextIndex, action => ActionBehaviours.NullOnApplying);
 				selector.Add(info, strategies);
 			}
 			return selector;
