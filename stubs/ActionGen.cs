@@ -121,12 +121,11 @@ namespace Quest.Schema.MSSQL.ActionGen
 		};
 
 		private readonly MssqlDivisor m_divisor;
-		private readonly GenerationModes m_mode;
 
+		/// <param name="mode">How actions are cut; there is one way, one action for each object.</param>
 		public ObjectToActionGenerator(MssqlDivisor divisor, GenerationModes mode)
 		{
 			m_divisor = divisor;
-			m_mode = mode;
 		}
 
 		/// <summary>The path an action on the object keeps: its own copy, so later changes to the caller's path don't reach it.</summary>
