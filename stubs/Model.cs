@@ -10,6 +10,7 @@ using Quest.Schema.Common.Interfaces.Model;
 using Quest.Schema.Common.Interfaces.Model.Dependencies;
 using Quest.Schema.Common.Interfaces.ObjectProperties;
 using Quest.Schema.Common.Interfaces.ObjectProperties.Collection;
+using Quest.Schema.Common.Interfaces.Options;
 using Quest.Schema.Common.Interfaces.Tree.Search;
 using Quest.Schema.Common.Interfaces.Types;
 using Quest.Schema.MSSQL.Interfaces;
@@ -86,6 +87,9 @@ namespace Quest.Schema.Common.Interfaces.Model
 	public interface IModel
 	{
 		Divisor Divisor { get; }
+
+		/// <summary>Facts read along with the schema, kept under option keys (the snapshot header).</summary>
+		OptionsStorage Metadata { get; }
 
 		/// <summary>The object at a tree level on the way to the database: 2 server, 3 database.</summary>
 		IModelObject GetObject(byte level);
@@ -207,6 +211,7 @@ namespace Quest.Schema.Common.Model
 		}
 
 		public Divisor Divisor { get; }
+		public OptionsStorage Metadata { get; } = new OptionsStorage();
 		public ModelObject Server { get; }
 		public IPropertyDeclaration PropertyDeclaration => this;
 

@@ -35,6 +35,9 @@ namespace Quest.Schema.Common.Model
 				new IntervalDivisor<Version>(Version.Parse(root.GetProperty("version").GetString())),
 				new ArrayDivisor<ServerEngineEditions>(Enum.Parse<ServerEngineEditions>(root.GetProperty("edition").GetString())));
 			var model = new DatabaseModel(divisor, root.TryGetProperty("server", out var server) ? server.GetString() : "server");
+			if (root.TryGetProperty("federation", out var federation))
+				model.Metadata.Set(Options.Snapshot.Header.FederationMemberConnect, new FederationMemberConnect(
+					federation.GetProperty("name").GetString(), federation.GetProperty("distribution").GetString(), federation.GetProperty("value").GetString()));
 
 			// Objects first, so that properties and dependencies may point at any of them.
 			var read = new List<(ModelObject Obj, JsonElement Element)>();

@@ -13,6 +13,7 @@ using Quest.Schema.Common.Interfaces.Model.Pair;
 using Quest.Schema.Common.Interfaces.Model.Pair.Single;
 using Quest.Schema.Common.Interfaces.ObjectProperties;
 using Quest.Schema.Common.Interfaces.ObjectProperties.PropertyValues;
+using Quest.Schema.Common.Interfaces.Options;
 using Quest.Schema.Common.Interfaces.Tree.Search;
 using Quest.Schema.Common.Interfaces.Types;
 using Quest.Schema.Common.Model;
@@ -125,15 +126,18 @@ namespace Quest.Schema.Common.Interfaces.Model.Pair.Single
 
 namespace Quest.Schema.MSSQL.Compare
 {
-	/// <summary>The settings a compare ran with: here, how names compare.</summary>
+	/// <summary>The settings a compare ran with: how names compare, and the compare options.</summary>
 	public class CompareContext
 	{
-		public CompareContext(IEqualityComparer<string> nameComparer)
+		public CompareContext(IEqualityComparer<string> nameComparer, OptionsStorage options)
 		{
 			NameComparer = nameComparer;
+			Options = options;
 		}
 
 		public IEqualityComparer<string> NameComparer { get; }
+		/// <summary>The options the user compared with; the module applies them over its own.</summary>
+		public OptionsStorage Options { get; }
 	}
 }
 
@@ -236,11 +240,12 @@ namespace Quest.Schema.Common.Model.Pair
 	{
 		private readonly SyncPairObject m_root;
 
-		public SyncPairModel(Quest.Schema.Common.Model.DatabaseModel source, Quest.Schema.Common.Model.DatabaseModel target)
+		/// <param name="compareOptions">The options of the compare; they travel with the pair model to the module.</param>
+		public SyncPairModel(Quest.Schema.Common.Model.DatabaseModel source, Quest.Schema.Common.Model.DatabaseModel target, OptionsStorage compareOptions = null)
 		{
 			Source = source;
 			Target = target;
-			CompareContext = new CompareContext(DatabaseModel.NameComparer.EqualityComparer);
+			CompareContext = new CompareContext(DatabaseModel.NameComparer.EqualityComparer, compareOptions ?? new OptionsStorage());
 			m_root = Pair(null, source.Server, target.Server);
 		}
 
