@@ -21,7 +21,7 @@ namespace Quest.Schema.MSSQL.Sync
 		/// Only Added, Missing and Mismatch count as a difference; every other status, including
 		/// Match, returns false.
 		/// </summary>
-		public static bool IsDifferent(CompareStatuses compareStatus)
+		public static bool IsDifferent(this CompareStatuses compareStatus)
 		{
 			switch (compareStatus)
 			{
@@ -37,7 +37,7 @@ namespace Quest.Schema.MSSQL.Sync
 		/// With no properties given, any differing property counts; otherwise only differing
 		/// properties in the list count.
 		/// </summary>
-		public static bool IsObjectDifferentByProperties(ISyncPairObject obj, params PropertyInfo[] properties)
+		public static bool IsObjectDifferentByProperties(this ISyncPairObject obj, params PropertyInfo[] properties)
 		{
 			if (properties.Length == 0)
 			{
@@ -77,7 +77,7 @@ namespace Quest.Schema.MSSQL.Sync
 		/// Any differing property counts unless it is in the exclude list; an empty list excludes
 		/// nothing.
 		/// </summary>
-		public static bool IsObjectDifferentByPropertiesExclude(ISyncPairObject obj, params PropertyInfo[] excludeProperties)
+		public static bool IsObjectDifferentByPropertiesExclude(this ISyncPairObject obj, params PropertyInfo[] excludeProperties)
 		{
 			IList<PropertyInfo> check = excludeProperties;
 
@@ -167,7 +167,7 @@ namespace Quest.Schema.MSSQL.Sync
 		/// Same walk as the overload without exclusions, but the exclusion list is passed down to
 		/// every child.
 		/// </summary>
-		public static bool IsObjectDifferentExcludeNonSchema(ISyncPairObject obj, params PropertyInfo[] excludeProperties)
+		public static bool IsObjectDifferentExcludeNonSchema(this ISyncPairObject obj, params PropertyInfo[] excludeProperties)
 		{
 			if (obj.Status == CompareStatuses.Match)
 				return false;
@@ -337,6 +337,11 @@ namespace Quest.Schema.MSSQL.Sync
 		public static SearchLevels<string> ResolveOwner(this IModel model, SearchLevels<string> ownerLevels)
 		{
 			return ResolveOwner<IModelObject>((TwoPartDivisor<IntervalDivisor<Version>, ArrayDivisor<ServerEngineEditions>>)(object)model.Divisor, ownerLevels, model.GetObject);
+		}
+
+		public static SearchLevels<string> ResolveOwner(this ISyncPairModel model, SearchLevels<string> ownerLevels)
+		{
+			return ResolveOwner<ISyncPairObject>((TwoPartDivisor<IntervalDivisor<Version>, ArrayDivisor<ServerEngineEditions>>)(object)model.Target.Divisor, ownerLevels, model.FindObjectIfExists);
 		}
 
 		private static SearchLevels<string> ResolveOwner<T>(TwoPartDivisor<IntervalDivisor<Version>, ArrayDivisor<ServerEngineEditions>> divisor, SearchLevels<string> ownerLevels, FindObjectDelegate<T> method)

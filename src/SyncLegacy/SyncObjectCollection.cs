@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 
-using Quest.Shared.Common;
 using Quest.Schema.Common.Interfaces.Model.Pair;
 using Quest.Schema.Common.Interfaces.Tree.Search;
 
