@@ -57,8 +57,8 @@ namespace Quest.Schema.Common.Interfaces
 	public interface ISearchLevelsResolver
 	{
 		/// <summary>
-		/// The full path (from the database) of the object the levels name. Levels that begin
-		/// below the database are taken relative to this object's own path.
+		/// The full path (from the database) of the object the levels name. Levels that begin at
+		/// level 5 or deeper are taken relative to this object's own path.
 		/// </summary>
 		SearchLevels<string> ResolveLevels(SearchLevels levels);
 	}

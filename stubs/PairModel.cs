@@ -241,7 +241,7 @@ namespace Quest.Schema.Common.Model.Pair
 		private readonly SyncPairObject m_root;
 
 		/// <param name="compareOptions">The options of the compare; they travel with the pair model to the module.</param>
-		public SyncPairModel(Quest.Schema.Common.Model.DatabaseModel source, Quest.Schema.Common.Model.DatabaseModel target, OptionsStorage compareOptions = null)
+		public SyncPairModel(DatabaseModel source, DatabaseModel target, OptionsStorage compareOptions = null)
 		{
 			Source = source;
 			Target = target;
@@ -288,7 +288,7 @@ namespace Quest.Schema.Common.Model.Pair
 
 		public ISyncPairObject FindObject(SearchLevels<string> levels) => Find(null, levels);
 
-		/// <summary>The same rules as a model's lookup (Model.Find), on pairs.</summary>
+		/// <summary>The same rules as a model's lookup (DatabaseModel.Find), on pairs.</summary>
 		internal SyncPairObject Find(SyncPairObject from, SearchLevels levels)
 		{
 			var path = (SearchLevels<string>)levels;
