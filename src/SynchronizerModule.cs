@@ -7,7 +7,6 @@ using Quest.Schema.Common.Interfaces.Model.Pair;
 using Quest.Schema.Common.Interfaces.Model.Pair.Single;
 using Quest.Schema.Common.Interfaces.OnionMechanism;
 using Quest.Schema.Common.Interfaces.Options;
-using Quest.Schema.Common.Interfaces.SyncObjects;
 using Quest.Schema.Common.Interfaces.Tree.Search;
 using Quest.Schema.Common.OnionMechanism.Modules;
 using Quest.Schema.MSSQL.ActionConverter;

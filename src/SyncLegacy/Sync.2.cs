@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Quest.Schema.Common.Interfaces;
 using Quest.Schema.Common.Interfaces.Actions;
 using Quest.Schema.Common.Interfaces.Actions.Contents;
-using Quest.Schema.Common.Interfaces.Base;
 using Quest.Schema.Common.Interfaces.Model;
 using Quest.Schema.Common.Interfaces.Model.Dependencies;
 using Quest.Schema.Common.Interfaces.Model.Pair;

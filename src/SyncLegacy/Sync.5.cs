@@ -2,27 +2,21 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Quest.Schema.Common.Interfaces;
-using Quest.Schema.Common.Interfaces.Arrays;
 using Quest.Schema.Common.Interfaces.Compare;
 using Quest.Schema.Common.Interfaces.Model;
 using Quest.Schema.Common.Interfaces.Model.Dependencies;
 using Quest.Schema.Common.Interfaces.Model.Pair;
-using Quest.Schema.Common.Interfaces.Notification;
 using Quest.Schema.Common.Interfaces.ObjectProperties.PropertyValues;
 using Quest.Schema.Common.Interfaces.Tree;
 using Quest.Schema.Common.Interfaces.Tree.Search;
 using Quest.Schema.MSSQL.Interfaces;
 using Quest.Schema.MSSQL.Interfaces.Divisors;
 using Quest.Schema.MSSQL.Interfaces.ObjProperty;
-using Quest.Schema.MSSQL.Interfaces.Options.Model;
-using Quest.Schema.MSSQL.Interfaces.Options.Sync;
 using Quest.Schema.MSSQL.Sync.Workers.Sync;
 using Quest.Schema.MSSQL.Sync.Workers.Sync.SyncTable;
 using Quest.Shared;
 using Quest.Shared.Decorators.Values;
 using Quest.Shared.Processing;
-using Quest.Schema.MSSQL.Interfaces.Schemas;
-using Quest.Shared.Thread;
 using CompareOptions = Quest.Schema.MSSQL.Interfaces.Options.Model.Compare;
 
 namespace Quest.Schema.MSSQL.Sync.SyncLegacy

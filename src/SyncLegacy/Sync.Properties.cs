@@ -5,8 +5,6 @@ using Quest.Schema.Common.Interfaces;
 using Quest.Schema.Common.Interfaces.Messaging;
 using Quest.Schema.Common.Interfaces.Model.Pair;
 using Quest.Schema.MSSQL.Sync.Workers.Sync;
-using Quest.Schema.Common.Compare;
-using Quest.Schema.MSSQL.Interfaces.Options.Model;
 
 namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 {

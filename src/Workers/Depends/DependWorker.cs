@@ -6,7 +6,6 @@ using Quest.Schema.Common.Interfaces.Model.Dependencies;
 using Quest.Schema.Common.Interfaces.Model.Pair;
 using Quest.Schema.Common.Interfaces.Tree.Search;
 using Quest.Schema.Common.Model.Pair;
-using Quest.Schema.Common.Sync;
 using Quest.Shared.Collections;
 
 namespace Quest.Schema.MSSQL.Sync.Workers.Depends

@@ -2,12 +2,8 @@ using System;
 
 using Quest.Schema.MSSQL.Interfaces;
 using Quest.Schema.Common.Interfaces;
-using Quest.Schema.Common.Interfaces.Comparison;
 using Quest.Schema.Common.Interfaces.Actions;
-using Quest.Schema.Common.Interfaces.Actions.Sync;
-using Quest.Schema.Common.Interfaces.Context;
 using Quest.Schema.Common.Interfaces.Messaging;
-using Quest.Schema.Common.Interfaces.Model.Base;
 using Quest.Schema.Common.Interfaces.Model.Pair;
 
 namespace Quest.Schema.MSSQL.Sync.Workers.Depends

@@ -4,9 +4,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Depends
 	using Quest.Schema.Common.Interfaces.Actions.Contents;
 
 	using Quest.Schema.MSSQL.ActionGen;
-	using Quest.Schema.MSSQL.Compare.Context;
 	using Quest.Schema.MSSQL.Interfaces;
-	using Quest.Schema.MSSQL.Interfaces.ScriptActions;
 
 	/// <summary>
 	/// Adds nothing to DependWorker; it exists so DDL triggers get their own worker type.

@@ -1,6 +1,3 @@
-using Quest.Schema.Common.Interfaces.DependModel.Collection;
-using Quest.Schema.Common.Interfaces.ObjectModel;
-using Quest.Schema.MSSQL.Interfaces.Objects;
 
 namespace Quest.Schema.MSSQL.Sync.Workers.Depends
 {

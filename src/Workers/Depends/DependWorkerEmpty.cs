@@ -3,7 +3,6 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Depends
     using Quest.Schema.Common.Interfaces;
     using Quest.Schema.Common.Interfaces.ObjectProperties.PropertyValues;
     using Quest.Shared;
-    using Quest.Shared.Local;
 
     /// <summary>
     /// Singleton; the private constructor forces use of Instance.

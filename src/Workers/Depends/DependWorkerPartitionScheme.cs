@@ -1,4 +1,3 @@
-using Quest.Shared.Patterns.Dependency;
 
 namespace Quest.Schema.MSSQL.Sync.Workers.Depends
 {

@@ -1,5 +1,4 @@
 using Quest.Schema.Common.Interfaces.Model.Pair;
-using Quest.Shared.Patterns.Dependency;
 
 namespace Quest.Schema.MSSQL.Sync.Workers.Depends
 {

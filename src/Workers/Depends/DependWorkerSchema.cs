@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Quest.Schema.Common.Interfaces;
-using Quest.Schema.Common.Interfaces.Db;
 using Quest.Schema.Common.Interfaces.Model.Pair;
 using Quest.Schema.Common.Interfaces.Tree;
 using System;

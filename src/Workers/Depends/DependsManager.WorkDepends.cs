@@ -1,10 +1,8 @@
 using Quest.Schema.Common.Interfaces;
 using Quest.Schema.Common.Interfaces.Model;
 using Quest.Schema.Common.Interfaces.Model.Pair;
-using Quest.Schema.Common.Interfaces.PairModel;
 using Quest.Schema.Common.Interfaces.Tree.Search;
 using Quest.Schema.MSSQL.Interfaces;
-using Quest.Shared.Environment;
 using System.Collections.Generic;
 using Quest.Schema.Common.Interfaces.Compare;
 using Quest.Schema.Common.Interfaces.Model.Pair.Single;

@@ -3,18 +3,14 @@ using System.Linq;
 using System.Collections.Generic;
 using Quest.Schema.Common.Interfaces;
 using Quest.Schema.Common.Interfaces.Actions;
-using Quest.Schema.Common.Interfaces.Diagnostics;
 using Quest.Schema.Common.Interfaces.Messaging;
 using Quest.Schema.Common.Interfaces.Model.Pair;
 using Quest.Schema.Common.Interfaces.ObjectProperties;
 using Quest.Schema.Common.Interfaces.Options;
 using Quest.Shared.Collections;
-using Quest.Shared.Collections.Arrays;
 using Quest.Shared.Memorizing;
-using Quest.Shared.UncertainObjects;
 
 using Quest.Schema.MSSQL.Interfaces;
-using Quest.Schema.MSSQL.Interfaces.Options.Model;
 using Quest.Schema.MSSQL.Interfaces.Actions.SetSessionOption.Options;
 using Quest.Schema.MSSQL.Interfaces.ObjProperty;
 using Quest.Schema.MSSQL.Sync.Workers.Sync.Context;

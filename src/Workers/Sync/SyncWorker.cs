@@ -4,7 +4,6 @@ using System.Linq;
 
 using Quest.Schema.Common.Interfaces;
 using Quest.Schema.Common.Interfaces.Actions;
-using Quest.Schema.Common.Interfaces.Actions.Containers;
 using Quest.Schema.Common.Interfaces.Actions.Contents;
 using Quest.Schema.Common.Interfaces.Compare;
 using Quest.Schema.Common.Interfaces.ObjectProperties;

@@ -2,7 +2,6 @@ using Quest.Schema.Common.Interfaces.Model.Dependencies;
 using Quest.Schema.Common.Interfaces.Model.Pair;
 using Quest.Schema.MSSQL.Interfaces;
 using Quest.Schema.MSSQL.Sync.Workers.Sync.Context;
-using Quest.Shared.Reparse;
 namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 {
 	/// <summary>

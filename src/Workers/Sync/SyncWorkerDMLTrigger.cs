@@ -1,16 +1,9 @@
 using System;
-using Quest.Schema.Common.Errors;
 using Quest.Schema.Common.Interfaces;
 using Quest.Schema.Common.Interfaces.Actions;
-using Quest.Schema.Common.Interfaces.EventModel.Values;
-using Quest.Schema.Common.Interfaces.ObjectModel;
 using Quest.Schema.Common.Interfaces.ObjectProperties.Collection;
-using Quest.Schema.Common.Interfaces.Tree.Path;
 using Quest.Schema.Common.Interfaces.Tree.Search;
 using Quest.Schema.MSSQL.Interfaces;
-using Quest.Schema.MSSQL.Interfaces.Dependency;
-using Quest.Schema.MSSQL.Interfaces.Objects;
-using Quest.Schema.MSSQL.Interfaces.PairModel;
 using Quest.Schema.MSSQL.Sync.Workers.Sync.Context;
 
 namespace Quest.Schema.MSSQL.Sync.Workers.Sync

@@ -8,8 +8,6 @@ using Quest.Schema.Common.Interfaces.Parser;
 using Quest.Schema.Common.Interfaces.Tree.Search;
 using Quest.Schema.MSSQL.Interfaces;
 using Quest.Schema.MSSQL.Interfaces.Messages;
-using Quest.Schema.MSSQL.Interfaces.Model;
-using Quest.Schema.MSSQL.Interfaces.Options.Model;
 using Quest.Schema.MSSQL.Sync.Workers.Sync.Context;
 using Quest.Shared.Dictionary;
 using System;

@@ -1,7 +1,6 @@
 using Quest.Schema.Common.Interfaces;
 using Quest.Schema.Common.Interfaces.Actions;
 using Quest.Schema.MSSQL.Interfaces;
-using Quest.Schema.Common.Interfaces.Comparison;
 using Quest.Schema.MSSQL.Sync.SyncLegacy;
 
 namespace Quest.Schema.MSSQL.Sync.Workers.Sync

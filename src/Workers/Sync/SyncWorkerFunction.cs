@@ -10,7 +10,6 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 	using Quest.Schema.Common.Interfaces.ObjectProperties;
 	using Quest.Schema.Common.Interfaces.ObjectProperties.PropertyValues;
 	using Quest.Schema.Common.Interfaces.Tree.Search;
-	using Quest.Schema.Common.PairModel.Model.Pair;
 	using Quest.Schema.MSSQL.ActionGen;
 	using Quest.Schema.MSSQL.Interfaces;
 	using Quest.Schema.MSSQL.Sync.Workers.Sync.Context;

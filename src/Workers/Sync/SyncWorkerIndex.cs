@@ -10,7 +10,6 @@ using Quest.Schema.MSSQL.Interfaces;
 using Quest.Schema.MSSQL.Interfaces.Divisors;
 using Quest.Schema.MSSQL.Interfaces.Enums;
 using Quest.Schema.MSSQL.Interfaces.Messages;
-using Quest.Schema.MSSQL.Interfaces.Options.Model;
 using Quest.Schema.MSSQL.ActionGen.Declarations;
 using Quest.Schema.MSSQL.Interfaces.SystemTypes;
 using Quest.Schema.MSSQL.Sync.Workers.Sync.Context;

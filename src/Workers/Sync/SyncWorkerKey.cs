@@ -2,7 +2,6 @@ using Quest.Schema.Common.Interfaces;
 using Quest.Schema.Common.Interfaces.Actions;
 using Quest.Schema.Common.Interfaces.Model.Pair;
 using Quest.Schema.Common.Interfaces.ObjectProperties.PropertyValues;
-using Quest.Schema.Common.Interfaces.Tree.DTree.References;
 using Quest.Schema.Common.Interfaces.Tree.Search;
 using Quest.Schema.MSSQL.Actions.ActionEdits;
 using Quest.Schema.MSSQL.Interfaces.ObjProperty;
@@ -14,7 +13,6 @@ using IPropertyHolder = Quest.Schema.Common.Interfaces.IPropertyHolder;
 namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 {
     using Quest.Schema.MSSQL.Interfaces;
-    using Quest.Schema.MSSQL.Interfaces.ScriptActions;
 
     /// <summary>
     /// A key is handled through the index named by its ReferencedIndex property: alter, create and

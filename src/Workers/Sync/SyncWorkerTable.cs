@@ -27,7 +27,6 @@ using Quest.Schema.MSSQL.Interfaces.SystemTypes;
 using Quest.Schema.MSSQL.Interfaces.Divisors;
 using Quest.Schema.MSSQL.ActionGen;
 using Quest.Schema.MSSQL.ActionGen.Declarations;
-using Quest.Schema.Common.PairModel.Declarations;
 using ObjectType = Quest.Schema.MSSQL.Interfaces.ObjType;
 
 namespace Quest.Schema.MSSQL.Sync.Workers.Sync

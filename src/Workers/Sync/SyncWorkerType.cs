@@ -3,7 +3,6 @@ using Quest.Schema.Common.Interfaces;
 using System.Collections.Generic;
 using Quest.Schema.Common.Interfaces.Actions;
 using Quest.Schema.Common.Interfaces.Model.Pair;
-using Quest.Schema.Common.Interfaces.Tree.DTree.References;
 using Quest.Schema.Common.Interfaces.Tree.Search;
 using Quest.Schema.MSSQL.Interfaces.ObjProperty;
 using Quest.Schema.MSSQL.Sync.Workers.Sync.Context;
@@ -15,7 +14,6 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
     using Quest.Schema.MSSQL.Compare;
     using Quest.Schema.MSSQL.Interfaces;
     using Quest.Schema.MSSQL.Interfaces.Enums;
-    using Quest.Schema.MSSQL.Interfaces.ScriptActions;
 
     /// <summary>
     /// Decides between in-place alter and drop-and-recreate for user types, and emits bind and

@@ -7,12 +7,10 @@ using Quest.Schema.Common.Interfaces;
 using Quest.Schema.Common.Interfaces.Actions;
 using Quest.Schema.Common.Interfaces.ObjectProperties.PropertyValues;
 using Quest.Schema.MSSQL.Interfaces;
-using Quest.Schema.Common.Interfaces.Context;
 using Quest.Schema.MSSQL.Sync.Workers;
 using Quest.Schema.MSSQL.Sync.Workers.Sync;
 using Quest.Schema.MSSQL.Sync.Workers.Sync.Context;
 using Quest.Schema.MSSQL.ActionGen;
-using Quest.Shared.Helper;
 
 namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 {

@@ -6,12 +6,7 @@ using System.Text;
 using Quest.Schema.Common;
 using Quest.Schema.Common.Interfaces;
 using Quest.Schema.Common.Interfaces.Actions;
-using Quest.Schema.Common.Interfaces.Actions.Sync;
-using Quest.Schema.Common.Interfaces.Base;
-using Quest.Schema.Common.Interfaces.Comparison;
-using Quest.Schema.Common.Interfaces.Context;
 using Quest.Schema.Common.Interfaces.Messaging;
-using Quest.Schema.Common.Interfaces.Model.Base;
 using Quest.Schema.Common.Interfaces.Model.Pair;
 using Quest.Schema.Common.Interfaces.ObjectProperties;
 using Quest.Schema.Common.Interfaces.ObjectProperties.PropertyValues;
@@ -25,7 +20,6 @@ using Quest.Schema.MSSQL.ActionGen;
 using Quest.Schema.MSSQL.Interfaces;
 using Quest.Schema.MSSQL.Sync.SyncLegacy;
 using Quest.Shared.MSSQL.Helper;
-using Quest.Shared.Terminal;
 
 namespace Quest.Schema.MSSQL.Sync.Workers.Sync.Context
 {
