@@ -12,6 +12,7 @@ using Quest.Schema.Common.Interfaces.Model.Dependencies;
 using Quest.Schema.Common.Interfaces.ObjectProperties;
 using Quest.Schema.Common.Interfaces.Tree.Search;
 using Quest.Schema.MSSQL.Interfaces;
+using Quest.Shared.MSSQL.Helper;
 using Infos = Quest.Schema.MSSQL.Interfaces.ObjProperty.Infos;
 
 namespace Quest.Schema.Common.Model
@@ -46,6 +47,13 @@ namespace Quest.Schema.Common.Model
 					AddObject(model.Server, login, read);
 			AddObject(model.Server, root.GetProperty("database"), read);
 
+			// A server always has its system types: the sys owner holds one per type of the version.
+			var database = (ModelObject)model.GetObject(3);
+			var sys = (ModelObject)database.GetChildren(ModelTypes.Owner).FirstOrDefault(o => o.Name == "sys") ?? database.Add("sys", ModelTypes.Owner);
+			foreach (var descriptor in SQLServerHelper.Types.Descriptors.All.Where(d => d.SinceMajor <= divisor.First.Value.Major).GroupBy(d => d.ScriptName).Select(g => g.First()))
+				if (!sys.GetChildren(ObjTypes.Type).Any(t => t.Name == descriptor.ScriptName))
+					sys.Add(descriptor.ScriptName, ObjTypes.Type | 128 | 256).Properties.SetProperty(Infos.NativeType, descriptor.Type);
+
 			foreach (var (obj, element) in read)
 			{
 				if (!element.TryGetProperty("properties", out var properties))
@@ -57,6 +65,28 @@ namespace Quest.Schema.Common.Model
 					obj.Properties.SetProperty(info, ReadValue(model, obj, info, property.Value));
 				}
 			}
+
+			// Every database has the PRIMARY filegroup, and every table a head: its clustered index,
+			// else a heap on the default filegroup.
+			if (!database.GetChildren(ObjTypes.Filegroup).Any())
+				database.Add("PRIMARY", ObjTypes.Filegroup).Properties.SetProperty(Infos.IsDefault, true);
+			foreach (var (table, _) in read.Where(r => r.Obj.TypeIndex.ContainsBitMask(ObjTypes.Table) && !r.Obj.Properties.Contains(Infos.DataspaceIndex)).ToList())
+			{
+				var head = table.GetChildren(ObjTypes.Index).FirstOrDefault(i => i.TypeIndex.ContainsBitMask(ObjTypes.Heap) ||
+					i.Properties.TryGetNotNullProperty(Infos.IsClustered, out var clustered) && clustered.Value);
+				if (head == null)
+				{
+					head = table.Add(table.Name, ObjTypes.Heap);
+					((ModelObject)head).Properties.SetProperty(Infos.Dataspace, Reference(model, (ModelObject)head, Infos.Dataspace,
+						database.GetChildren(ObjTypes.Filegroup).First(f => f.Properties.TryGetNotNullProperty(Infos.IsDefault, out var isDefault) && isDefault.Value).Name));
+				}
+				table.Properties.SetProperty(Infos.DataspaceIndex, Reference(model, table, Infos.DataspaceIndex, string.Join("/", head.GetSearchLevels().Skip(1).Select(l => l.Index))));
+			}
+
+			// A column given only its native type is of the system type of that name.
+			foreach (var (obj, _) in read)
+				if (obj.Properties.TryGetNotNullProperty(Infos.NativeType, out var nativeType) && !obj.Properties.Contains(Infos.Type))
+					obj.Properties.SetProperty(Infos.Type, Reference(model, obj, Infos.Type, "sys/" + SQLServerHelper.Types.Descriptors.GetDescriptor(nativeType.Value).ScriptName));
 
 			if (root.TryGetProperty("depends", out var depends))
 				foreach (var depend in depends.EnumerateArray())
@@ -114,6 +144,12 @@ namespace Quest.Schema.Common.Model
 			var relative = levels.Count > 1 ? new SearchLevels<string>(4, levels.Skip(1).ToArray()) : levels;
 			return new SearchLink(new DirectLink(target.Link, target.TypeIndex), relative);
 		}
+
+		/// <summary>The levels of the object at path in the first model that has it; a path in
+		/// neither gives levels that name no object.</summary>
+		public static SearchLevels<string> PathLevels(DatabaseModel source, DatabaseModel target, string path) =>
+			(Resolve(source, path, false) ?? Resolve(target, path, false))?.GetSearchLevels()
+			?? new SearchLevels<string>(4, new SearchLevel<string>(path, 0));
 
 		/// <summary>
 		/// Paths are names joined by '/' from the database ("dbo/Orders/Id"), or from the server

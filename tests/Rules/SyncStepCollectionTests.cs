@@ -13,7 +13,7 @@ namespace Sync.Tests.Rules
 		public void RemoveAndInsertKeepTheIndexInStepWithTheList()
 		{
 			var pairs = ModelFiles.Shop();
-			var tables = pairs.GetObject(3).GetChildren(0x2080000).Single().GetChildren().Select(p => new SyncObject(p, SelectTypes.Select)).ToArray();
+			var tables = pairs.GetObject(3).GetChildren(0x2080000).Single(o => o.GetSearchLevels().LastLevel.Index == "dbo").GetChildren().Select(p => new SyncObject(p, SelectTypes.Select)).ToArray();
 			var orders = tables[0];
 			var customers = tables[1];
 			var archive = tables[2];
