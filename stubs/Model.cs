@@ -13,6 +13,7 @@ using Quest.Schema.Common.Interfaces.ObjectProperties.Collection;
 using Quest.Schema.Common.Interfaces.Options;
 using Quest.Schema.Common.Interfaces.Tree.Search;
 using Quest.Schema.Common.Interfaces.Types;
+using Quest.Schema.MSSQL.ActionGen;
 using Quest.Schema.MSSQL.Interfaces;
 
 namespace Quest.Schema
@@ -243,23 +244,25 @@ namespace Quest.Schema.Common.Model
 
 		public SearchLevels<string> ResolveLevels(SearchLevels levels, bool throwIfMissing) => Resolve(null, levels, throwIfMissing);
 
-		public bool ContainsTreeMainType(TypeInfo type) => m_objects.Any(o => (o.TypeIndex & ObjType.Masks.Type) == type.Index);
+		/// <summary>Whether the model's server can have objects of the type.</summary>
+		public bool ContainsTreeMainType(TypeInfo type) =>
+			new ObjectToActionGenerator((TwoPartDivisor<IntervalDivisor<Version>, ArrayDivisor<ServerEngineEditions>>)Divisor, GenerationModes.OneActionChunk).IsSupportType(ScriptActions.Infos.Create, type.Index);
 
 		public bool TryGetTreeMainType(int typeIndex, out ITreeMainType type)
 		{
 			type = null;
-			if (!m_objects.Any(o => (o.TypeIndex & ObjType.Masks.Type) == (typeIndex & ObjType.Masks.Type)) ||
-				!ObjType.Infos.Dictionary.TryGetValue(typeIndex, out var info))
+			if (!ObjType.Infos.Dictionary.TryGetValue(typeIndex, out var info) || !ContainsTreeMainType(info))
 				return false;
 			type = info;
 			return true;
 		}
 
+		/// <summary>The stand-in keeps no catalog of the properties each server version declares
+		/// for a type: it has none, so every property counts as valid.</summary>
 		public bool TryGetPropertyDeclarationCollection(int typeIndex, out IPropertyDeclarationCollection properties)
 		{
-			var ofType = m_objects.Where(o => (o.TypeIndex & ObjType.Masks.Type) == (typeIndex & ObjType.Masks.Type)).ToList();
-			properties = ofType.Count == 0 ? null : new PropertySet(ofType.SelectMany(o => o.Properties.GetAllProperties().Select(r => r.Info)));
-			return properties != null;
+			properties = null;
+			return false;
 		}
 
 		/// <summary>
@@ -315,18 +318,6 @@ namespace Quest.Schema.Common.Model
 			foreach (var level in path)
 				full.Add(level);
 			return full;
-		}
-
-		private sealed class PropertySet : IPropertyDeclarationCollection
-		{
-			private readonly HashSet<PropertyInfo> m_properties;
-
-			public PropertySet(IEnumerable<PropertyInfo> properties)
-			{
-				m_properties = new HashSet<PropertyInfo>(properties);
-			}
-
-			public bool Contains(PropertyInfo property) => m_properties.Contains(property);
 		}
 	}
 
