@@ -7,6 +7,7 @@ using Quest.Schema.Common.Interfaces.OnionMechanism;
 using Quest.Schema.Common.Model;
 using Quest.Schema.Common.Model.Pair;
 using Quest.Schema.MSSQL.Sync;
+using Quest.Shared.Processing;
 
 namespace Sync.Tests.Models
 {
@@ -15,7 +16,9 @@ namespace Sync.Tests.Models
 	{
 		/// <summary>The printed actions, one line each (nested ones indented); options as "Name=Value",
 		/// selected objects as "select:PATH".</summary>
-		public static string[] Sync(string source, string target, params string[] options)
+		public static string[] Sync(string source, string target, params string[] options) => Sync(null, source, target, options);
+
+		public static string[] Sync(ICallBack callback, string source, string target, params string[] options)
 		{
 			DatabaseModel sourceModel = ModelFiles.Read(source), targetModel = ModelFiles.Read(target);
 			var module = new SynchronizerModule();
@@ -36,7 +39,7 @@ namespace Sync.Tests.Models
 			container.SetValue(OnionInfos.PairModel, new SyncPairModel(sourceModel, targetModel));
 			container.SetValue(OnionInfos.SelectedObjects, selection);
 			var writer = new StringWriter();
-			ActionPrinter.Print(module.Run(null, container), writer);
+			ActionPrinter.Print(module.Run(callback, container), writer);
 			return writer.ToString().Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
 		}
 
