@@ -107,7 +107,7 @@ namespace Quest.Schema.Common.Interfaces.Model
 		/// </summary>
 		SearchLevels<string> ResolveLevels(SearchLevels levels, bool throwIfMissing);
 
-		/// <summary>The properties the model's objects of a type carry.</summary>
+		/// <summary>The properties each type may carry.</summary>
 		IPropertyDeclaration PropertyDeclaration { get; }
 
 		/// <summary>True when the model holds objects of the type.</summary>
@@ -255,11 +255,15 @@ namespace Quest.Schema.Common.Model
 			return true;
 		}
 
+		/// <summary>
+		/// The host declares the properties of each type for the server's version. A model file
+		/// holds no such declarations (what its objects happen to carry is not what their types
+		/// may carry), so the model declares none, and the module takes every property as valid.
+		/// </summary>
 		public bool TryGetPropertyDeclarationCollection(int typeIndex, out IPropertyDeclarationCollection properties)
 		{
-			var ofType = m_objects.Where(o => (o.TypeIndex & ObjType.Masks.Type) == (typeIndex & ObjType.Masks.Type)).ToList();
-			properties = ofType.Count == 0 ? null : new PropertySet(ofType.SelectMany(o => o.Properties.GetAllProperties().Select(r => r.Info)));
-			return properties != null;
+			properties = null;
+			return false;
 		}
 
 		/// <summary>
@@ -315,18 +319,6 @@ namespace Quest.Schema.Common.Model
 			foreach (var level in path)
 				full.Add(level);
 			return full;
-		}
-
-		private sealed class PropertySet : IPropertyDeclarationCollection
-		{
-			private readonly HashSet<PropertyInfo> m_properties;
-
-			public PropertySet(IEnumerable<PropertyInfo> properties)
-			{
-				m_properties = new HashSet<PropertyInfo>(properties);
-			}
-
-			public bool Contains(PropertyInfo property) => m_properties.Contains(property);
 		}
 	}
 

@@ -104,12 +104,19 @@ namespace Quest.Schema.Common.Parser
 			m_parser = parser;
 		}
 
-		/// <summary>The script with its first CREATE keyword turned into ALTER.</summary>
+		/// <summary>The script with its first CREATE keyword (or CREATE OR ALTER) turned into ALTER.</summary>
 		public string ReplaceCreateToAlter(string script)
 		{
-			IList<TSqlParserToken> tokens = m_parser.CreateParser().GetTokenStream(new StringReader(script), out IList<ParseError> errors);
-			TSqlParserToken create = tokens.FirstOrDefault(t => t.TokenType == TSqlTokenType.Create);
-			return create == null ? script : script.Substring(0, create.Offset) + "ALTER" + script.Substring(create.Offset + create.Text.Length);
+			List<TSqlParserToken> tokens = m_parser.CreateParser().GetTokenStream(new StringReader(script), out IList<ParseError> errors)
+				.Where(t => t.TokenType != TSqlTokenType.WhiteSpace && t.TokenType != TSqlTokenType.SingleLineComment && t.TokenType != TSqlTokenType.MultilineComment).ToList();
+			int create = tokens.FindIndex(t => t.TokenType == TSqlTokenType.Create);
+			if (create < 0)
+			{
+				return script;
+			}
+			TSqlParserToken last = create + 2 < tokens.Count && tokens[create + 1].TokenType == TSqlTokenType.Or && tokens[create + 2].TokenType == TSqlTokenType.Alter
+				? tokens[create + 2] : tokens[create];
+			return script.Substring(0, tokens[create].Offset) + "ALTER" + script.Substring(last.Offset + last.Text.Length);
 		}
 	}
 }
