@@ -108,7 +108,7 @@ namespace Quest.Schema.Common.Interfaces.Model
 		/// </summary>
 		SearchLevels<string> ResolveLevels(SearchLevels levels, bool throwIfMissing);
 
-		/// <summary>The properties the model's objects of a type carry.</summary>
+		/// <summary>The properties each type may carry.</summary>
 		IPropertyDeclaration PropertyDeclaration { get; }
 
 		/// <summary>True when the model holds objects of the type.</summary>
