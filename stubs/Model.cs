@@ -255,10 +255,13 @@ namespace Quest.Schema.Common.Model
 			return true;
 		}
 
+		/// <summary>
+		/// The properties the model's server defines for a type. The stand-in's servers know no
+		/// version differences here: every type the model may hold has every property.
+		/// </summary>
 		public bool TryGetPropertyDeclarationCollection(int typeIndex, out IPropertyDeclarationCollection properties)
 		{
-			var ofType = m_objects.Where(o => (o.TypeIndex & ObjType.Masks.Type) == (typeIndex & ObjType.Masks.Type)).ToList();
-			properties = ofType.Count == 0 ? null : new PropertySet(ofType.SelectMany(o => o.Properties.GetAllProperties().Select(r => r.Info)));
+			properties = ObjType.Infos.Dictionary.TryGetValue(typeIndex, out _) ? AllProperties.Instance : null;
 			return properties != null;
 		}
 
@@ -317,16 +320,11 @@ namespace Quest.Schema.Common.Model
 			return full;
 		}
 
-		private sealed class PropertySet : IPropertyDeclarationCollection
+		private sealed class AllProperties : IPropertyDeclarationCollection
 		{
-			private readonly HashSet<PropertyInfo> m_properties;
+			public static readonly AllProperties Instance = new AllProperties();
 
-			public PropertySet(IEnumerable<PropertyInfo> properties)
-			{
-				m_properties = new HashSet<PropertyInfo>(properties);
-			}
-
-			public bool Contains(PropertyInfo property) => m_properties.Contains(property);
+			public bool Contains(PropertyInfo property) => true;
 		}
 	}
 

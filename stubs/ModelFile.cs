@@ -80,8 +80,13 @@ namespace Quest.Schema.Common.Model
 					((ModelObject)head).Properties.SetProperty(Infos.Dataspace, Reference(model, (ModelObject)head, Infos.Dataspace,
 						database.GetChildren(ObjTypes.Filegroup).First(f => f.Properties.TryGetNotNullProperty(Infos.IsDefault, out var isDefault) && isDefault.Value).Name));
 				}
-				table.Properties.SetProperty(Infos.DataspaceIndex, Reference(model, table, Infos.DataspaceIndex, string.Join("/", head.GetSearchLevels().Skip(1).Select(l => l.Index))));
+				table.Properties.SetProperty(Infos.DataspaceIndex, Reference(model, table, Infos.DataspaceIndex, string.Join("/", head.GetSearchLevels().Skip(1).Select(l => l.Index)) + ":Index"));
 			}
+
+			// The index of a primary key or unique constraint names its key, as a server reports it.
+			foreach (var (key, _) in read.Where(r => r.Obj.TypeIndex.ContainsBitMask(ObjTypes.Key)))
+				if (key.Properties.TryGetNotNullProperty(Infos.ReferencedIndex, out var index))
+					((ModelObject)key.FindObject(index.Value)).Properties.SetProperty(Infos.DependedKey, LinkTo(key));
 
 			// A column given only its native type is of the system type of that name.
 			foreach (var (obj, _) in read)
@@ -119,7 +124,7 @@ namespace Quest.Schema.Common.Model
 			if (type == typeof(SearchLevels))
 				return Reference(model, obj, info, value.GetString());
 			if (type == typeof(List<SearchLevels>))
-				return value.EnumerateArray().Select(v => Reference(model, obj, info, v.GetString())).ToList();
+				return value.EnumerateArray().Select(v => (SearchLevels)Reference(model, obj, info, v.GetString())).ToList();
 			if (type == typeof(List<IndexColumn>))
 				return value.EnumerateArray().Select(v => v.GetString()).Select(v => new IndexColumn
 				{
@@ -140,6 +145,11 @@ namespace Quest.Schema.Common.Model
 		{
 			var target = Resolve(model, path, true);
 			AddDepend(obj, target, info);
+			return LinkTo(target);
+		}
+
+		static SearchLink LinkTo(ModelObject target)
+		{
 			var levels = target.GetSearchLevels();
 			var relative = levels.Count > 1 ? new SearchLevels<string>(4, levels.Skip(1).ToArray()) : levels;
 			return new SearchLink(new DirectLink(target.Link, target.TypeIndex), relative);

@@ -266,6 +266,8 @@ namespace Quest.Schema.Common.Model.Pair
 			}
 			foreach (var targetChild in targets)
 				pair.Children.Add(Pair(pair, null, targetChild));
+			foreach (var child in pair.Children)
+				child.CompareWithIndex();
 			pair.Compare();
 			return pair;
 		}
@@ -372,6 +374,15 @@ namespace Quest.Schema.Common.Model.Pair
 				: Source == null ? CompareStatuses.Target
 				: m_properties.Values.Any(r => r.Status != CompareStatuses.Equal) || Children.Any(c => c.Status != CompareStatuses.Equal) ? CompareStatuses.NotEqual
 				: CompareStatuses.Equal;
+		}
+
+		/// <summary>A key is also the index it was made for (its ReferencedIndex): it differs when that index differs.</summary>
+		internal void CompareWithIndex()
+		{
+			if (Status == CompareStatuses.Equal &&
+				Source.Properties.TryGetNotNullProperty(Quest.Schema.MSSQL.Interfaces.ObjProperty.Infos.ReferencedIndex, out var index) &&
+				FindObject(index.Value)?.Status != CompareStatuses.Equal)
+				Status = CompareStatuses.NotEqual;
 		}
 
 		public IEnumerable<ISyncPairObject> GetChildren(params int[] types) =>

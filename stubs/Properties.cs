@@ -143,7 +143,10 @@ namespace Quest.Schema.Common.Interfaces.ObjectProperties.Collection
 		/// <summary>The value, or null when the property is not set.</summary>
 		public IPropertyValue GetProperty(PropertyInfo info) => m_values.TryGetValue(info, out var value) ? value : null;
 
-		public IPropertyValue<T> GetProperty<T>(PropertyInfo<T> info) => (IPropertyValue<T>)GetProperty((PropertyInfo)info);
+		/// <summary>The value; a server reports every property of a value type, so one that is not
+		/// set reads as its default.</summary>
+		public IPropertyValue<T> GetProperty<T>(PropertyInfo<T> info) => (IPropertyValue<T>)GetProperty((PropertyInfo)info) ??
+			(typeof(T).IsValueType ? new PropertyValue<T>((T)info.DefaultValue) : null);
 
 		public bool TryGetNotNullProperty(PropertyInfo info, out IPropertyValue value)
 		{
@@ -153,7 +156,7 @@ namespace Quest.Schema.Common.Interfaces.ObjectProperties.Collection
 
 		public bool TryGetNotNullProperty<T>(PropertyInfo<T> info, out IPropertyValue<T> value)
 		{
-			value = GetProperty(info);
+			value = (IPropertyValue<T>)GetProperty((PropertyInfo)info);
 			return !ReferenceEquals(value, null) && !ReferenceEquals(value.Value, null);
 		}
 
@@ -383,7 +386,7 @@ namespace Quest.Schema.MSSQL.Interfaces.ObjProperty
 		public static readonly PropertyInfo<bool> IsDisabled = new PropertyInfo<bool>(Indices.IsDisabled, nameof(IsDisabled));
 		public static readonly PropertyInfo<AlterIndexTypes> AlterIndexType = new PropertyInfo<AlterIndexTypes>(Indices.AlterIndexType, nameof(AlterIndexType));
 		public static readonly PropertyInfo<SearchLevels> ReferencedIndex = new PropertyInfo<SearchLevels>(Indices.ReferencedIndex, nameof(ReferencedIndex));
-		public static readonly PropertyInfo<SearchLevels> DependedKey = new PropertyInfo<SearchLevels>(Indices.DependedKey, nameof(DependedKey));
+		public static readonly PropertyInfo<SearchLevels> DependedKey = new PropertyInfo<SearchLevels>(Indices.DependedKey, nameof(DependedKey), default, PropertyContextStates.ReadOnly);
 		public static readonly PropertyInfo<SearchLevels> PrimaryXmlIndex = new PropertyInfo<SearchLevels>(Indices.PrimaryXmlIndex, nameof(PrimaryXmlIndex));
 		public static readonly PropertyInfo<List<SearchLevels>> Columns = new PropertyInfo<List<SearchLevels>>(Indices.Columns, nameof(Columns));
 		public static readonly PropertyInfo<SearchLevels> RefTable = new PropertyInfo<SearchLevels>(Indices.RefTable, nameof(RefTable));
