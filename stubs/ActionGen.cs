@@ -178,6 +178,10 @@ namespace Quest.Schema.MSSQL.ActionGen
 					if (Divisors.Conditions.AllAzure.More10.IsTrue(m_divisor))
 						return new ObjectExistsCondition("sys.sql_logins", "name");
 					return new ObjectExistsCondition("sys.server_principals", "name");
+				case Quest.Schema.Common.Model.ModelTypes.Certificate:
+					return new ObjectExistsCondition("sys.certificates", "name");
+				case Quest.Schema.Common.Model.ModelTypes.AsymmetricKey:
+					return new ObjectExistsCondition("sys.asymmetric_keys", "name");
 				default:
 					return new ObjectExistsCondition(null, null);
 			}

@@ -255,11 +255,14 @@ namespace Quest.Schema.Common.Model
 			return true;
 		}
 
+		/// <summary>
+		/// The stand-in knows no server's catalogue of properties, and what a model's objects happen
+		/// to carry says nothing of what its server can hold: every type declares every property.
+		/// </summary>
 		public bool TryGetPropertyDeclarationCollection(int typeIndex, out IPropertyDeclarationCollection properties)
 		{
-			var ofType = m_objects.Where(o => (o.TypeIndex & ObjType.Masks.Type) == (typeIndex & ObjType.Masks.Type)).ToList();
-			properties = ofType.Count == 0 ? null : new PropertySet(ofType.SelectMany(o => o.Properties.GetAllProperties().Select(r => r.Info)));
-			return properties != null;
+			properties = AllProperties.Instance;
+			return true;
 		}
 
 		/// <summary>
@@ -317,16 +320,11 @@ namespace Quest.Schema.Common.Model
 			return full;
 		}
 
-		private sealed class PropertySet : IPropertyDeclarationCollection
+		private sealed class AllProperties : IPropertyDeclarationCollection
 		{
-			private readonly HashSet<PropertyInfo> m_properties;
+			public static readonly AllProperties Instance = new AllProperties();
 
-			public PropertySet(IEnumerable<PropertyInfo> properties)
-			{
-				m_properties = new HashSet<PropertyInfo>(properties);
-			}
-
-			public bool Contains(PropertyInfo property) => m_properties.Contains(property);
+			public bool Contains(PropertyInfo property) => true;
 		}
 	}
 
@@ -340,6 +338,9 @@ namespace Quest.Schema.Common.Model
 		public const int Parameter = ObjTypeIndex.Parameter;
 		public const int PermissionHolder = ObjType.SchemaObjects;
 		public const int Permission = ObjType.Permission;
+		/// <summary>Database-level securables a user may be mapped to.</summary>
+		public const int Certificate = 0x4100000;
+		public const int AsymmetricKey = 0x4200000;
 	}
 
 	public sealed class ModelObject : IModelObject

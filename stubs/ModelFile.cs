@@ -80,18 +80,25 @@ namespace Quest.Schema.Common.Model
 					((ModelObject)head).Properties.SetProperty(Infos.Dataspace, Reference(model, (ModelObject)head, Infos.Dataspace,
 						database.GetChildren(ObjTypes.Filegroup).First(f => f.Properties.TryGetNotNullProperty(Infos.IsDefault, out var isDefault) && isDefault.Value).Name));
 				}
-				table.Properties.SetProperty(Infos.DataspaceIndex, Reference(model, table, Infos.DataspaceIndex, string.Join("/", head.GetSearchLevels().Skip(1).Select(l => l.Index))));
+				table.Properties.SetProperty(Infos.DataspaceIndex, Reference(table, Infos.DataspaceIndex, (ModelObject)head));
 			}
 
 			// A column given only its native type is of the system type of that name.
 			foreach (var (obj, _) in read)
 				if (obj.Properties.TryGetNotNullProperty(Infos.NativeType, out var nativeType) && !obj.Properties.Contains(Infos.Type))
-					obj.Properties.SetProperty(Infos.Type, Reference(model, obj, Infos.Type, "sys/" + SQLServerHelper.Types.Descriptors.GetDescriptor(nativeType.Value).ScriptName));
+					obj.Properties.SetProperty(Infos.Type, Reference(obj, Infos.Type, sys.Child(SQLServerHelper.Types.Descriptors.GetDescriptor(nativeType.Value).ScriptName, ObjTypes.Type)));
 
 			if (root.TryGetProperty("depends", out var depends))
 				foreach (var depend in depends.EnumerateArray())
 					AddDepend(Resolve(model, depend.GetProperty("object").GetString(), true),
 						Resolve(model, depend.GetProperty("on").GetString(), false), null);
+
+			// Every schema (on SQL Server 2000 every database principal) has its owner node, the
+			// sibling of its name that holds the objects it owns; one the file leaves out is added
+			// last, so that paths in the file need not tell it apart.
+			foreach (var owner in database.GetChildren(divisor.First.Value.Major <= 8 ? ObjTypes.DatabasePrincipal : ObjTypes.Schema).ToList())
+				if (database.Child(owner.Name, ModelTypes.Owner) == null)
+					database.Add(owner.Name, ModelTypes.Owner);
 			return model;
 		}
 
@@ -136,9 +143,11 @@ namespace Quest.Schema.Common.Model
 
 		/// <summary>A reference: the other object's path from the database, with its link; the
 		/// reference is also a dependency of obj on that object.</summary>
-		static SearchLink Reference(DatabaseModel model, ModelObject obj, PropertyInfo info, string path)
+		static SearchLink Reference(DatabaseModel model, ModelObject obj, PropertyInfo info, string path) =>
+			Reference(obj, info, Resolve(model, path, true));
+
+		static SearchLink Reference(ModelObject obj, PropertyInfo info, ModelObject target)
 		{
-			var target = Resolve(model, path, true);
 			AddDepend(obj, target, info);
 			var levels = target.GetSearchLevels();
 			var relative = levels.Count > 1 ? new SearchLevels<string>(4, levels.Skip(1).ToArray()) : levels;

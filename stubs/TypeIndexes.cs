@@ -146,6 +146,7 @@ namespace Quest.Schema.MSSQL.Interfaces
 				new TypeInfo(ObjTypes.XmlCollection, s_define, s_holder), new TypeInfo(ObjTypes.Filegroup),
 				new TypeInfo(ObjTypeIndex.Parameter), new TypeInfo(SchemaObjects), new TypeInfo(Permission),
 				new TypeInfo(0x2800000), // role member
+				new TypeInfo(0x2080000), // owner node
 			});
 		}
 	}
@@ -206,7 +207,9 @@ namespace Quest.Schema.MSSQL.Interfaces
 	{
 		public static class Infos
 		{
-			public const int Permission = ObjType.SchemaObjects;
+			/// <summary>The owner node: the sibling, of the same name, of a schema (of a user on SQL
+			/// Server 2000) that holds the objects it owns.</summary>
+			public const int Permission = 0x2080000;
 		}
 	}
 
