@@ -929,6 +929,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                 // Synchronize Users
                 List<int> arrtmpUsersCreate = new List<int>();
                 List<int> arrtmpUsersDrop = new List<int>();
+                List<int> arrtmpUsersRecreateDrop = new List<int>();
                 foreach (SyncObject curObj in m_arrSteps[Steps.Users])
                 {
                     if (curObj.Status == CompareStatuses.NotDefined_In_Source)
@@ -974,9 +975,11 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                         SyncManager.GenerateActionsCreate(m_context, pair.Source));
                                 }
 
+                                // The drop goes with the creates, before them, so the user is
+                                // dropped before it is created again.
                                 if (!BitWorker.ContainsBitMask(pair.Target.TypeIndex, new[] { 6, 17 }))
                                 {
-                                    arrtmpUsersDrop.AddRange(
+                                    arrtmpUsersRecreateDrop.AddRange(
                                         SyncManager.GenerateActionsDrop(m_context, pair.Target));
                                 }
                             }
@@ -1444,6 +1447,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                 List<int> listDdl = new List<int>();
 
                 listValidation.AddRange(m_context.ValidateActions);
+                listValidation.AddRange(arrtmpUsersRecreateDrop);
                 listValidation.AddRange(arrtmpUsersCreate);
                 listValidation.AddRange(arrtmpRolesCreate);
                 listValidation.AddRange(arrtmpDropFulltext);
