@@ -331,6 +331,9 @@ namespace Quest.Schema.Common.Model
 		public const int Parameter = ObjTypeIndex.Parameter;
 		public const int PermissionHolder = ObjType.SchemaObjects;
 		public const int Permission = ObjType.Permission;
+		/// <summary>Database-level securables a user may be mapped to.</summary>
+		public const int Certificate = 0x4100000;
+		public const int AsymmetricKey = 0x4200000;
 	}
 
 	public sealed class ModelObject : IModelObject
