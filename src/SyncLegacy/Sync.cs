@@ -195,9 +195,9 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 		/// Lazily yields the action ids needed before a column can be changed. The passes run in
 		/// this order: dependents matching the first mask (handled recursively, deepest first),
 		/// then indexes and keys that use the column, then two further dependent masks, and finally
-		/// default and rule unbindings. Each object that is dropped and existed before is marked
-		/// Identical, so later steps do not drop or create it again. Because this is an iterator,
-		/// nothing runs until it is enumerated.
+		/// default and rule unbindings. Each object that is dropped and exists in the source is
+		/// marked NotDefined_In_Source, so later steps create it again and do not drop it twice.
+		/// Because this is an iterator, nothing runs until it is enumerated.
 		/// </summary>
 		private IEnumerable<int> UnbindColumnDepends(IModelObject column)
 		{
@@ -210,7 +210,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 				if (BitWorker.ContainsBitMask(columnDependObject.TypeIndex, 8912901))
 				{
 					ISyncPairObject columnDependPair = SyncHelper.FindObject(m_model, columnDependObject.GetSearchLevels());
-					if (columnDependPair.Status != CompareStatuses.Identical)
+					if (columnDependPair.Status != CompareStatuses.NotDefined_In_Source)
 					{
 						// Recursion drops the dependent's own dependents before the dependent
 						// itself.
@@ -226,10 +226,10 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 								yield return id;
 							}
 
-							// Added objects keep their status, so they are still created later.
-							if (columnDependPair.Status != CompareStatuses.Added)
+							// Target-only objects keep their status, so they are not created later.
+							if (columnDependPair.Status != CompareStatuses.NotDefined_In_Target)
 							{
-								SetCompareStatus(columnDependPair, CompareStatuses.Identical);
+								SetCompareStatus(columnDependPair, CompareStatuses.NotDefined_In_Source);
 							}
 						}
 					}
@@ -239,7 +239,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 			foreach (IModelObject index in _table.GetChildren(12582912))
 			{
 				var indexPair = SyncHelper.FindObject(m_model, index.GetSearchLevels());
-				if (indexPair.Status != CompareStatuses.Identical)
+				if (indexPair.Status != CompareStatuses.NotDefined_In_Source)
 				{
 					bool needToDrop = false;
 					// An index is dropped if the column appears either among its key columns or
@@ -285,7 +285,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 						}
 
 						ISyncPairObject objectToDropPair = SyncHelper.FindObject(m_model, _objectToDrop.GetSearchLevels());
-						if (objectToDropPair.Status != CompareStatuses.Identical && !m_context.IsDropped(_objectToDrop.GetSearchLevels()))
+						if (objectToDropPair.Status != CompareStatuses.NotDefined_In_Source && !m_context.IsDropped(_objectToDrop.GetSearchLevels()))
 						{
 							// For these index kinds, the secondary indexes that point to the index
 							// are dropped before the index itself.
@@ -302,9 +302,9 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 								yield return id;
 							}
 
-							if (objectToDropPair.Status != CompareStatuses.Added)
+							if (objectToDropPair.Status != CompareStatuses.NotDefined_In_Target)
 							{
-								SetCompareStatus(objectToDropPair, CompareStatuses.Identical);
+								SetCompareStatus(objectToDropPair, CompareStatuses.NotDefined_In_Source);
 							}
 						}
 					}
@@ -316,16 +316,16 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 				if (BitWorker.ContainsBitMask(dependObject.TypeIndex, 8650752))
 				{
 					var dependPair = SyncHelper.FindObject(m_model, dependObject.GetSearchLevels());
-					if (dependPair.Status != CompareStatuses.Identical && !m_context.IsDropped(dependObject.GetSearchLevels()))
+					if (dependPair.Status != CompareStatuses.NotDefined_In_Source && !m_context.IsDropped(dependObject.GetSearchLevels()))
 					{
 						foreach (int id in SyncManager.GenerateActionsDrop(m_context, dependObject))
 						{
 							yield return id;
 						}
 
-						if (dependPair.Status != CompareStatuses.Added)
+						if (dependPair.Status != CompareStatuses.NotDefined_In_Target)
 						{
-							SetCompareStatus(dependPair, CompareStatuses.Identical);
+							SetCompareStatus(dependPair, CompareStatuses.NotDefined_In_Source);
 						}
 					}
 				}
@@ -336,16 +336,16 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 				if (BitWorker.ContainsBitMask(dependObject.TypeIndex, 50331648))
 				{
 					var dependPair = SyncHelper.FindObject(m_model, dependObject.GetSearchLevels());
-					if (dependPair.Status != CompareStatuses.Identical && !m_context.IsDropped(dependObject.GetSearchLevels()))
+					if (dependPair.Status != CompareStatuses.NotDefined_In_Source && !m_context.IsDropped(dependObject.GetSearchLevels()))
 					{
 						foreach (int id in SyncManager.GenerateActionsDrop(m_context, dependObject))
 						{
 							yield return id;
 						}
 
-						if (dependPair.Status != CompareStatuses.Added)
+						if (dependPair.Status != CompareStatuses.NotDefined_In_Target)
 						{
-							SetCompareStatus(dependPair, CompareStatuses.Identical);
+							SetCompareStatus(dependPair, CompareStatuses.NotDefined_In_Source);
 						}
 					}
 				}
@@ -405,15 +405,15 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 					continue;
 				}
 				var childIndexPair = SyncHelper.FindObject(m_model, childIndex.GetSearchLevels());
-				if (childIndexPair.Status != CompareStatuses.Identical && !m_context.IsDropped(childIndex.GetSearchLevels()))
+				if (childIndexPair.Status != CompareStatuses.NotDefined_In_Source && !m_context.IsDropped(childIndex.GetSearchLevels()))
 				{
 					foreach (int id in SyncManager.GenerateActionsDrop(m_context, childIndex))
 					{
 						yield return id;
 					}
-					if (childIndexPair.Status != CompareStatuses.Added)
+					if (childIndexPair.Status != CompareStatuses.NotDefined_In_Target)
 					{
-						SetCompareStatus(childIndexPair, CompareStatuses.Identical);
+						SetCompareStatus(childIndexPair, CompareStatuses.NotDefined_In_Source);
 					}
 				}
 			}
