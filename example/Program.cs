@@ -6,6 +6,7 @@ using Quest.Schema.Common.Interfaces.Actions;
 using Quest.Schema.Common.Interfaces.Actions.Layers;
 using Quest.Schema.Common.Interfaces.Compare;
 using Quest.Schema.Common.Interfaces.OnionMechanism;
+using Quest.Schema.Common.Interfaces.Options;
 using Quest.Schema.Common.Model;
 using Quest.Schema.Common.Model.Pair;
 using Quest.Schema.MSSQL.Sync;
@@ -22,8 +23,9 @@ static class Program
 		}
 		var source = ModelFile.Read(args[0]);
 		var target = ModelFile.Read(args[1]);
-		var pairModel = new SyncPairModel(source, target);
 		var module = new SynchronizerModule();
+		// Compare options are also what the two models were compared with.
+		var compareOptions = new OptionsStorage();
 		SelectedObjectCollection selection = null;
 		bool objectsOnly = false;
 		for (int i = 2; i < args.Length; i++)
@@ -37,6 +39,8 @@ static class Program
 				case "--option":
 					string[] option = args[++i].Split('=', 2);
 					module.Options.SetValue(option[0], option[1]);
+					if (option[0].StartsWith("Compare."))
+						compareOptions.SetValue(option[0], option[1]);
 					break;
 				case "--objects":
 					objectsOnly = true;
@@ -47,6 +51,7 @@ static class Program
 			}
 		}
 
+		var pairModel = new SyncPairModel(source, target, compareOptions);
 		if (objectsOnly)
 		{
 			// Sync.ProcessObjects: the objects a sync would touch, without actions.

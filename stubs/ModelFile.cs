@@ -119,7 +119,7 @@ namespace Quest.Schema.Common.Model
 			if (type == typeof(SearchLevels))
 				return Reference(model, obj, info, value.GetString());
 			if (type == typeof(List<SearchLevels>))
-				return value.EnumerateArray().Select(v => Reference(model, obj, info, v.GetString())).ToList();
+				return value.EnumerateArray().Select(v => (SearchLevels)Reference(model, obj, info, v.GetString())).ToList();
 			if (type == typeof(List<IndexColumn>))
 				return value.EnumerateArray().Select(v => v.GetString()).Select(v => new IndexColumn
 				{

@@ -348,11 +348,13 @@ namespace Quest.Schema.Common.Model.Pair
 		/// <summary>
 		/// One side only: that side's status for the pair and its properties. Both sides: each
 		/// property set on either side is compared; the pair differs when a property or a child
-		/// (permissions and extended properties included) is not equal.
+		/// (permissions and extended properties included) is not equal. A sequence's current value
+		/// counts as equal when the compare ignores it.
 		/// </summary>
 		internal void Compare()
 		{
 			var names = m_model.CompareContext.NameComparer;
+			bool ignoreCurrentValue = m_model.CompareContext.Options.Get(Options.Model.Compare.IgnoreSequenceCurrentValue);
 			var infos = new List<PropertyInfo>();
 			foreach (var side in new[] { Source, Target }.Where(s => s != null))
 				infos.AddRange(side.Properties.GetAllProperties().Select(r => r.Info).Where(i => !infos.Contains(i)));
@@ -362,7 +364,7 @@ namespace Quest.Schema.Common.Model.Pair
 				var target = Target?.Properties.GetProperty(info);
 				object sourceValue = ((IValue)source)?.Value;
 				object targetValue = ((IValue)target)?.Value;
-				CompareStatuses status = sourceValue == null && targetValue == null ? CompareStatuses.Equal
+				CompareStatuses status = sourceValue == null && targetValue == null || ignoreCurrentValue && info == Quest.Schema.MSSQL.Interfaces.ObjProperty.Infos.CurrentValue ? CompareStatuses.Equal
 					: targetValue == null ? CompareStatuses.Source
 					: sourceValue == null ? CompareStatuses.Target
 					: PairValues.Same(sourceValue, targetValue, names) ? CompareStatuses.Equal : CompareStatuses.NotEqual;

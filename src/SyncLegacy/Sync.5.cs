@@ -1235,7 +1235,9 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                     {
                         ISyncPairObject pairObject = sourceSyncObject.FindObject(m_model);
 
-                        if (SyncHelper.IsObjectDifferentExcludeNonSchema(pairObject))
+                        // A scheme queued for its changed function is rebuilt like a changed one (as
+                        // GenerateScript does), so the indexes on it are moved off first.
+                        if (sourceSyncObject.ManualSync || SyncHelper.IsObjectDifferentExcludeNonSchema(pairObject))
                         {
                             if (sourceSyncObject.Status != CompareStatuses.Added)
                             {
