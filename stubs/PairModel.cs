@@ -364,7 +364,8 @@ namespace Quest.Schema.Common.Model.Pair
 				var target = Target?.Properties.GetProperty(info);
 				object sourceValue = ((IValue)source)?.Value;
 				object targetValue = ((IValue)target)?.Value;
-				CompareStatuses status = sourceValue == null && targetValue == null || ignoreCurrentValue && info == Quest.Schema.MSSQL.Interfaces.ObjProperty.Infos.CurrentValue ? CompareStatuses.Equal
+				bool ignored = ignoreCurrentValue && info == Quest.Schema.MSSQL.Interfaces.ObjProperty.Infos.CurrentValue;
+				CompareStatuses status = ignored || sourceValue == null && targetValue == null ? CompareStatuses.Equal
 					: targetValue == null ? CompareStatuses.Source
 					: sourceValue == null ? CompareStatuses.Target
 					: PairValues.Same(sourceValue, targetValue, names) ? CompareStatuses.Equal : CompareStatuses.NotEqual;
