@@ -21,7 +21,7 @@ namespace Quest.Schema.MSSQL.Sync
 		/// Only Added, Missing and Mismatch count as a difference; every other status, including
 		/// Match, returns false.
 		/// </summary>
-		public static bool IsDifferent(this CompareStatuses compareStatus)
+		public static bool IsDifferent(CompareStatuses compareStatus)
 		{
 			switch (compareStatus)
 			{

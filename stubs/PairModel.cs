@@ -55,6 +55,12 @@ namespace Quest.Schema.Common.Interfaces.Model.Pair
 		SyncStatuses GetSyncStatus(SearchLevels<string> levels);
 	}
 
+	public static class CompareStatusesExtensions
+	{
+		/// <summary>Whether the object is on one side only; a pair in both is not, however it differs.</summary>
+		public static bool IsDifferent(this CompareStatuses status) => status == CompareStatuses.Source || status == CompareStatuses.Target;
+	}
+
 	public interface IPairModelObject
 	{
 		IModelObject Source { get; }

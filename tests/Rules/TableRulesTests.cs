@@ -44,6 +44,15 @@ namespace Sync.Tests.Rules
 		}
 
 		[Fact]
+		public void ColumnChangedOnlyInItsDefaultKeepsItsData_SoTheComputedColumnOnItStays()
+		{
+			string[] lines = Runs.Sync("computed-source.json", "computed-target.json");
+
+			Assert.True(lines.IndexOf("Create [Shop].[dbo].[T].[DF_A] ") >= 0, string.Join("\n", lines));
+			Assert.Equal(-1, lines.IndexOf("Drop [Shop].[dbo].[T].[C]"));
+		}
+
+		[Fact]
 		public void NewNotNullColumnGetsATemporaryDefaultOfItsTypeUnlessItHasADefaultOrItsTypeHasNone()
 		{
 			string[] lines = Runs.Sync("tables-notnull-source.json", "tables-notnull-target.json");
