@@ -99,7 +99,6 @@ namespace Quest.Schema.Common.Interfaces.Model
 		IModelObject GetObject(SearchLevels levels);
 
 		IModelObject GetObjectByLink(int link);
-		bool TryGetObjectByLink(int link, out IModelObject obj);
 		SearchLevels<string> ResolveLink(int link);
 
 		/// <summary>

@@ -149,7 +149,6 @@ namespace Quest.Schema.Common.OnionMechanism.Modules
 	[Flags]
 	public enum ModuleConfigurations
 	{
-		None = 0,
 		AutomaticOptimization = 1,
 		AutomaticUnload = 2,
 	}

@@ -141,10 +141,6 @@ namespace Quest.Schema.MSSQL.Interfaces.Actions.SetSessionOption.Values
 {
 	public enum TransactionIsolationLevels
 	{
-		ReadUncommitted,
-		ReadCommitted,
-		RepeatableRead,
-		Snapshot,
 		Serializable,
 	}
 

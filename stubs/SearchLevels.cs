@@ -78,7 +78,6 @@ namespace Quest.Schema.Common.Interfaces.Tree.Search
 
 		public void Add(SearchLevel<T> level) => m_levels.Add(level);
 		public void Add(T index, int typeIndex) => m_levels.Add(new SearchLevel<T>(index, typeIndex));
-		public void Insert(int position, SearchLevel<T> level) => m_levels.Insert(position, level);
 		public void RemoveLastLevel() => m_levels.RemoveAt(m_levels.Count - 1);
 
 		public SearchLevels<T> Clone() => new SearchLevels<T>(m_begin, m_levels.ToArray()) { Type = Type };
