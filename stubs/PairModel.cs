@@ -31,7 +31,7 @@ namespace Quest.Schema
 	/// </summary>
 	public enum CompareStatuses
 	{
-		Equal = 0, Match = Equal, Same = Equal, Identical = Equal, ExistingBoth_In_SourceTarget = Equal,
+		Equal = 0, Match = Equal, Same = Equal, ExistingBoth_In_SourceTarget = Equal,
 		Source = 1, Add = Source, Added = Source, OnlyInSource = Source, SourceOnly = Source,
 		NotDefined_In_Source = Source, Created = Source, NeedSkip = Source,
 		Target = 2, Remove = Target, Removed = Target, Deleted = Target, Missed = Target,
@@ -419,11 +419,6 @@ namespace Quest.Schema.Common.Interfaces.Viewer
 	/// <summary>A node of a tree view: the path of the object it shows.</summary>
 	public sealed class TreeViewNode<TIndex>
 	{
-		public TreeViewNode(SearchLevels<TIndex> levels)
-		{
-			Levels = levels;
-		}
-
 		public SearchLevels<TIndex> Levels { get; }
 	}
 
@@ -436,36 +431,11 @@ namespace Quest.Schema.Common.Interfaces.Viewer
 
 	public sealed class PairModelTreeViewNodeContent
 	{
-		public PairModelTreeViewNodeContent(CompareStatuses status)
-		{
-			Status = status;
-		}
-
 		public CompareStatuses Status { get; }
 	}
 
 	/// <summary>What a view shows for a whole branch; the module reads nothing from it.</summary>
 	public sealed class PairModelTreeViewNodeOverviewContent
 	{
-	}
-
-	/// <summary>The pair model seen as a tree view.</summary>
-	public sealed class PairModelTreeView : ITreeView<string, PairModelTreeViewNodeContent, PairModelTreeViewNodeOverviewContent>
-	{
-		private readonly ISyncPairModel m_model;
-
-		public PairModelTreeView(ISyncPairModel model)
-		{
-			m_model = model;
-		}
-
-		public IEnumerable<TreeViewNode<string>> GetItems(TreeViewNode<string> root) =>
-			Below(m_model.FindObject(root.Levels)).Select(p => new TreeViewNode<string>(p.GetSearchLevels()));
-
-		private static IEnumerable<ISyncPairObject> Below(ISyncPairObject pair) =>
-			pair.GetChildren().SelectMany(c => new[] { c }.Concat(Below(c)));
-
-		public PairModelTreeViewNodeContent GetContent(TreeViewNode<string> node, TreeViewNode<string> root) =>
-			new PairModelTreeViewNodeContent(m_model.FindObject(node.Levels).Status);
 	}
 }
