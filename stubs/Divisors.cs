@@ -1,6 +1,5 @@
 // Stand-in for the host: the divisor, which tells the server version and engine edition a model
 // was read from (Quest.Schema.Common.Interfaces, Quest.Schema.MSSQL.Interfaces).
-using System;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -2,7 +2,6 @@
 // Quest.Schema.Common.Interfaces.Compare, Quest.Schema.MSSQL.Compare) and its tree view
 // (Quest.Schema.Common.Interfaces.Viewer). Two models are paired object by object (same parent,
 // name and base type); each pair and each property gets a compare status.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

@@ -9,7 +9,6 @@ using Quest.Schema.Common.Interfaces.ObjectProperties;
 using Quest.Schema.Common.Interfaces.ObjectProperties.Collection;
 using Quest.Schema.Common.Interfaces.ObjectProperties.PropertyValues;
 using Quest.Schema.Common.Interfaces.Tree.Search;
-using Quest.Schema.MSSQL.Interfaces;
 using Quest.Shared.Decorators.Values;
 using Quest.Shared.Dictionary;
 using Quest.Shared.MSSQL.Types;
