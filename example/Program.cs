@@ -82,7 +82,10 @@ static class Program
 			container.SetValue(OnionInfos.Divisor, target.Divisor);
 			container.SetValue(OnionInfos.PairModel, pairModel);
 			container.SetValue(OnionInfos.SelectedObjects, selection);
-			ActionPrinter.Print(module.Run(callback, container), Console.Out);
+			LayerList layers = module.Run(callback, container);
+			// The host shows nothing of a cancelled run: its actions are half made.
+			if (!callback.IsAborted)
+				ActionPrinter.Print(layers, Console.Out);
 		}
 		if (callback.IsAborted)
 			Console.Error.WriteLine("cancelled");
