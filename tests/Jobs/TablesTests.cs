@@ -17,5 +17,16 @@ namespace Sync.Tests.Jobs
 			Assert.Matches(@"^    Create \[Shop\]\.\[dbo\]\.\[Orders\]\.\[tmp_\w{32}\] \{Body=0\}$", lines[add + 1]);
 			Assert.EndsWith("{Type=(Shop, sys, nvarchar), Length=100, IsNullable=True}", lines[alter]);
 		}
+
+		[Fact]
+		public void HeapMovedToAnotherFilegroupIsClusteredOnItsTemporaryColumn()
+		{
+			string[] lines = Runs.Sync("tables-alter-source.json", "tables-alter-target.json");
+
+			int column = lines.IndexOf("Create [Shop].[dbo].[Dock].[tmp_");
+			Assert.True(column > 0, string.Join("\n", lines));
+			string columnPath = lines[column].Trim().Split(' ')[1];
+			Assert.Contains("Dataspace=(Shop, COLD), IndexedColumns=(" + columnPath + ")", lines[column + 2]);
+		}
 	}
 }

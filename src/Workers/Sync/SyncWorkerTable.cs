@@ -1504,6 +1504,18 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                                                     }
                                             });
                                 }
+                                else
+                                {
+                                    indexEditor.Properties.SetProperty(ObjProperty.Infos.IndexedColumns,
+                                        new List<IndexColumn>
+                                            {
+                                                new IndexColumn
+                                                    {
+                                                        Column = tempColumnLevels,
+                                                        SortDirection = SortDirectionTypes.Ascending
+                                                    }
+                                            });
+                                }
                                 if (!context.Options.Get<bool>(Options.Model.Compare.IgnorePartitions) &&
                                     Divisors.Conditions.ExceptAzure.More10.IsTrue(context.SourceDivisor) &&
                                     Divisors.Conditions.ExceptAzure.More10.IsTrue(context.TargetDivisor))
