@@ -1506,15 +1506,8 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                                 }
                                 else
                                 {
-                                    indexEditor.Properties.SetProperty(ObjProperty.Infos.IndexedColumns,
-                                        new List<IndexColumn>
-                                            {
-                                                new IndexColumn
-                                                    {
-                                                        Column = tempColumnLevels,
-                                                        SortDirection = SortDirectionTypes.Ascending
-                                                    }
-                                            });
+                                    indexEditor.Properties.SetProperty(ObjProperty.Infos.IndexedColumns, new List<IndexColumn>
+                                        { new IndexColumn { Column = tempColumnLevels, SortDirection = SortDirectionTypes.Ascending } });
                                 }
                                 if (!context.Options.Get<bool>(Options.Model.Compare.IgnorePartitions) &&
                                     Divisors.Conditions.ExceptAzure.More10.IsTrue(context.SourceDivisor) &&
