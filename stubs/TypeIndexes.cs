@@ -100,8 +100,8 @@ namespace Quest.Schema.MSSQL.Interfaces
 
 		public static class NamedArrays
 		{
-			/// <summary>Key, check, foreign key and default constraint.</summary>
-			public static readonly int[] CONSTRAINT = { ObjTypes.Key, ObjTypes.Check, ObjTypes.ForeignKey, ObjTypes.DefaultDRI };
+			/// <summary>Key, check and default constraint: a table's own constraints (foreign keys are the FKeys step's).</summary>
+			public static readonly int[] CONSTRAINT = { ObjTypes.Key, ObjTypes.Check, ObjTypes.DefaultDRI };
 		}
 
 		/// <summary>The type may be written in T-SQL or CLR (flags 128 / 64).</summary>

@@ -35,6 +35,14 @@ namespace Sync.Tests.Rules
 			foreach (string[] lines in new[] { all, customersOnly })
 				Assert.True(lines.IndexOf("Drop [Shop].[dbo].[Orders].[FK_Orders_Customers]") >= 0, string.Join("\n", lines));
 			Assert.EndsWith("IsDisabled=True}", all[all.IndexOf("Create [Shop].[dbo].[Orders].[FK_Orders_Customers] ")]);
+			// Customers.Id and Orders.CustomerId are altered in place: the key is still dropped once and
+			// created once, under its own table, after both column alters.
+			Assert.Single(all, l => l.TrimStart().StartsWith("Drop [Shop].[dbo].[Orders].[FK_Orders_Customers]"));
+			Assert.Single(all, l => l.TrimStart().StartsWith("Create [Shop].[dbo].[Orders].[FK_Orders_Customers] "));
+			int create = all.IndexOf("Create [Shop].[dbo].[Orders].[FK_Orders_Customers] ");
+			Assert.Equal("Alter [Shop].[dbo].[Orders]", all[create - 1]);
+			Assert.InRange(all.IndexOf("Alter [Shop].[dbo].[Customers].[Id] "), 0, create);
+			Assert.InRange(all.IndexOf("Alter [Shop].[dbo].[Orders].[CustomerId] "), 0, create);
 			Assert.EndsWith("RefColumns=([Shop].[dbo].[Customers].[Id])}", customersOnly[customersOnly.IndexOf("Create [Shop].[dbo].[Orders].[FK_Orders_Customers] ")]);
 		}
 	}
