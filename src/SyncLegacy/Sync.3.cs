@@ -1138,8 +1138,8 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                             }
                         }
                     }
-                    else if (SyncHelper.IsObjectDifferentByProperties(po, ObjProperty.Infos.AuthorizationPrincipal)
-                        && po.Status != CompareStatuses.NotDefined_In_Target)
+                    if (SyncHelper.IsObjectDifferentByProperties(po, ObjProperty.Infos.AuthorizationPrincipal)
+                        && po.Status == CompareStatuses.ExistingBoth_But_Different)
                     {
                         if (Divisors.Conditions.All.More9.IsTrue(m_context.TargetDivisor))
                         {
@@ -1181,18 +1181,6 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                         rolesToCreate.RemoveAt(index--);
                     }
                 }
-                // The roles left here own each other in a cycle, so no order can satisfy them.
-                // Their authorization principal is removed from the source model object so each
-                // can be created under the default owner. Ownership is set again further down by a
-                // separate authorization step.
-                foreach (var key in rolesToCreate)
-                {
-                    var objSource = m_model.Source.GetObject(key);
-                    // This changes the source model in place. Any later step that reads the
-                    // authorization principal of these roles will not see it.
-                    objSource.Properties.RemoveProperty(ObjProperty.Infos.AuthorizationPrincipal);
-                    arrtmpRolesCreate.AddRange(SyncManager.GenerateActionsCreate(m_context, objSource));
-                }
                 // Authorization actions are built only when the target condition holds. They are
                 // collected apart from the commit list and go into the non-transactional part
                 // after the roles exist.
@@ -1203,6 +1191,18 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                         var objSource = m_model.Source.GetObject(key);
                         lstRolesAuthorizationActions.AddRange(SyncManager.GenerateActionsCreateAuthorization(m_context, objSource));
                     }
+                }
+                // The roles left here own each other in a cycle, so no order can satisfy them.
+                // Their authorization principal is removed from the source model object so each
+                // can be created under the default owner. Ownership is set again by the
+                // authorization actions above, built while the principal is still there.
+                foreach (var key in rolesToCreate)
+                {
+                    var objSource = m_model.Source.GetObject(key);
+                    // This changes the source model in place. Any later step that reads the
+                    // authorization principal of these roles will not see it.
+                    objSource.Properties.RemoveProperty(ObjProperty.Infos.AuthorizationPrincipal);
+                    arrtmpRolesCreate.AddRange(SyncManager.GenerateActionsCreate(m_context, objSource));
                 }
 
                 // Partition functions

@@ -75,6 +75,12 @@ namespace Sync.Tests.Rules
 			string[] lines = Run();
 
 			Assert.True(0 <= lines.IndexOf("Create [Shop].[B]") && lines.IndexOf("Create [Shop].[B]") < lines.IndexOf("Create [Shop].[A] {AuthorizationPrincipal=(Shop, B)}"));
+			// A role in both gets its new owner when its members change too.
+			Assert.Contains("Create [Shop].[editors].[ann]", lines);
+			Assert.Contains("Alter [Shop].[editors] {AuthorizationPrincipal=(Shop, clerks)}", lines);
+			// Roles that own each other are created without owners and get them back once both exist.
+			int d = lines.IndexOf("Create [Shop].[D]");
+			Assert.True(0 <= d && d < lines.IndexOf("Alter [Shop].[C] {AuthorizationPrincipal=(Shop, D)}") && d < lines.IndexOf("Alter [Shop].[D] {AuthorizationPrincipal=(Shop, C)}"), string.Join("\n", lines));
 		}
 
 		[Fact]
