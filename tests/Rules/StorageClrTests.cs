@@ -32,6 +32,8 @@ namespace Sync.Tests.Rules
 
 			Assert.True(lines.InOrder("Drop [Shop].[dbo].[Orders].[CIX_Orders] {Dataspace=(Shop, PRIMARY)}", "Drop [Shop].[ByYearScheme]", "Drop [Shop].[ByYear]",
 				"Create [Shop].[ByYear]", "Create [Shop].[ByYearScheme]", "Create [Shop].[dbo].[Orders].[CIX_Orders] {IsClustered=True"), string.Join("\n", lines));
+			Assert.True(lines.InOrder("Drop [Shop].[dbo].[OrderYears].[CIX_OrderYears] {Dataspace=(Shop, PRIMARY)}", "Drop [Shop].[ByYearScheme]",
+				"Create [Shop].[ByYearScheme]", "Create [Shop].[dbo].[OrderYears].[CIX_OrderYears] {IsClustered=True"), string.Join("\n", lines));
 		}
 
 		[Fact]
