@@ -548,8 +548,9 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                 {
                     var po = curObj.FindObject(m_model);
                     // Differences in the Default and Rule properties alone do not rebuild a type,
-                    // because bindings are handled by the bind and unbind steps.
-                    if (SyncHelper.IsObjectDifferentExcludeNonSchema(po, ObjProperty.Infos.Default, ObjProperty.Infos.Rule))
+                    // because bindings are handled by the bind and unbind steps; an owner change
+                    // alone gets an authorization alter.
+                    if (SyncHelper.IsObjectDifferentExcludeNonSchema(po, ObjProperty.Infos.Default, ObjProperty.Infos.Rule, ObjProperty.Infos.AuthorizationPrincipal))
                     {
                         if (curObj.Status == CompareStatuses.NotDefined_In_Source)
                         {
@@ -564,6 +565,11 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                             arrtmpTypesDrop.AddRange(SyncManager.GenerateActionsDrop(m_context, po.Target));
                             arrtmpTypesCreate.AddRange(SyncManager.GenerateActionsCreate(m_context, po.Source));
                         }
+                    }
+                    else if (SyncHelper.IsObjectDifferentByProperties(po, ObjProperty.Infos.AuthorizationPrincipal)
+                        && po.Status != CompareStatuses.NotDefined_In_Target)
+                    {
+                        arrtmpTypesCreate.AddRange(SyncManager.GenerateActionsCreateAuthorization(m_context, po.Source));
                     }
 
                     if (!m.NextObject())

@@ -42,6 +42,8 @@ namespace Sync.Tests.Rules
 			Assert.Equal(-1, lines.IndexOf("Drop [Shop].[dbo].[Amount]"));
 			Assert.True(lines.IndexOf("Alter [Shop].[dbo].[NoteSchema] {AuthorizationPrincipal=(Shop, Ann)}") >= 0);
 			Assert.Equal(-1, lines.IndexOf("Drop [Shop].[dbo].[NoteSchema]"));
+			Assert.True(lines.IndexOf("Alter [Shop].[dbo].[Memo] {AuthorizationPrincipal=(Shop, Ann)}") >= 0);
+			Assert.Equal(-1, lines.IndexOf("Drop [Shop].[dbo].[Memo]"));
 		}
 	}
 }
