@@ -70,7 +70,7 @@ namespace Quest.Schema.Common.Model
 			// else a heap on the default filegroup; an indexed view's head is its clustered index.
 			if (!database.GetChildren(ObjTypes.Filegroup).Any())
 				database.Add("PRIMARY", ObjTypes.Filegroup).Properties.SetProperty(Infos.IsDefault, true);
-			foreach (var (table, _) in read.Where(r => (r.Obj.TypeIndex.ContainsBitMask(ObjTypes.Table) || r.Obj.TypeIndex.ContainsBitMask(ObjTypes.View)) && !r.Obj.Properties.Contains(Infos.DataspaceIndex)).ToList())
+			foreach (var (table, _) in read.Where(r => r.Obj.TypeIndex.ContainsBitMask(ObjTypes.Table, ObjTypes.View) && !r.Obj.Properties.Contains(Infos.DataspaceIndex)).ToList())
 			{
 				var head = table.GetChildren(ObjTypes.Index).FirstOrDefault(i => i.TypeIndex.ContainsBitMask(ObjTypes.Heap) ||
 					i.Properties.TryGetNotNullProperty(Infos.IsClustered, out var clustered) && clustered.Value);
