@@ -53,6 +53,15 @@ namespace Sync.Tests.Rules
 		}
 
 		[Fact]
+		public void ComputedColumnMadePlainTakesItsDataFromItsExpressionOverTheRenamedColumns()
+		{
+			string[] lines = Runs.Sync("computed-source.json", "computed-target.json");
+			string Renamed(string column) => lines[lines.IndexOf("Alter [Shop].[dbo].[R].[" + column + "] {Name=")].Split("{Name=")[1].TrimEnd('}');
+
+			Assert.Contains(lines, l => l.StartsWith("Script \"UPDATE [dbo].[R] SET") && l.Contains($"[C] = (([{Renamed("A")}]+[{Renamed("B")}]))"));
+		}
+
+		[Fact]
 		public void NewNotNullColumnGetsATemporaryDefaultOfItsTypeUnlessItHasADefaultOrItsTypeHasNone()
 		{
 			string[] lines = Runs.Sync("tables-notnull-source.json", "tables-notnull-target.json");

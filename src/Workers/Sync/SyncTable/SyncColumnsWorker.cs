@@ -619,9 +619,9 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync.SyncTable
             string bracketedName = SQLServerHelper.BrackedName.GetName(renameList[identifier.Last]);
             selectText = selectText.Remove(identifier.Offset + renameOffset, identifier.Length);
             selectText = selectText.Insert(identifier.Offset + renameOffset, bracketedName);
-            // The adjustment uses the unbracketed identifier length, which assumes the identifier
-            // was unbracketed in the body.
-            renameOffset += bracketedName.Length - identifier.Last.Length;
+            // The adjustment uses the identifier's length as written in the body, brackets
+            // included.
+            renameOffset += bracketedName.Length - identifier.Length;
           }
         }
         text = selectText.Substring(7);
