@@ -491,12 +491,13 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                     // The recompile flag is kept only when the target passes the
                                     // More10 condition. When it is kept, the indexes of this mask
                                     // that still exist in the target are recreated, not just the
-                                    // ones that differ.
+                                    // ones that differ, and none is dropped: the drop of the
+                                    // clustered index took them.
                                     checkAlterConstraints &= Divisors.Conditions.All.More10.IsTrue(m_context.TargetDivisor);
 
                                     foreach (ISyncPairObject idx in po.GetChildren(16908288))
                                     {
-                                        if (!checkAlterConstraints && idx.Status == CompareStatuses.NotDefined_In_Target || idx.Status == CompareStatuses.ExistingBoth_But_Different)
+                                        if (!checkAlterConstraints && (idx.Status == CompareStatuses.NotDefined_In_Target || idx.Status == CompareStatuses.ExistingBoth_But_Different))
                                         {
                                             actionObjs.AddRange(SyncManager.GenerateActionsDrop(m_context, idx.Target));
                                         }

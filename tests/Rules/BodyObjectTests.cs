@@ -68,6 +68,10 @@ namespace Sync.Tests.Rules
 			int statistic = s_lines.IndexOf("Create [Shop].[dbo].[OrderIds].[ST_Id] ");
 			Assert.True(statistic >= 0 && statistic < s_lines.IndexOf("Recompile [Shop].[dbo].[OrderIds]"), string.Join("\n", s_lines));
 			Assert.False(Has(s_lines, "Alter [Shop].[dbo].[OrderIds]"));
+			// A changed clustered index takes the indexed view's statistics with it: they are created again, not dropped.
+			Assert.True(s_lines.InOrder("Drop [Shop].[dbo].[OrderTotals].[CIX_OrderTotals]", "Create [Shop].[dbo].[OrderTotals].[CIX_OrderTotals]",
+				"Create [Shop].[dbo].[OrderTotals].[ST_Total]"), string.Join("\n", s_lines));
+			Assert.False(Has(s_lines, "Drop [Shop].[dbo].[OrderTotals].[ST_Total]"));
 		}
 	}
 }
