@@ -33,6 +33,7 @@ namespace Sync.Tests.Rules
 			var dropped = states.GetObjects(0x600000, s => (s & ObjectSyncState.Dropped) != 0).ToList();
 
 			Assert.Equal(new[] { "T" }, dropped.Select(l => l.LastLevel.Index));
+			Assert.Equal(new[] { "T" }, states.GetObjects(type => type == 0x600000, s => (s & ObjectSyncState.Dropped) != 0).Select(l => l.LastLevel.Index));
 		}
 	}
 }

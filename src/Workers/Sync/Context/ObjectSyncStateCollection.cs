@@ -71,8 +71,8 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync.Context
             }
         }
         /// <summary>
-        /// predicateType is required but does not filter; objects of every type are returned when
-        /// their state matches.
+        /// Returns the objects whose type (the strong type index their group is keyed by) and state
+        /// both match.
         /// </summary>
         public IEnumerable<SearchLevels<string>> GetObjects(Func<int, bool> predicateType, Func<ObjectSyncState, bool> predicateState)
         {
@@ -83,7 +83,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync.Context
             {
                 foreach (var _state in _dict)
                 {
-                    if (predicateState(_state.Value))
+                    if (predicateType(_state.Key.LastLevelTypeIndex) && predicateState(_state.Value))
                         yield return _state.Key;
                 }
             }
