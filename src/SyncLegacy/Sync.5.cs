@@ -1247,9 +1247,10 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                     ISyncPairObject objPair = SyncHelper.FindObjectIfExists(m_model, searchLevels);
 
                                     // The dependent is resolved in the target model, and further
-                                    // work needs its pair in the comparison model.
+                                    // work needs its pair in the comparison model; one without a
+                                    // pair is skipped.
                                     if (ReferenceEquals(objPair, null))
-                                        return;
+                                        continue;
 
                                     int newTypeIndex = searchLevels.LastLevel.TypeIndex;
 

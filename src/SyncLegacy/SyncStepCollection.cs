@@ -67,13 +67,13 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 
 		/// <summary>
 		/// The index entry records the new item's position, so the key-to-position map stays in
-		/// step with the list.
+		/// step with the list; a duplicate key throws before the list is touched.
 		/// </summary>
 		[DebuggerStepThrough]
 		public void Add(TVal value)
 		{
+			m_indexStorage.Add(value.GetSearchLevels(), m_objectStorage.Count);
 			m_objectStorage.Add(value);
-			m_indexStorage.Add(value.GetSearchLevels(), m_objectStorage.Count - 1);
 		}
 
 		public int IndexOf(SearchLevels<string> key)

@@ -703,7 +703,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                                 {
                                     resultLevels = context.Model.Target.GetObject(FilestreamDataspaceProp.Value).GetSearchLevels();
                                 }
-                                else if (IsPropertyValid(context, obj.TypeIndex, ObjProperty.Infos.LOBDataspace))
+                                else if (IsPropertyValid(context, obj.TypeIndex, ObjProperty.Infos.FilestreamDataspace))
                                 {
                                     var message = new Message(Messages.Synchronizer.IgnoreDataspaces_UseDefaultForFilestreamDataspace);
                                     message.Add(CommonMsgArguments.Obj, pairObject.GetSearchLevels());
