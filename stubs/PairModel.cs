@@ -191,14 +191,6 @@ namespace Quest.Schema.Common.Interfaces.Compare
 
 		public bool Contains(SearchLevels<string> levels) => m_levels.Contains(levels);
 
-		public SelectedObjectCollection Clone()
-		{
-			var clone = new SelectedObjectCollection();
-			foreach (var item in m_items)
-				clone.Add(item);
-			return clone;
-		}
-
 		public IEnumerator<SelectedObject> GetEnumerator() => m_items.GetEnumerator();
 		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 	}

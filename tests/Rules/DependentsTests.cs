@@ -1,3 +1,8 @@
+using System.Linq;
+using Quest.Schema.Common.Interfaces.Compare;
+using Quest.Schema.Common.Model;
+using Quest.Schema.Common.Model.Pair;
+using Quest.Schema.MSSQL.Sync.Workers.Depends;
 using Sync.Tests.Models;
 using Xunit;
 
@@ -44,6 +49,18 @@ namespace Sync.Tests.Rules
 			Assert.Equal(-1, lines.IndexOf("Drop [Shop].[dbo].[NoteSchema]"));
 			Assert.True(lines.IndexOf("Alter [Shop].[dbo].[Memo] {AuthorizationPrincipal=(Shop, Ann)}") >= 0);
 			Assert.Equal(-1, lines.IndexOf("Drop [Shop].[dbo].[Memo]"));
+		}
+
+		[Fact]
+		public void SelectedViewBringsInTheNewFunctionItReadsFrom()
+		{
+			DatabaseModel source = ModelFiles.Read("programs-source.json"), target = ModelFiles.Read("programs-target.json");
+			var selection = new SelectedObjectCollection { new SelectedObject(ModelFile.PathLevels(source, target, "dbo/HugeOrders")) };
+
+			var selected = DependsManager.SelectDependedObjects(new SyncPairModel(source, target), selection).ToDictionary(s => s.Levels.FullName, s => s.SelectType);
+
+			Assert.Equal(SelectTypes.IncludeDepends, selected["[Shop].[dbo].[OrdersOver]"]);
+			Assert.True(selected.ContainsKey("[Shop].[dbo].[HugeOrders]"));
 		}
 	}
 }

@@ -38,9 +38,9 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Depends
 			if (object.ReferenceEquals(selectedObjects, null))
 				return new SelectedObjectCollection();
 
-			// The clone starts with the original selection, so an item already in it is found by
-			// Contains and its dependencies are never walked.
-			var objects = selectedObjects.Clone();
+			// The walk adds each item itself, so it starts from an empty collection; an item
+			// already in it would be found by Contains and its dependencies never walked.
+			var objects = new SelectedObjectCollection();
 			foreach(var item in selectedObjects)
 				AddObjectWithDepends(objects, model, item);
 			return objects;
@@ -69,10 +69,10 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Depends
 			{
 				// retrieve pair
 				var depObj = SyncHelper.FindObject(model, depend);
-				// A dependency missing from the model ends the whole loop, so later dependencies
-				// of this object are not added.
+				// A dependency missing from the model is skipped; later dependencies of this
+				// object are still added.
 				if (object.ReferenceEquals(depObj, null))
-					return;
+					continue;
 				if (!SyncHelper.IsObjectDifferentExcludeNonSchema(depObj))
 					continue;
 
