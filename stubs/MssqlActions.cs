@@ -40,8 +40,6 @@ namespace Quest.Schema.MSSQL.Interfaces.Enums
 		Bind,
 		Unbind,
 		UnBind = Unbind,
-		/// <summary>A bind to a type that leaves the columns already of the type unbound.</summary>
-		FutureOff,
 	}
 }
 

@@ -43,7 +43,7 @@ namespace Sync.Tests.Rules
 		{
 			string[] lines = Runs.Sync("types-source.json", "types-target.json");
 
-			Assert.True(lines.InOrder("Bind [Shop].[dbo].[Amount] Unbind [Shop].[dbo].[One] FutureOnly", "Bind [Shop].[dbo].[Amount] FutureOff [Shop].[dbo].[Zero] FutureOnly"));
+			Assert.True(lines.InOrder("Bind [Shop].[dbo].[Amount] Unbind [Shop].[dbo].[One] FutureOnly", "Bind [Shop].[dbo].[Amount] Bind [Shop].[dbo].[Zero] FutureOnly"));
 			Assert.Equal(-1, lines.IndexOf("Drop [Shop].[dbo].[Amount]"));
 			Assert.True(lines.IndexOf("Alter [Shop].[dbo].[NoteSchema] {AuthorizationPrincipal=(Shop, Ann)}") >= 0);
 			Assert.Equal(-1, lines.IndexOf("Drop [Shop].[dbo].[NoteSchema]"));

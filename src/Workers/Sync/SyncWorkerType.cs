@@ -103,7 +103,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                 var actionEdit = (BindActionEdit)action;
                 actionEdit.Object = mainObject.GetSearchLevels();
                 actionEdit.BindObject = refObject;
-                actionEdit.BindType = BindTypes.FutureOff;
+                actionEdit.BindType = BindTypes.Bind;
                 actionEdit.FutureOnly = true;
                 foreach (var actionId in SyncManager.SaveInContainer(context, actionEdit))
                     yield return actionId;
