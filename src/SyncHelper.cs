@@ -64,7 +64,7 @@ namespace Quest.Schema.MSSQL.Sync
 
 			// For types carrying this mask the comparison also follows the ReferencedIndex
 			// property to the referenced object and returns its result instead of false.
-			if (obj.Type.Index.ContainsBitMask(0x2100000))
+			if (obj.Type.Index.ContainsBitMask(ObjTypes.Key))
 			{
 				var target = obj.FindObject(((Common.Interfaces.ISearchLevelsResolver)obj.Source).ResolveLevels(obj.Source.Properties.GetProperty(MSSQL.Interfaces.ObjProperty.Infos.ReferencedIndex).Value));
 				return IsObjectDifferentByProperties(target, properties);
@@ -111,7 +111,7 @@ namespace Quest.Schema.MSSQL.Sync
 			{
 				// Children whose type carries either of these masks are skipped and never make the
 				// parent different.
-				if (!ch.Type.Index.ContainsBitMask(0x1400000, 0x1200000))
+				if (!ch.Type.Index.ContainsBitMask(ObjTypes.ExtendedProperty, ObjectType.SchemaObjects))
 				{
 					if (IsDifferent(ch.Status))
 					{
@@ -121,7 +121,7 @@ namespace Quest.Schema.MSSQL.Sync
 				}
 			}
 
-			if (obj.Type.Index.ContainsBitMask(0x2100000))
+			if (obj.Type.Index.ContainsBitMask(ObjTypes.Key))
 			{
 				var target = obj.FindObject(((Common.Interfaces.ISearchLevelsResolver)obj.Source).ResolveLevels(obj.Source.Properties.GetProperty(MSSQL.Interfaces.ObjProperty.Infos.ReferencedIndex).Value));
 				return IsObjectDifferentExcludeNonSchema(target);
@@ -154,7 +154,7 @@ namespace Quest.Schema.MSSQL.Sync
 				}
 			}
 
-			if (obj.Type.Index.ContainsBitMask(0x2100000))
+			if (obj.Type.Index.ContainsBitMask(ObjTypes.Key))
 			{
 				var target = obj.FindObject(((Common.Interfaces.ISearchLevelsResolver)obj.Source).ResolveLevels(obj.Source.Properties.GetProperty(MSSQL.Interfaces.ObjProperty.Infos.ReferencedIndex).Value));
 				return IsObjectDifferentByChildren(target, types);
@@ -182,7 +182,7 @@ namespace Quest.Schema.MSSQL.Sync
 			{
 				if (IsDifferent(ch.Status))
 				{
-					if (!ch.Type.Index.ContainsBitMask(0x1400000, 0x1200000))
+					if (!ch.Type.Index.ContainsBitMask(ObjTypes.ExtendedProperty, ObjectType.SchemaObjects))
 					{
 						if (IsObjectDifferentExcludeNonSchema(ch, excludeProperties))
 							return true;
@@ -190,7 +190,7 @@ namespace Quest.Schema.MSSQL.Sync
 				}
 			}
 
-			if (obj.Type.Index.ContainsBitMask(0x2100000))
+			if (obj.Type.Index.ContainsBitMask(ObjTypes.Key))
 			{
 				var target = obj.FindObject(((Common.Interfaces.ISearchLevelsResolver)obj.Source).ResolveLevels(obj.Source.Properties.GetProperty(MSSQL.Interfaces.ObjProperty.Infos.ReferencedIndex).Value));
 				return IsObjectDifferentExcludeNonSchema(target, excludeProperties);
@@ -351,7 +351,7 @@ namespace Quest.Schema.MSSQL.Sync
 				throw new Exception("Invalid logical branch");
 
 			// The owner's type index depends on the version condition of the model's divisor.
-			int lastIndex = (Divisors.Conditions.All.More9.IsTrue(divisor) ? 0x280000 : 0x1040000);
+			int lastIndex = (Divisors.Conditions.All.More9.IsTrue(divisor) ? ObjTypes.Schema : ObjTypes.DatabasePrincipal);
 
 			// Copies all levels but the last, then replaces the last with the same index under the
 			// chosen type.
@@ -373,7 +373,7 @@ namespace Quest.Schema.MSSQL.Sync
 		/// </summary>
 		public static IModelObject ResolveIndexObject(this IModelObject index)
 		{
-			if (index.TypeIndex.ContainsBitMask(0xC00000))
+			if (index.TypeIndex.ContainsBitMask(ObjTypes.Index))
 			{
 				if (index.TypeIndex.ContainsBitMask(6, 9))
 				{

@@ -37,24 +37,24 @@ public partial class Sync
 		// Only the kind part of the last level's type index is kept by the mask, so subtypes of
 		// one kind share a case. A kind with no case here is dropped silently and never reaches
 		// any step.
-		switch (typeindex & 2147467264)
+		switch (typeindex & ObjType.Masks.Type)
 		{
-			case 6291456:
+			case ObjTypes.Table:
 				AddObjectToSync(Steps.Tables, pairObject, manualSync);
 				break;
-			case 8454144:
+			case ObjTypes.View:
 				AddObjectToSync(Steps.Views, pairObject, manualSync);
 				break;
-			case 4456448:
+			case ObjTypes.Procedure:
 				AddObjectToSync(Steps.Procedures, pairObject, manualSync);
 				break;
-			case 4325376:
+			case ObjTypes.Function:
 				AddObjectToSync(Steps.Functions, pairObject, manualSync);
 				break;
 			// Objects of this kind go to Types only when their own type index has bit 512. Source
 			// is preferred over Target, and the last level's index is the fallback when both sides
 			// are missing. Without bit 512 the object is not added to any step.
-			case 3145728:
+			case ObjTypes.Type:
 				int type = typeindex;
 				if (!ReferenceEquals(pairObject.Source, null))
 				{
@@ -69,26 +69,26 @@ public partial class Sync
 					AddObjectToSync(Steps.Types, pairObject, manualSync);					
 				}
 				break;
-			case 8519680:
+			case ObjTypes.XmlCollection:
 				AddObjectToSync(Steps.XMLCollections, pairObject, manualSync);
 				break;
-			case 2359296:
+			case ObjTypes.DMLTrigger:
 				AddObjectToSync(Steps.Triggers, pairObject, manualSync);
 				break;
-			case 2228224:
+			case ObjTypes.DDLTrigger:
 				AddObjectToSync(Steps.DDLTriggers, pairObject, manualSync);
 				break;
-			case 4718592:
+			case ObjTypes.Rule:
 				AddObjectToSync(Steps.Rules, pairObject, manualSync);
 				break;
-			case 4259840:
+			case ObjTypes.Default:
 				AddObjectToSync(Steps.Defaults, pairObject, manualSync);
 				break;
 			// Source and Target are classified separately, so one pair can land in both Roles and
 			// Users when the two sides differ. Adding the same pair to the same step twice is
 			// harmless because steps are keyed by search levels. The bit 6 branch passes
 			// ignoreSystem false, so the bit 256 skip does not apply to it.
-			case 17039360:
+			case ObjTypes.DatabasePrincipal:
 				int principalType;
 				if (pairObject.HasSource)
 				{
@@ -123,25 +123,25 @@ public partial class Sync
 					}
 				}
 				break;
-			case 655360:
+			case ObjTypes.Assembly:
 				AddObjectToSync(Steps.Assemblies, pairObject, manualSync);
 				break;
-			case 2621440:
+			case ObjTypes.Schema:
 				AddObjectToSync(Steps.Schemas, pairObject, manualSync);
 				break;
-			case 2162688:
+			case ObjTypes.PartitionFunction:
 				AddObjectToSync(Steps.PartitionFunctions, pairObject, manualSync);
 				break;
-			case 1572864:
+			case ObjTypes.PartitionScheme:
 				AddObjectToSync(Steps.PartitionSchemes, pairObject, manualSync);
 				break;
-			case 5242880:
+			case ObjTypes.Synonym:
 				AddObjectToSync(Steps.Synonyms, pairObject, manualSync);
 				break;
-			case 67633152:
+			case ObjTypes.Aggregate:
 				AddObjectToSync(Steps.Aggregates, pairObject, manualSync);
 				break;
-			case 402653184:
+			case ObjTypes.Sequence:
 				AddObjectToSync(Steps.Sequences, pairObject, manualSync);
 				break;
 		}
@@ -230,18 +230,18 @@ public partial class Sync
 	{
 		int typeIndex = obj.GetSearchLevels().LastLevel.TypeIndex;
 
-		switch (typeIndex & 2147467264)
+		switch (typeIndex & ObjType.Masks.Type)
 		{
-			case 18874368:
+			case ObjectType.SchemaObjects:
 				AddObjectToSync(Steps.DBGrants, obj, false);
 				break;
-			case 25165824:
+			case ObjectType.Permission:
 				// For this kind the parent object is added to DBGrants instead of the selected
 				// object itself. If the parent lookup yields null, the null check in
 				// AddObjectToSync skips it.
 				AddObjectToSync(Steps.DBGrants, SyncHelper.FindObject(m_model, obj.GetSearchLevels().GetParentLevels()), false);
 				break;
-			case 20971520:
+			case ObjTypes.ExtendedProperty:
 				AddObjectToSync(Steps.DBExtendedProperties, obj, false);
 				break;
 			default:
@@ -305,7 +305,7 @@ public partial class Sync
 				foreach (Depend dependObject in SyncHelper.GetDependsAboveSafe(pairFunctionObject.Source))
 				{
 					IModelObject udfObject = m_model.Source.GetObject(m_model.Source.ResolveLink(dependObject.Link.LinkId));
-					if (BitWorker.ContainsBitMask(udfObject.TypeIndex, 4325376))
+					if (BitWorker.ContainsBitMask(udfObject.TypeIndex, ObjTypes.Function))
 					{
 						ISyncPairObject udfPairObject = SyncHelper.FindObjectIfExists(m_model, udfObject.GetSearchLevels());
 						if (!ReferenceEquals(udfPairObject, null) && m_arrSteps[Steps.Functions].Contains(udfPairObject.GetSearchLevels()))
@@ -372,7 +372,7 @@ public partial class Sync
 				foreach (Depend dependObject in SyncHelper.GetDependsAboveSafe(pairDBObject.Source))
 				{
 					IModelObject spObject = m_model.Source.GetObject(m_model.Source.ResolveLink(dependObject.Link.LinkId));
-					if (BitWorker.ContainsBitMask(spObject.TypeIndex, 4456448))
+					if (BitWorker.ContainsBitMask(spObject.TypeIndex, ObjTypes.Procedure))
 					{
 						ISyncPairObject spPairObject = SyncHelper.FindObjectIfExists(m_model, spObject.GetSearchLevels());
 						if (!ReferenceEquals(spPairObject, null) && m_arrSteps[Steps.Procedures].Contains(spPairObject.GetSearchLevels()))
@@ -431,7 +431,7 @@ public partial class Sync
 				foreach (Depend dependObject in SyncHelper.GetDependsAboveSafe(pairDBObject.Source))
 				{
 					IModelObject asmbObject = m_model.Source.GetObject(m_model.Source.ResolveLink(dependObject.Link.LinkId));
-					if (BitWorker.ContainsBitMask(asmbObject.TypeIndex, 655360))
+					if (BitWorker.ContainsBitMask(asmbObject.TypeIndex, ObjTypes.Assembly))
 					{
 						ISyncPairObject asmbPairObject = SyncHelper.FindObjectIfExists(m_model, asmbObject.GetSearchLevels());
 						if (!ReferenceEquals(asmbPairObject, null) && m_arrSteps[Steps.Assemblies].Contains(asmbPairObject.GetSearchLevels()))
@@ -547,7 +547,7 @@ public partial class Sync
 		for (int i = 0; i < m_arrSteps[Steps.AuthorizationObjects].Count; ++i)
 		{
 			SyncObject so = m_arrSteps[Steps.AuthorizationObjects][i];
-			if (BitWorker.ContainsBitMask(so.GetSearchLevels().LastLevel.TypeIndex, 2621440))
+			if (BitWorker.ContainsBitMask(so.GetSearchLevels().LastLevel.TypeIndex, ObjTypes.Schema))
 			{
 				m_lstDropAuthorizationRightSequence.Add(so);
 			}

@@ -502,7 +502,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                     // They are scheduled for dropping, and the database object
                                     // that holds them is queued as a table with the extra flag
                                     // set.
-                                    if (BitWorker.ContainsBitMask(newTypeIndex, new[] { 8912896, 50331648, 8650752 }))
+                                    if (BitWorker.ContainsBitMask(newTypeIndex, new[] { ObjTypes.Column, ObjTypes.DefaultDRI, ObjTypes.Check }))
                                     {
                                         m_arrStepsForTreeNode[StepsForTreeNode.DependsDrop].AddWithCheck(new CommonObjectWithDepend(Model.Target.GetObject(searchLevels), pairObject.Target));
 
@@ -645,7 +645,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                         // and whose target type is in the index group. It makes every Equal
                         // foreign key on this table count as modified further down.
                         bool bIsAddingNewIndexes = false;
-                        foreach (ISyncPairObject indexPairObject in pairObject.GetChildren(12582912))
+                        foreach (ISyncPairObject indexPairObject in pairObject.GetChildren(ObjTypes.Index))
                         {
                             if (indexPairObject.Status != CompareStatuses.Equal &&
                                 indexPairObject.Status != CompareStatuses.Added &&
@@ -668,7 +668,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                             if (sourceSyncObject.Status != CompareStatuses.Missed)
                             {
                                 // Find depends above columns of the table (source)
-                                foreach (IModelObject column in pairObject.Source.GetChildren(new[] { 8912896 }))
+                                foreach (IModelObject column in pairObject.Source.GetChildren(new[] { ObjTypes.Column }))
                                 {
                                     foreach (Depend depend in SyncHelper.GetDependsAboveSafe(column))
                                     {
@@ -676,21 +676,21 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 
                                         // The mask clears the sign bit and the low 14 bits, so a
                                         // type index is matched by its group rather than its exact
-                                        // kind. For example, any index from 4325376 to 4325376 +
-                                        // 16383 masks to 4325376 and falls into the same case.
-                                        switch (searchLevels.LastLevel.TypeIndex & 0x7FFFC000 /* by groups*/)
+                                        // kind. For example, any index from ObjTypes.Function to ObjTypes.Function +
+                                        // 16383 masks to ObjTypes.Function and falls into the same case.
+                                        switch (searchLevels.LastLevel.TypeIndex & ObjType.Masks.Type /* by groups*/)
                                         {
-                                            case 4325376:
+                                            case ObjTypes.Function:
                                                 ISyncPairObject functionPair = SyncHelper.FindObjectIfExists(m_model, searchLevels);
                                                 if (!ReferenceEquals(functionPair, null) && functionPair.Status == CompareStatuses.Added)
                                                     AddObjectToSync(Steps.Functions, functionPair);
                                                 break;
-                                            case 3145728:
+                                            case ObjTypes.Type:
                                                 ISyncPairObject typePair = SyncHelper.FindObjectIfExists(m_model, searchLevels);
                                                 if (!ReferenceEquals(typePair, null) && typePair.Status == CompareStatuses.Added)
                                                     AddObjectToSync(Steps.Types, typePair);
                                                 break;
-                                            case 8519680:
+                                            case ObjTypes.XmlCollection:
                                                 ISyncPairObject xmlCollectionPair = SyncHelper.FindObjectIfExists(m_model, searchLevels);
                                                 if (!ReferenceEquals(xmlCollectionPair, null) && xmlCollectionPair.Status == CompareStatuses.Added)
                                                     AddObjectToSync(Steps.XMLCollections, xmlCollectionPair);
@@ -719,7 +719,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                     IModelObject refObject = SyncHelper.GetRefObjectIfExists(column, ObjProperty.Infos.Default);
                                     // The same type mask limits which column defaults lead to a
                                     // queued default object.
-                                    if (!ReferenceEquals(refObject, null) && BitWorker.ContainsBitMask(refObject.TypeIndex, 4259840))
+                                    if (!ReferenceEquals(refObject, null) && BitWorker.ContainsBitMask(refObject.TypeIndex, ObjTypes.Default))
                                     {
                                         ISyncPairObject newPairObject = SyncHelper.FindObjectIfExists(m_model, refObject.GetSearchLevels());
                                         if (!ReferenceEquals(newPairObject, null) && newPairObject.Status == CompareStatuses.Added)
@@ -737,7 +737,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                 if (syncTableMethod == SyncMethods.Alter)
                                 {
                                     // Unbind defaults and rules of modified columns
-                                    foreach (ISyncPairObject column in pairObject.GetChildren(8912896))
+                                    foreach (ISyncPairObject column in pairObject.GetChildren(ObjTypes.Column))
                                     {
                                         if (!ReferenceEquals(column.Target, null))
                                         {
@@ -755,7 +755,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                                 // Only defaults whose type matches this mask are
                                                 // unbound. Other default kinds are left to the
                                                 // column change itself.
-                                                if (!ReferenceEquals(refObject, null) && BitWorker.ContainsBitMask(refObject.TypeIndex, 4259840))
+                                                if (!ReferenceEquals(refObject, null) && BitWorker.ContainsBitMask(refObject.TypeIndex, ObjTypes.Default))
                                                     m_arrStepsForTreeNode[StepsForTreeNode.UnbindDefaults].AddWithCheck(new CommonObjectWithDepend(column.Target, refObject));
                                             }
 
@@ -775,7 +775,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                 if (syncTableMethod != default(SyncMethods))
                                 {
                                     // Bind new Default
-                                    foreach (ISyncPairObject column in pairObject.GetChildren(8912896))
+                                    foreach (ISyncPairObject column in pairObject.GetChildren(ObjTypes.Column))
                                     {
                                         if (!ReferenceEquals(column.Source, null))
                                         {
@@ -789,7 +789,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                                 // bind new default id
                                                 IModelObject refObject =
                                                     SyncHelper.GetRefObjectIfExists(column.Source, ObjProperty.Infos.Default);
-                                                if (!ReferenceEquals(refObject, null) && BitWorker.ContainsBitMask(refObject.TypeIndex, 4259840))
+                                                if (!ReferenceEquals(refObject, null) && BitWorker.ContainsBitMask(refObject.TypeIndex, ObjTypes.Default))
                                                     m_arrStepsForTreeNode[StepsForTreeNode.BindDefaults].AddWithCheck(new CommonObjectWithDepend(column.Source, refObject));
                                             }
 
@@ -806,14 +806,14 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 
                                 // For these other child groups, only functions that are being
                                 // added are pulled in.
-                                foreach (IModelObject child in pairObject.Source.GetChildren(new[] { 8650752, 50331648 }))
+                                foreach (IModelObject child in pairObject.Source.GetChildren(new[] { ObjTypes.Check, ObjTypes.DefaultDRI }))
                                     foreach (Depend depend in SyncHelper.GetDependsAboveSafe(child))
                                     {
                                         SearchLevels<string> searchLevels = Model.Source.ResolveLink(depend.Link.LinkId);
 
-                                        switch (searchLevels.LastLevel.TypeIndex & 0x7FFFC000)// by groups
+                                        switch (searchLevels.LastLevel.TypeIndex & ObjType.Masks.Type)// by groups
                                         {
-                                            case 4325376:
+                                            case ObjTypes.Function:
                                                 ISyncPairObject functionPair = SyncHelper.FindObjectIfExists(m_model, searchLevels);
                                                 if (!ReferenceEquals(functionPair, null) && functionPair.Status == CompareStatuses.Added)
                                                     AddObjectToSync(Steps.Functions, functionPair);
@@ -829,7 +829,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                 {
                                     SearchLevels<string> searchLevels = Model.Source.ResolveLink(depend.Link.LinkId);
 
-                                    if (BitWorker.ContainsBitMask(searchLevels.LastLevel.TypeIndex, 10485760))
+                                    if (BitWorker.ContainsBitMask(searchLevels.LastLevel.TypeIndex, ObjTypes.ForeignKey))
                                     {
                                         ISyncPairObject pair = SyncHelper.FindObjectIfExists(m_model, searchLevels);
 
@@ -899,7 +899,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                         // Any key found only from the target side is queued
                                         // whenever it is not Added. No column check is made on
                                         // this side.
-                                        if (BitWorker.ContainsBitMask(searchLevels.LastLevel.TypeIndex, 10485760))
+                                        if (BitWorker.ContainsBitMask(searchLevels.LastLevel.TypeIndex, ObjTypes.ForeignKey))
                                         {
                                             ISyncPairObject pair = SyncHelper.FindObjectIfExists(m_model, searchLevels);
 
@@ -910,7 +910,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                 }
 
                             // Search child Relations to update.
-                            foreach (ISyncPairObject child in pairObject.GetChildren(10485760))
+                            foreach (ISyncPairObject child in pairObject.GetChildren(ObjTypes.ForeignKey))
                             {
                                 // A relation child is queued when it differs or its references
                                 // changed. Its referenced table is queued too when that table is
@@ -940,13 +940,13 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 
                             // Every trigger child of a changed table is queued, whatever its own
                             // status.
-                            foreach (ISyncPairObject child in pairObject.GetChildren(2359296))
+                            foreach (ISyncPairObject child in pairObject.GetChildren(ObjTypes.DMLTrigger))
                                 AddObjectToSync(Steps.Triggers, child);
 
                             // Find depend DataSpaces, Partitions Function and schema of table to sync.
                             if (sourceSyncObject.Status != CompareStatuses.Missed && !m_context.Options.Get<bool>(CompareOptions.IgnoreDataspaces))
                             {
-                                foreach (ISyncPairObject child in pairObject.GetChildren(12582912))
+                                foreach (ISyncPairObject child in pairObject.GetChildren(ObjTypes.Index))
                                 {
                                     if (child.HasSource)
                                     {
@@ -967,7 +967,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                         // Only data spaces whose type matches this mask lead on to
                                         // a scheme and function. Other data space kinds are
                                         // ignored.
-                                        if (!ReferenceEquals(dataSpace, null) && BitWorker.ContainsBitMask(dataSpace.TypeIndex, 1572864))
+                                        if (!ReferenceEquals(dataSpace, null) && BitWorker.ContainsBitMask(dataSpace.TypeIndex, ObjTypes.PartitionScheme))
                                         {
                                             ISyncPairObject dataSpacePair = SyncHelper.FindObjectIfExists(m_model, dataSpace.GetSearchLevels());
 
@@ -1008,7 +1008,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                     filestreamDataspace = Model.Source.GetObject(((IValue<SearchLevels>)dataSpaceInTargetFilestream).Value);
                                 }
 
-                                if (!ReferenceEquals(filestreamDataspace, null) && BitWorker.ContainsBitMask(filestreamDataspace.TypeIndex, 1572864))
+                                if (!ReferenceEquals(filestreamDataspace, null) && BitWorker.ContainsBitMask(filestreamDataspace.TypeIndex, ObjTypes.PartitionScheme))
                                 {
                                     ISyncPairObject dataSpacePair = SyncHelper.FindObjectIfExists(m_model, filestreamDataspace.GetSearchLevels());
 
@@ -1063,14 +1063,14 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                             {
                                 // A view column's dependencies pull in only the user types that
                                 // are being added.
-                                foreach (IModelObject child in pairObject.Source.GetChildren(new[] { 8912896 }))
+                                foreach (IModelObject child in pairObject.Source.GetChildren(new[] { ObjTypes.Column }))
                                     foreach (Depend depend in SyncHelper.GetDependsAboveSafe(child))
                                     {
                                         SearchLevels<string> searchLevels = Model.Source.ResolveLink(depend.Link.LinkId);
 
-                                        switch (searchLevels.LastLevel.TypeIndex & 0x7FFFC000 /* by groups */)
+                                        switch (searchLevels.LastLevel.TypeIndex & ObjType.Masks.Type /* by groups */)
                                         {
-                                            case 3145728:
+                                            case ObjTypes.Type:
                                                 ISyncPairObject typePair = SyncHelper.FindObjectIfExists(m_model, searchLevels);
                                                 if (!ReferenceEquals(typePair, null) && typePair.Status == CompareStatuses.Added)
                                                     AddObjectToSync(Steps.Types, typePair);
@@ -1081,13 +1081,13 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                 FillDependsAbove(pairObject);
                             }
 
-                            foreach (ISyncPairObject child in pairObject.GetChildren(2359296))
+                            foreach (ISyncPairObject child in pairObject.GetChildren(ObjTypes.DMLTrigger))
                                 AddObjectToSync(Steps.Triggers, child);
 
                             // Find depend DataSpaces, Partitions Function and schema of table to sync.
                             if (sourceSyncObject.Status != CompareStatuses.Missed)
                             {
-                                foreach (ISyncPairObject child in pairObject.GetChildren(12582912))
+                                foreach (ISyncPairObject child in pairObject.GetChildren(ObjTypes.Index))
                                 {
                                     if (!ReferenceEquals(child.Source, null))
                                     {
@@ -1106,7 +1106,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                             dataSpace = Model.Source.GetObject(((IValue<SearchLevels>)dataSpaceValue).Value);
                                         }
 
-                                        if (!ReferenceEquals(dataSpace, null) && BitWorker.ContainsBitMask(dataSpace.TypeIndex, 1572864))
+                                        if (!ReferenceEquals(dataSpace, null) && BitWorker.ContainsBitMask(dataSpace.TypeIndex, ObjTypes.PartitionScheme))
                                         {
                                             ISyncPairObject dataSpacePair = SyncHelper.FindObjectIfExists(m_model, dataSpace.GetSearchLevels());
 
@@ -1164,9 +1164,9 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                 if (dependSchemaPairObject.Status == CompareStatuses.Added)
                                     switch (dependSchemaPairObject.GetSearchLevels().LastLevel.StrongTypeIndex)
                                     {
-                                        case 6291456:
+                                        case ObjTypes.Table:
                                             AddObjectToSync(Steps.Tables, dependSchemaPairObject); break;
-                                        case 8454144:
+                                        case ObjTypes.View:
                                             AddObjectToSync(Steps.Views, dependSchemaPairObject); break;
                                     }
 
@@ -1205,9 +1205,9 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                     SearchLevels<string> searchLevels = Model.Target.ResolveLink(depend.Link.LinkId);
                                     int newTypeIndex = searchLevels.LastLevel.TypeIndex;
 
-                                    switch (newTypeIndex & 0x7FFFC000 /* by groups */)
+                                    switch (newTypeIndex & ObjType.Masks.Type /* by groups */)
                                     {
-                                        case 1572864:
+                                        case ObjTypes.PartitionScheme:
                                             ISyncPairObject schemePair = SyncHelper.FindObjectIfExists(m_model, searchLevels);
                                             if (!ReferenceEquals(schemePair, null))
                                                 AddObjectToSync(Steps.PartitionSchemes, schemePair, true);
@@ -1254,9 +1254,9 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 
                                     int newTypeIndex = searchLevels.LastLevel.TypeIndex;
 
-                                    switch (newTypeIndex & 0x7FFFC000 /* by groups */)
+                                    switch (newTypeIndex & ObjType.Masks.Type /* by groups */)
                                     {
-                                        case 12582912:
+                                        case ObjTypes.Index:
                                             ISyncPairObject parentPair = SyncHelper.FindObject(m_model, objPair.Target.Parent.GetSearchLevels());
                                             // An index that uses the scheme is scheduled for
                                             // dropping only when its parent still exists in the
@@ -1288,9 +1288,9 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                     {
                                         int newTypeIndex = searchLevels.LastLevel.TypeIndex;
 
-                                        switch (newTypeIndex & 0x7FFFC000 /* by groups */)
+                                        switch (newTypeIndex & ObjType.Masks.Type /* by groups */)
                                         {
-                                            case 2162688:
+                                            case ObjTypes.PartitionFunction:
 
                                                 // A scheme being Added always pulls in its function.
                                                 // An existing scheme pulls in its function only when
@@ -1339,13 +1339,13 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                     {
                                         int newTypeIndex = searchLevels.LastLevel.TypeIndex;
 
-                                        switch (newTypeIndex & 0x7FFFC000 /* by groups */)
+                                        switch (newTypeIndex & ObjType.Masks.Type /* by groups */)
                                         {
-                                            case 4325376:
+                                            case ObjTypes.Function:
                                                 AddObjectToSync(Steps.Functions, newPairObject); break;
-                                            case 4456448:
+                                            case ObjTypes.Procedure:
                                                 AddObjectToSync(Steps.Procedures, newPairObject); break;
-                                            case 8454144:
+                                            case ObjTypes.View:
                                                 AddObjectToSync(Steps.Views, newPairObject); break;
                                         }
                                     }
@@ -1390,13 +1390,13 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                     if (!ReferenceEquals(newPairObject, null))
                                     {
                                         int newTypeIndex = searchLevels.LastLevel.TypeIndex;
-                                        switch (newTypeIndex & 0x7FFFC000 /* by groups */)
+                                        switch (newTypeIndex & ObjType.Masks.Type /* by groups */)
                                         {
-                                            case 4325376:
+                                            case ObjTypes.Function:
                                                 AddObjectToSync(Steps.Functions, newPairObject); break;
-                                            case 4456448:
+                                            case ObjTypes.Procedure:
                                                 AddObjectToSync(Steps.Procedures, newPairObject); break;
-                                            case 8454144:
+                                            case ObjTypes.View:
                                                 AddObjectToSync(Steps.Views, newPairObject); break;
                                         }
                                     }

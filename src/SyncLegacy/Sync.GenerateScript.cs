@@ -179,8 +179,8 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                     // For these type masks, unless the parent matches the second mask, the work
                     // moves up to the parent. Lookups and the type switch then use the parent's
                     // search levels and type.
-                    if (BitWorker.ContainsBitMask(curTypeIndex, 8912896)
-                        && !BitWorker.ContainsBitMask(mo.Parent.TypeIndex, 6291456))
+                    if (BitWorker.ContainsBitMask(curTypeIndex, ObjTypes.Column)
+                        && !BitWorker.ContainsBitMask(mo.Parent.TypeIndex, ObjTypes.Table))
                     {
                         mo = mo.Parent;
                         curObjectParent = SyncHelper.FindObject(m_model, mo.GetSearchLevels());
@@ -188,9 +188,9 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                     }
                     // Only the high bits above the low 14 are compared, so the low flag bits do
                     // not affect which case is taken.
-                    switch (curTypeIndex & 2147467264)
+                    switch (curTypeIndex & ObjType.Masks.Type)
                     {
-                        case 8912896:
+                        case ObjTypes.Column:
                             if (BitWorker.ContainsBitMask(curTypeIndex, 5))
                             {
                                 arrtmpDropDepends.AddRange(UnbindColumnDepends(mo));
@@ -206,10 +206,10 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                             }
                             else
                             {
-                                switch (moDpnd.TypeIndex & 2147467264)
+                                switch (moDpnd.TypeIndex & ObjType.Masks.Type)
                                 {
-                                    case 3145728:
-                                    case 8519680:
+                                    case ObjTypes.Type:
+                                    case ObjTypes.XmlCollection:
                                         arrtmpDropDepends.AddRange(UnbindColumnDepends(mo));
                                         if (curObjectParent.Status != CompareStatuses.NotDefined_In_Target)
                                         {
@@ -237,7 +237,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                 SetCompareStatus(spoParent, CompareStatuses.ExistingBoth_But_Different);
                             }
                             break;
-                        case 12582912:
+                        case ObjTypes.Index:
                             arrtmpDropDepends.AddRange(SyncManager.GenerateActionsUnbind(m_context, mo, moDpnd));
                             if (!BitWorker.ContainsBitMask(mo.TypeIndex, 3))
                             {
@@ -273,7 +273,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                 SetCompareStatus(spoParent1, CompareStatuses.ExistingBoth_But_Different);
                             }
                             break;
-                        case 8650752:
+                        case ObjTypes.Check:
                             arrtmpDropDepends.AddRange(SyncManager.GenerateActionsDrop(m_context, mo));
                             if (curObjectParent.Status != CompareStatuses.NotDefined_In_Target)
                             {
@@ -288,7 +288,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                 SetCompareStatus(spoParent2, CompareStatuses.ExistingBoth_But_Different);
                             }
                             break;
-                        case 50331648:
+                        case ObjTypes.DefaultDRI:
                             // The unbind pairs the referenced column with this object, in that
                             // argument order.
                             var curRefObject = SyncHelper.GetRefObjectIfExists(mo, ObjProperty.Infos.ReferencedColumn);
@@ -433,12 +433,12 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                 // The child objects of these two type masks are recreated after
                                 // the body, because altering or creating the view body does not
                                 // keep them.
-                                foreach (IModelObject item in po.Source.GetChildren(new[] { 12582912 }))
+                                foreach (IModelObject item in po.Source.GetChildren(new[] { ObjTypes.Index }))
                                 {
                                     actions.AddRange(SyncManager.GenerateActionsCreate(m_context, item));
                                 }
 
-                                foreach (IModelObject item in po.Source.GetChildren(new[] { 16908288 }))
+                                foreach (IModelObject item in po.Source.GetChildren(new[] { ObjTypes.Statistic }))
                                 {
                                     actions.AddRange(SyncManager.GenerateActionsCreate(m_context, item));
                                 }
@@ -452,12 +452,12 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                 {
                                     actionObjs.AddRange(SyncManager.GenerateActionsAlter(m_context, po, true));
 
-                                    foreach (IModelObject item in po.Source.GetChildren(new[] { 12582912 }))
+                                    foreach (IModelObject item in po.Source.GetChildren(new[] { ObjTypes.Index }))
                                     {
                                         actionObjs.AddRange(SyncManager.GenerateActionsCreate(m_context, item));
                                     }
 
-                                    foreach (IModelObject item in po.Source.GetChildren(new[] { 16908288 }))
+                                    foreach (IModelObject item in po.Source.GetChildren(new[] { ObjTypes.Statistic }))
                                     {
                                         actionObjs.AddRange(SyncManager.GenerateActionsCreate(m_context, item));
                                     }
@@ -469,7 +469,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                     // recompiled.
                                     bool recompileNeeded = false;
 
-                                    foreach (ISyncPairObject con in po.GetChildren(12582912))
+                                    foreach (ISyncPairObject con in po.GetChildren(ObjTypes.Index))
                                     {
                                         if (con.Status == CompareStatuses.NotDefined_In_Target || con.Status == CompareStatuses.ExistingBoth_But_Different)
                                         {
@@ -495,7 +495,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                     // clustered index took them.
                                     checkAlterConstraints &= Divisors.Conditions.All.More10.IsTrue(m_context.TargetDivisor);
 
-                                    foreach (ISyncPairObject idx in po.GetChildren(16908288))
+                                    foreach (ISyncPairObject idx in po.GetChildren(ObjTypes.Statistic))
                                     {
                                         if (!checkAlterConstraints && (idx.Status == CompareStatuses.NotDefined_In_Target || idx.Status == CompareStatuses.ExistingBoth_But_Different))
                                         {
@@ -700,7 +700,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 
                 foreach (ISyncPairObject curTable in lstRecreatedTables)
                 {
-                    foreach (ISyncPairObject curDepend in curTable.GetChildren(2359296))
+                    foreach (ISyncPairObject curDepend in curTable.GetChildren(ObjTypes.DMLTrigger))
                     {
                         // A trigger that is already being recreated by the trigger step is
                         // skipped, so it is not created twice.
@@ -712,7 +712,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                             }
                         }
                     }
-                    foreach (ISyncPairObject curDepend in curTable.GetChildren(10485760))
+                    foreach (ISyncPairObject curDepend in curTable.GetChildren(ObjTypes.ForeignKey))
                     {
                         if (!m_arrSteps[Steps.FKeys].Contains(curDepend) && curDepend.Status != CompareStatuses.NotDefined_In_Target)
                         {
@@ -1019,12 +1019,12 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                         arrtmpAssembliesDrop.AddRange(
                             SyncManager.GenerateActionsDrop(m_context, assemblyPair.Target));
                         // After an assembly is dropped it counts as missing in the target, so the
-                        // create pass recreates it along with its children of mask 786432.
+                        // create pass recreates it along with its assembly files.
                         if (assemblyPair.Status != CompareStatuses.NotDefined_In_Target)
                         {
                             SetCompareStatus(assemblyPair, CompareStatuses.NotDefined_In_Source);
                         }
-                        foreach (ISyncPairObject exFileComp in assemblyPair.GetChildren(786432))
+                        foreach (ISyncPairObject exFileComp in assemblyPair.GetChildren(ObjTypes.AssemblyFile))
                         {
                             if (exFileComp.Status != CompareStatuses.NotDefined_In_Target)
                             {
@@ -1058,7 +1058,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                     }
                 }
 
-                // Children of mask 786432 that are flagged with bit 5 are synchronized on their
+                // Assembly files that are flagged with bit 5 are synchronized on their
                 // own: they are created from the source or dropped from the target.
                 for (int index = 0; index < m_lstUpdateAsmbsInRightSequence.Count; index++)
                 {
@@ -1067,7 +1067,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 
                     if (assemblyPair.Status != CompareStatuses.NotDefined_In_Target)
                     {
-                        foreach (ISyncPairObject ep in assemblyPair.GetChildren(786432))
+                        foreach (ISyncPairObject ep in assemblyPair.GetChildren(ObjTypes.AssemblyFile))
                         {
                             if (SyncHelper.IsDifferent(ep.Status))
                             {

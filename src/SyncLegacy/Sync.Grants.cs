@@ -19,7 +19,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 {
     public partial class Sync
     {
-        private const int DroppedOwnerGroup = 17039360;
+        private const int DroppedOwnerGroup = ObjTypes.DatabasePrincipal;
 
         private IEnumerable<int> SynchronizeGrants()
         {

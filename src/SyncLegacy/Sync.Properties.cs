@@ -4,6 +4,7 @@ using System.Linq;
 using Quest.Schema.Common.Interfaces;
 using Quest.Schema.Common.Interfaces.Messaging;
 using Quest.Schema.Common.Interfaces.Model.Pair;
+using Quest.Schema.MSSQL.Interfaces;
 using Quest.Schema.MSSQL.Sync.Workers.Sync;
 
 namespace Quest.Schema.MSSQL.Sync.SyncLegacy
@@ -67,9 +68,9 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 			if (!errorMode && syncObject.Properties.TryGetNotNullProperty (Quest.Schema.MSSQL.Interfaces.ObjProperty.Infos.IsSystemNamed, out var isSystemNamed) &&
 				isSystemNamed.Value)
 				errorMode = true;
-			// The 20971520 filter selects the extended properties directly owned by this object;
+			// The ExtendedProperty filter selects the extended properties directly owned by this object;
 			// all other children are visited in the recursive pass below.
-			foreach (var child in syncObject.GetChildren (20971520))
+			foreach (var child in syncObject.GetChildren (ObjTypes.ExtendedProperty))
 			{
 				if (!errorMode)
 				{
@@ -88,9 +89,9 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 			}
 			// Kinds masked to these values carry extended properties only on themselves, so
 			// recursion into their children stops after their own properties are handled.
-			switch (syncObject.TypeIndex & 2147467264) {
-				case 2621440:
-				case 17039360:
+			switch (syncObject.TypeIndex & ObjType.Masks.Type) {
+				case ObjTypes.Schema:
+				case ObjTypes.DatabasePrincipal:
 				case 34078720:
 					yield break;
 			}
@@ -98,7 +99,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 			{
 				// Extended properties were already handled by the first loop; skipping them here
 				// keeps them from being processed as owners.
-				if (Quest.Schema.Common.Interfaces.BitWorker.ContainsBitMask (child.TypeIndex, 20971520))
+				if (Quest.Schema.Common.Interfaces.BitWorker.ContainsBitMask (child.TypeIndex, ObjTypes.ExtendedProperty))
 					continue;
 				foreach (var id in SynchronizeExtendedPropertiesCreate (child, errorMode))
 					yield return id;
@@ -108,19 +109,19 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 		{
 			if (object.ReferenceEquals (syncPair.Source, null))
 				yield break;
-			foreach (var child in syncPair.GetChildren (20971520))
+			foreach (var child in syncPair.GetChildren (ObjTypes.ExtendedProperty))
 				foreach (var id in SynchonizeExtendedPropertyAlterEx (child))
 					yield return id;
-			switch (syncPair.Source.TypeIndex & 2147467264)
+			switch (syncPair.Source.TypeIndex & ObjType.Masks.Type)
 			{
-				case 2621440:
-				case 17039360:
+				case ObjTypes.Schema:
+				case ObjTypes.DatabasePrincipal:
 				case 34078720:
 					yield break;
 			}
 			foreach (var child in syncPair.GetChildren (0))
 			{
-				if (Quest.Schema.Common.Interfaces.BitWorker.ContainsBitMask (child.Type.Index, 20971520) ||
+				if (Quest.Schema.Common.Interfaces.BitWorker.ContainsBitMask (child.Type.Index, ObjTypes.ExtendedProperty) ||
 					object.ReferenceEquals (child.Source, null))
 					continue;
 				if (object.ReferenceEquals (child.Target, null) || m_context.IsCreated (child.Source.GetSearchLevels ())) {

@@ -38,7 +38,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 						if (action.Info == ScriptActions.Infos.Drop)
 						{
 							DDLActionContent dropContent = (DDLActionContent)action.Content;
-							if (dropContent.Obj.LastLevelStrongTypeIndex == 12582912)
+							if (dropContent.Obj.LastLevelStrongTypeIndex == ObjTypes.Index)
 							{
 								IModelObject index = m_context.Model.Target.GetObject(dropContent.Obj);
 								if (!object.ReferenceEquals(index, null))
@@ -50,7 +50,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 						else if (action.Info.SupportSubActions && action.Info == ScriptActions.Infos.Alter)
 						{
 							DDLActionContent alterContent = (DDLActionContent)action.Content;
-							if (alterContent.Obj.LastLevelStrongTypeIndex == 6291456)
+							if (alterContent.Obj.LastLevelStrongTypeIndex == ObjTypes.Table)
 							{
 								foreach (ModelAction subAction in action.SubActions)
 								{
@@ -59,7 +59,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 										DDLActionContent subContent = (DDLActionContent)subAction.Content;
 										if (subContent.Obj.LastLevelTypeIndex.ContainsBitMask(new int[]
 										{
-											34603008,
+											ObjTypes.Key,
 											536936448
 										}))
 										{
@@ -68,7 +68,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 											// referenced index resolves even though the drop is
 											// nested in the alter.
 											SearchLevels<string> constraintLevels = alterContent.Obj.Clone();
-											constraintLevels.Add(subContent.Obj.LastLevel.Index, 34603008);
+											constraintLevels.Add(subContent.Obj.LastLevel.Index, ObjTypes.Key);
 											IModelObject constraint = m_context.Model.Target.GetObject(constraintLevels);
 											if (!object.ReferenceEquals(constraint, null))
 											{
@@ -88,11 +88,11 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 				IModelObject table = m_context.Model.Target.GetObject(indexLevels.GetParentLevels());
 				// Only parents whose type matches the table mask are scanned for full-text
 				// children; other parents are skipped.
-				if (table.TypeIndex.ContainsBitMask(6291456))
+				if (table.TypeIndex.ContainsBitMask(ObjTypes.Table))
 				{
 					foreach (IModelObject fulltext in table.GetChildren(new int[]
 					{
-						150994944
+						ObjTypes.FullTextIndex
 					}))
 					{
 						IModelObject usedIndex = m_model.Target.GetObject(((IPropertyHolder)fulltext).Properties.GetProperty<SearchLevels>(ObjProperty.Infos.ReferencedIndex).Value);
@@ -275,7 +275,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 				{
 					return true;
 				}
-				if (searchLevels.LastLevel.TypeIndex.ContainsBitMask(3145728))
+				if (searchLevels.LastLevel.TypeIndex.ContainsBitMask(ObjTypes.Type))
 				{
 					ISyncPairObject syncPairObject = SyncHelper.FindObject(m_model, searchLevels);
 					// Recurses only into dependencies that are themselves being synced in the

@@ -69,7 +69,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 						if (modelAction.Info == ScriptActions.Infos.Drop)
 						{
 							DDLActionContent ddlactionContent = (DDLActionContent)modelAction.Content;
-							if (ddlactionContent.Obj.LastLevelTypeIndex.ContainsBitMask(12582912, 16908288))
+							if (ddlactionContent.Obj.LastLevelTypeIndex.ContainsBitMask(ObjTypes.Index, ObjTypes.Statistic))
 							{
 								IModelObject modelObject = this.m_context.Model.Target.GetObject(ddlactionContent.Obj);
 								if (!object.ReferenceEquals(modelObject, null))
@@ -85,7 +85,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 						else if (modelAction.Info.SupportSubActions && modelAction.Info == ScriptActions.Infos.Alter)
 						{
 							DDLActionContent ddlactionContent = (DDLActionContent)modelAction.Content;
-							if (ddlactionContent.Obj.LastLevelTypeIndex.ContainsBitMask(6291456, 8454144))
+							if (ddlactionContent.Obj.LastLevelTypeIndex.ContainsBitMask(ObjTypes.Table, ObjTypes.View))
 							{
 								foreach (ModelAction modelAction2 in modelAction.SubActions)
 								{

@@ -207,7 +207,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 			foreach (Depend columnDepend in SyncHelper.GetDependsUnderSafe(column))
 			{
 				IModelObject columnDependObject = m_model.Target.GetObjectByLink(columnDepend.Link.LinkId);
-				if (BitWorker.ContainsBitMask(columnDependObject.TypeIndex, 8912901))
+				if (BitWorker.ContainsBitMask(columnDependObject.TypeIndex, ModelObject.TypeIndexes.ComputedColumn))
 				{
 					ISyncPairObject columnDependPair = SyncHelper.FindObject(m_model, columnDependObject.GetSearchLevels());
 					if (columnDependPair.Status != CompareStatuses.NotDefined_In_Source)
@@ -236,7 +236,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 				}
 			}
 
-			foreach (IModelObject index in _table.GetChildren(12582912))
+			foreach (IModelObject index in _table.GetChildren(ObjTypes.Index))
 			{
 				var indexPair = SyncHelper.FindObject(m_model, index.GetSearchLevels());
 				if (indexPair.Status != CompareStatuses.NotDefined_In_Source)
@@ -313,7 +313,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 			foreach (Depend depend in SyncHelper.GetDependsUnderSafe(column))
 			{
 				IModelObject dependObject = m_model.Target.GetObjectByLink(depend.Link.LinkId);
-				if (BitWorker.ContainsBitMask(dependObject.TypeIndex, 8650752))
+				if (BitWorker.ContainsBitMask(dependObject.TypeIndex, ObjTypes.Check))
 				{
 					var dependPair = SyncHelper.FindObject(m_model, dependObject.GetSearchLevels());
 					if (dependPair.Status != CompareStatuses.NotDefined_In_Source && !m_context.IsDropped(dependObject.GetSearchLevels()))
@@ -333,7 +333,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 			foreach (Depend depend in SyncHelper.GetDependsUnderSafe(column))
 			{
 				IModelObject dependObject = m_model.Target.GetObjectByLink(depend.Link.LinkId);
-				if (BitWorker.ContainsBitMask(dependObject.TypeIndex, 50331648))
+				if (BitWorker.ContainsBitMask(dependObject.TypeIndex, ObjTypes.DefaultDRI))
 				{
 					var dependPair = SyncHelper.FindObject(m_model, dependObject.GetSearchLevels());
 					if (dependPair.Status != CompareStatuses.NotDefined_In_Source && !m_context.IsDropped(dependObject.GetSearchLevels()))
@@ -357,7 +357,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 			foreach (Depend depend in SyncHelper.GetDependsAboveSafe(column))
 			{
 				IModelObject dependObject = m_model.Target.GetObjectByLink(depend.Link.LinkId);
-				if (BitWorker.ContainsBitMask(dependObject.TypeIndex, 4259840) && m_context.GetReference(dependObject, ObjProperty.Infos.Default) != null)
+				if (BitWorker.ContainsBitMask(dependObject.TypeIndex, ObjTypes.Default) && m_context.GetReference(dependObject, ObjProperty.Infos.Default) != null)
 				{
 					foreach (int id in SyncManager.GenerateActionsUnbind(m_context, column, dependObject))
 					{
@@ -375,7 +375,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 			{
 				IModelObject dependObject = m_model.Target.GetObjectByLink(depend.Link.LinkId);
 
-				if (BitWorker.ContainsBitMask(dependObject.TypeIndex, 4718592) && m_context.GetReference(dependObject, ObjProperty.Infos.Rule) != null)
+				if (BitWorker.ContainsBitMask(dependObject.TypeIndex, ObjTypes.Rule) && m_context.GetReference(dependObject, ObjProperty.Infos.Rule) != null)
 				{
 					foreach (int id in SyncManager.GenerateActionsUnbind(m_context, column, dependObject))
 					{

@@ -1,4 +1,5 @@
 using Quest.Schema.Common.Interfaces.Model.Pair;
+using Quest.Schema.MSSQL.Interfaces;
 
 namespace Quest.Schema.MSSQL.Sync.Workers.Depends
 {
@@ -40,7 +41,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Depends
         {
             // Returns on the first differing child; differences outside the schema are ignored.
             foreach (ISyncPairObject param in
-              obj.GetChildren(0x01010000))
+              obj.GetChildren(ObjTypeIndex.Parameter))
             {
                 if (SyncHelper.IsObjectDifferentExcludeNonSchema(param))
                 {
@@ -54,7 +55,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Depends
         private static bool TestColumnsChanged(ISyncPairObject obj)
         {
             foreach (ISyncPairObject column in
-              obj.GetChildren(0x00880000))
+              obj.GetChildren(ObjTypes.Column))
             {
                 if (SyncHelper.IsObjectDifferentExcludeNonSchema(column))
                 {

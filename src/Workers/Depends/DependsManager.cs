@@ -93,7 +93,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Depends
 		{
 			// Masking keeps only the type bits of the index, so all variants of a type map to one
 			// worker.
-			var ix = searchLevels.LastLevel.TypeIndex & 2147467264;
+			var ix = searchLevels.LastLevel.TypeIndex & ObjType.Masks.Type;
 			var worker = default(DependWorker);
 			if (ms_workers.Value.TryGetValue(ix, out worker))
 				return worker;
@@ -105,27 +105,27 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Depends
 		{
 			return new Dictionary<int, DependWorker>()
 			{
-				{17039360, new DependWorkerDatabasePrincipal()},
+				{ObjTypes.DatabasePrincipal, new DependWorkerDatabasePrincipal()},
 				{34078720, new DependWorkerOwner()},
-				{655360, new DependWorkerAssembly()},
-				{2621440, new DependWorkerSchema()},
-				{4259840, new DependWorkerOwnedObject()},
-				{4718592, new DependWorkerOwnedObject()},
-				{3145728, new DependWorkerType()},
-				{4325376, new DependWorkerFunction()},
-				{4456448, new DependWorkerProcedure()},
-				{8519680, new DependWorkerXmlCollection()},
-				{2228224, new DependWorkerDDLTrigger()},
-				{6291456, new DependWorkerTable()},
-				{10485760, new DependWorkerForeignKey()},
-				{8912896, new DependWorkerColumn()},
-				{8454144, new DependWorkerView()},
-				{2359296, new DependWorkerDMLTrigger()},
-				{2162688, new DependWorkerPartitionFunction()},
-				{1572864, new DependWorkerPartitionScheme()},
-				{67174400, new DependWorkerPartitionParameter()},
-				{5242880, new DependWorkerSynonym()},
-				{67633152, new DependWorkerAggregate()},
+				{ObjTypes.Assembly, new DependWorkerAssembly()},
+				{ObjTypes.Schema, new DependWorkerSchema()},
+				{ObjTypes.Default, new DependWorkerOwnedObject()},
+				{ObjTypes.Rule, new DependWorkerOwnedObject()},
+				{ObjTypes.Type, new DependWorkerType()},
+				{ObjTypes.Function, new DependWorkerFunction()},
+				{ObjTypes.Procedure, new DependWorkerProcedure()},
+				{ObjTypes.XmlCollection, new DependWorkerXmlCollection()},
+				{ObjTypes.DDLTrigger, new DependWorkerDDLTrigger()},
+				{ObjTypes.Table, new DependWorkerTable()},
+				{ObjTypes.ForeignKey, new DependWorkerForeignKey()},
+				{ObjTypes.Column, new DependWorkerColumn()},
+				{ObjTypes.View, new DependWorkerView()},
+				{ObjTypes.DMLTrigger, new DependWorkerDMLTrigger()},
+				{ObjTypes.PartitionFunction, new DependWorkerPartitionFunction()},
+				{ObjTypes.PartitionScheme, new DependWorkerPartitionScheme()},
+				{ObjTypes.PartitionParameter, new DependWorkerPartitionParameter()},
+				{ObjTypes.Synonym, new DependWorkerSynonym()},
+				{ObjTypes.Aggregate, new DependWorkerAggregate()},
 			};
 		}
 

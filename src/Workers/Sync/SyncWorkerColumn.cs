@@ -44,12 +44,12 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 		private const int ColumnKindIdentity = 6;
 		private const int ColumnKindSparse = 9;
 
-		private const int ObjectTypeMask = 2147467264;
-		private const int ObjectTypeUserType = 3145728;
-		private const int ObjectTypeDefault = 4259840;
-		private const int ObjectTypeRule = 4718592;
-		private const int ObjectTypeXmlCollection = 8519680;
-		private const int ObjectTypeDefaultConstraint = 50331648;
+		private const int ObjectTypeMask = ObjType.Masks.Type;
+		private const int ObjectTypeUserType = ObjTypes.Type;
+		private const int ObjectTypeDefault = ObjTypes.Default;
+		private const int ObjectTypeRule = ObjTypes.Rule;
+		private const int ObjectTypeXmlCollection = ObjTypes.XmlCollection;
+		private const int ObjectTypeDefaultConstraint = ObjTypes.DefaultDRI;
 
 		public override SyncMethods GetSyncMethod(SyncContext context, ISyncPairObject pairObj)
 		{

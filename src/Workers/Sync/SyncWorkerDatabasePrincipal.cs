@@ -441,7 +441,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
             if (context.Options.Get<bool>(SyncOptions.AllowCreateSecurityObjects))
             {
                 // Windows logins get no random password message.
-                if (!(securityObjLevels.LastLevelStrongTypeIndex == 17301504 && securityObjLevels.LastLevel.Index.Contains('\\')))
+                if (!(securityObjLevels.LastLevelStrongTypeIndex == ObjTypes.ServerPrincipal && securityObjLevels.LastLevel.Index.Contains('\\')))
                 {
                     SyncManager.AddActionMessage(context, new Message(Synchronizer.RandomPassword)
                     {

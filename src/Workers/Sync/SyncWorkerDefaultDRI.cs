@@ -24,7 +24,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                 var editAction = context.ActionParent as Common.Interfaces.Actions.DDLPropActionEdit;
                 // The type index is compared as a raw value; any other edited type still gets its
                 // referenced columns created.
-                if (editAction.Content.Obj.LastLevelStrongTypeIndex == 8912896)
+                if (editAction.Content.Obj.LastLevelStrongTypeIndex == ObjTypes.Column)
                     return false;
             }
 

@@ -29,7 +29,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 			}
 
 			IEnumerable<IModelObject> source = syncObject.GetChildren(
-				16842752);
+				ObjTypeIndex.Parameter);
 			// Excludes the children already created above, so none is created twice.
 			Func<IModelObject, bool> predicate = par => (par.TypeIndex & (5)) != (5);
 			foreach (IModelObject value2 in source.Where(predicate).OrderByOrderIndex())
@@ -91,7 +91,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 						{
 							context.Flags |= SyncContextFlags.CreateChilds;
 							foreach (IModelObject value in syncObject.GetChildren(
-								8912896).OrderByOrderIndex())
+								ObjTypes.Column).OrderByOrderIndex())
 							{
 								AddChildActions(SyncManager.GenerateActionsCreate(context, value));
 							}
@@ -103,7 +103,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 						// These children are created outside the CreateChilds flag and without
 						// ordering.
 						foreach (IModelObject value2 in syncObject.GetChildren(
-							34603008, 8650752))
+							ObjTypes.Key, ObjTypes.Check))
 						{
 							AddChildActions(SyncManager.GenerateActionsCreate(context, value2));
 						}

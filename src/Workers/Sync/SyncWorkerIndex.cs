@@ -32,7 +32,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
         /// Selects the collection bits of a TypeIndex, used to find which kind of object an index
         /// refers to when unbinding.
         /// </summary>
-        const int ObjCollectionMask = 0x7FFFC000;
+        const int ObjCollectionMask = ObjType.Masks.Type;
 
         static readonly SearchLevels<string> ms_primaryFilegroup = new SearchLevels<string>((byte)ObjTypes.Databases, new SearchLevel<string>("PRIMARY", (int)ObjTypes.Filegroup));
         /// <summary>

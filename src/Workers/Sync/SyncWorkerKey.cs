@@ -73,7 +73,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
         public override IEnumerable<int> GenerateActionsUnbind(SyncContext context, IModelObject mainObject, IModelObject refObject)
         {
             //All constraints must be dropped before appropriate tested referenced object (Part of Table)
-            if ((refObject.TypeIndex & 2147467264) == 1572864)
+            if ((refObject.TypeIndex & ObjType.Masks.Type) == ObjTypes.PartitionScheme)
             {
                 // Unbinding from a table is forwarded to the object named by ReferencedIndex; any
                 // other kind of referenced object throws NotSupportedException.

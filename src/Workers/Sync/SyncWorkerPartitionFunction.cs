@@ -20,7 +20,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 		{
 			// Children are created in their order index so their sequence is kept.
 			foreach (IModelObject value in syncObject.GetChildren(
-				67174400).OrderByOrderIndex())
+				ObjTypes.PartitionParameter).OrderByOrderIndex())
 			{
 				AddChildActions(SyncManager.GenerateActionsCreate(context, value));
 			}

@@ -214,7 +214,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 
                 // Columns that exist on both sides and must themselves be recreated (type bit 6,
                 // schema differences besides default, rule and order) force a table recreate.
-                foreach (ISyncPairObject column in pairObj.GetChildren(8912896))
+                foreach (ISyncPairObject column in pairObj.GetChildren(ObjTypes.Column))
                 {
                     if (ReferenceEquals(column.Source, null) || ReferenceEquals(column.Target, null))
                         continue;
@@ -265,7 +265,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                         keyColumns.AddRange(property2.Value.Select(levels => (SearchLink)(object)levels));
                     }
 
-                    foreach (ISyncPairObject Column in pairObj.GetChildren(8912896))
+                    foreach (ISyncPairObject Column in pairObj.GetChildren(ObjTypes.Column))
                     {
                         if (Column.Status != CompareStatuses.NotEqual)
                             continue;
@@ -273,7 +273,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                         // Columns that differ only in their children, not in their own properties,
                         // leave the table structure unchanged.
                         if (!SyncHelper.IsObjectDifferentByProperties(Column, new PropertyInfo[0]) &&
-                            SyncHelper.IsObjectDifferentByChildren(Column, 18874368))
+                            SyncHelper.IsObjectDifferentByChildren(Column, ObjectType.SchemaObjects))
                             continue;
 
                         // With a clustered index (type bit 3), any changed column forces a
@@ -301,7 +301,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                 if (!context.Options.Get<bool>(Options.Model.Compare.IgnoreColumnOrder))
                 {
                     var source = new List<IModelObject>();
-                    source.AddRange(pairObj.Source.GetChildren(8912896));
+                    source.AddRange(pairObj.Source.GetChildren(ObjTypes.Column));
                     List<IModelObject> columns = SyncColumnsWorker.EmulateAlter(context, pairObj);
                     if (source.Count != columns.Count)
                     {
@@ -321,7 +321,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                 #region ComputeColumn
 
                 // New or changed computed columns (type bit 12) force a recreate.
-                foreach (ISyncPairObject columnPair in pairObj.GetChildren(8912896))
+                foreach (ISyncPairObject columnPair in pairObj.GetChildren(ObjTypes.Column))
                 {
                     if (columnPair.Status != CompareStatuses.Source &&
                         columnPair.Status != CompareStatuses.NotEqual)
@@ -334,7 +334,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 
                 bool hasComputedColumns = false;
 
-                foreach (var child in pairObj.Source.GetChildren(8912896))
+                foreach (var child in pairObj.Source.GetChildren(ObjTypes.Column))
                 {
                     if (BitWorker.ContainsBitMask(child.TypeIndex, 12))
                     {
@@ -342,11 +342,11 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                     }
                 }
 
-                // When computed columns exist, any changed child of kind 34603008 also forces a
+                // When computed columns exist, any changed key also forces a
                 // recreate.
                 if (hasComputedColumns)
                 {
-                    foreach (ISyncPairObject item in pairObj.GetChildren(34603008))
+                    foreach (ISyncPairObject item in pairObj.GetChildren(ObjTypes.Key))
                     {
                         if (SyncHelper.IsObjectDifferentExcludeNonSchema(item))
                         {
@@ -407,7 +407,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                 // If no column would survive as Equal or be altered in place, a recreate is
                 // generated rather than a script that drops and re-adds every column.
                 bool noColumnKept = true;
-                foreach (ISyncPairObject column in pairObj.GetChildren(8912896))
+                foreach (ISyncPairObject column in pairObj.GetChildren(ObjTypes.Column))
                 {
                     SyncMethods columnMethod = SyncManager.GetSyncMethod(context, column);
                     if ((columnMethod == SyncMethods.Alter && column.Status == CompareStatuses.NotEqual) ||
@@ -459,7 +459,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
         /// </summary>
         private static IModelObject GetClusteredIndexOrHEAP(IModelObject parent)
         {
-            foreach (var _index in parent.GetChildren(12582912))
+            foreach (var _index in parent.GetChildren(ObjTypes.Index))
             {
                 if (BitWorker.ContainsBitMask(_index.TypeIndex, 3))
                 {
@@ -476,7 +476,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 
         /// <summary>
         /// The table is created first. With CreateChilds set, its children are created in a fixed
-        /// order: constraint-like kinds first, then the listed index kinds, and kind 16908288 last.
+        /// order: constraint-like kinds first, then the listed index kinds, and the statistics last.
         /// This way each object is created after the objects it may depend on.
         /// </summary>
         public override IEnumerable<int> GenerateActionsCreate(SyncContext context, IModelObject syncObject)
@@ -494,7 +494,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                     GetCreateActionForChildren(context, syncObject, 12582929),
                     GetCreateActionForChildren(context, syncObject, 12582930), 
                     GetCreateActionForChildren(context, syncObject, 12582932),
-                    GetCreateActionForChildren(context, syncObject, 16908288)))
+                    GetCreateActionForChildren(context, syncObject, ObjTypes.Statistic)))
                 {
                     yield return _id;
                 }
@@ -554,7 +554,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
             if (BitWorker.ContainsBitMask(syncObject.TypeIndex, 3))
             {
                 foreach (
-                    IModelObject child in syncObject.GetChildren(8912896)
+                    IModelObject child in syncObject.GetChildren(ObjTypes.Column)
                                                     .OrderByOrderIndex())
                 {
                     this.AddChildActions(SyncManager.GenerateActionsCreate(context, child));
@@ -566,8 +566,8 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                 foreach (IModelObject child in
                     syncObject
                     .GetChildren(
-                        34603008,
-                        8650752))
+                        ObjTypes.Key,
+                        ObjTypes.Check))
                 {
                     if (!child.Properties.TryGetNotNullProperty(ObjProperty.Infos.IsFileTableConstraint, out property) ||
                         !property.Value)
@@ -620,8 +620,8 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
         /// <summary>
         /// Properties 109 and 59 are dataspace references and are mapped to target objects. With
         /// IgnoreDataspaces set, an existing table keeps its target dataspace. A new table falls
-        /// back to the default, with a message, when the mapped object is missing or of kind
-        /// 1572864.
+        /// back to the default, with a message, when the mapped object is missing or a
+        /// partition scheme.
         /// </summary>
         internal override void SetProperty(
             SyncContext context, DDLPropActionEdit editor, IModelObject obj, PropertyInfo property, object value)
@@ -656,7 +656,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                                 var resultObj = context.Model.Target.GetObject((SearchLevels)value);
 
                                 if (ReferenceEquals(resultObj, null) ||
-                                    BitWorker.ContainsBitMask(resultObj.TypeIndex, 1572864))
+                                    BitWorker.ContainsBitMask(resultObj.TypeIndex, ObjTypes.PartitionScheme))
                                 {
                                     var message = new Message(Messages.Synchronizer.IgnoreDataspaces_UseDefaultForLOBDataspace);
                                     message.Add(CommonMsgArguments.Obj, editor.Obj);
@@ -678,10 +678,10 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                         
                         }
 
-                        // The LOB dataspace is set only when its last level matches mask 1310720.
+                        // The LOB dataspace is set only when its last level is a filegroup.
                         // Otherwise the property is left out, and the server default applies.
                         if (!ReferenceEquals(resultLevels, null) &&
-                            BitWorker.ContainsBitMask(resultLevels.LastLevelTypeIndex, 1310720))
+                            BitWorker.ContainsBitMask(resultLevels.LastLevelTypeIndex, ObjTypes.Filegroup))
                         {
                             base.SetProperty(context, editor, obj, property, resultLevels);
                         }
@@ -715,7 +715,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                                 var resultObj = context.Model.Target.GetObject((SearchLevels)value);
 
                                 if (ReferenceEquals(resultObj, null) ||
-                                    BitWorker.ContainsBitMask(resultObj.TypeIndex, 1572864))
+                                    BitWorker.ContainsBitMask(resultObj.TypeIndex, ObjTypes.PartitionScheme))
                                 {
                                     var message = new Message(Messages.Synchronizer.IgnoreDataspaces_UseDefaultForFilestreamDataspace);
                                     message.Add(CommonMsgArguments.Obj, editor.Obj);
@@ -762,11 +762,11 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 
             foreach (IModelObject child in
                 syncObject.GetChildren(
-                    8912896,
-                    34603008,
-                    8650752,
-                    50331648,
-                    12582912))
+                    ObjTypes.Column,
+                    ObjTypes.Key,
+                    ObjTypes.Check,
+                    ObjTypes.DefaultDRI,
+                    ObjTypes.Index))
             {
                 SearchLevels<string> levels = child.GetSearchLevels();
                 context.ChangeState(levels, ObjectSyncState.Dropped);
@@ -788,9 +788,9 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                 // recreated afterwards. The Add method ignores duplicates, so a child reached by
                 // several rules is dropped once.
                 ProcessedObjects droppedObjects = new ProcessedObjects();
-                foreach (ISyncPairObject _child in pairObj.GetChildren(8650752, 50331648, 16908288))
+                foreach (ISyncPairObject _child in pairObj.GetChildren(ObjTypes.Check, ObjTypes.DefaultDRI, ObjTypes.Statistic))
                 {
-                    // Constraints, defaults and kind-16908288 children that differ in schema are
+                    // Constraints, defaults and statistics that differ in schema are
                     // dropped. New (source-only) objects have nothing to drop, and file-table
                     // system constraints are kept.
                     if (_child.Status != CompareStatuses.Source &&
@@ -800,9 +800,9 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                         droppedObjects.Add(_child);
                     }
                 }
-                // Children of kind 34603008 are dropped only when they cannot be altered in place.
+                // Keys are dropped only when they cannot be altered in place.
                 // A change of referenced objects also counts as a change.
-                foreach (ISyncPairObject _child in pairObj.GetChildren(34603008))
+                foreach (ISyncPairObject _child in pairObj.GetChildren(ObjTypes.Key))
                 {
                     if (_child.Status == CompareStatuses.Source)
                         continue;
@@ -817,7 +817,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                         droppedObjects.Add(_child);
                     }
                 }
-                foreach (ISyncPairObject _child in pairObj.GetChildren(12582912))
+                foreach (ISyncPairObject _child in pairObj.GetChildren(ObjTypes.Index))
                 {
                     if (_child.Status == CompareStatuses.Source) continue;
                     if (!SyncHelper.IsObjectDifferentExcludeNonSchema(_child)) continue;
@@ -862,7 +862,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                                     // Dependencies of kind 167772160 are mapped to their parent,
                                     // so that the object actually dropped and recreated is the one
                                     // listed.
-                                    if (BitWorker.ContainsBitMask(modelObject.TypeIndex, 12582912))
+                                    if (BitWorker.ContainsBitMask(modelObject.TypeIndex, ObjTypes.Index))
                                     {
                                         modelObject = SyncHelper.ResolveIndexObject(modelObject);
                                     }
@@ -877,17 +877,17 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                                         continue;
 
                                     if (!BitWorker.ContainsBitMask(obj.Target.TypeIndex, ObjectType.NamedArrays.CONSTRAINT) &&
-                                        !BitWorker.ContainsBitMask(obj.Target.TypeIndex, 12582912, 16908288))
+                                        !BitWorker.ContainsBitMask(obj.Target.TypeIndex, ObjTypes.Index, ObjTypes.Statistic))
                                     {
                                         continue;
                                     }
                                     droppedObjects.Add(obj);
                                 }
-                                // A bound default object (mask 50331648) on an old column is
+                                // A default constraint on an old column is
                                 // dropped with it, unless the default only exists in the source.
                                 IModelObject defaultObj = SyncHelper.GetRefObjectIfExists(op.OldColumn, ObjProperty.Infos.Default);
                                 if (!ReferenceEquals(defaultObj, null) &&
-                                    BitWorker.ContainsBitMask(defaultObj.TypeIndex, 50331648))
+                                    BitWorker.ContainsBitMask(defaultObj.TypeIndex, ObjTypes.DefaultDRI))
                                 {
                                     ISyncPairObject defaultPair =
                                         pairObj.FindObject(defaultObj.GetSearchLevels());
@@ -1016,13 +1016,13 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                                                     ObjProperty.Infos.Default);
                                                 if (!ReferenceEquals(refDefault, null))
                                                 {
-                                                    // Defaults of mask 4259840 are inline default
-                                                    // constraints: their body is copied into a temporary
-                                                    // one. Other defaults are bound default objects.
+                                                    // A bound default object's body is copied
+                                                    // into a temporary default constraint. Other defaults
+                                                    // are default constraints.
                                                     // They are kept (taken out of droppedObjects) and
                                                     // remembered in skippedDefaults, so they are not
                                                     // recreated later.
-                                                    if (BitWorker.ContainsBitMask(refDefault.TypeIndex, 4259840))
+                                                    if (BitWorker.ContainsBitMask(refDefault.TypeIndex, ObjTypes.Default))
                                                     {
                                                         _addTempDefault = true;
                                                         _tempDefaultBody =
@@ -1106,7 +1106,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                                                             // The default is named under the source table's
                                                             // levels with the default object kind. This lets the
                                                             // drop pass below find it by the same levels.
-                                                            tmpLevels.Add(_tempDefaultName, 50331648);
+                                                            tmpLevels.Add(_tempDefaultName, ObjTypes.DefaultDRI);
                                                             temporaryDefaults.Add(tmpLevels);
                                                             DDLPropActionEdit tmpDefaultInfo =
                                                                 SyncWorker.CreateDDLActionEditor(
@@ -1307,7 +1307,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                         }
                     }
 
-                    foreach (ISyncPairObject _child in pairObj.GetChildren(34603008, 8650752, 12582912, 16908288))
+                    foreach (ISyncPairObject _child in pairObj.GetChildren(ObjTypes.Key, ObjTypes.Check, ObjTypes.Index, ObjTypes.Statistic))
                     {
                         if (_child.Status == CompareStatuses.Source && !IsFileTableConstraint(_child.Source))
                         {
@@ -1317,7 +1317,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 
                     // Defaults are handled apart so that bound defaults kept by the AddData step
                     // are not created a second time.
-                    foreach (ISyncPairObject _child in pairObj.GetChildren(50331648))
+                    foreach (ISyncPairObject _child in pairObj.GetChildren(ObjTypes.DefaultDRI))
                     {
                         if (_child.Status == CompareStatuses.Source &&
                             !skippedDefaults.Contains(_child) &&
@@ -1358,9 +1358,9 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                     CreateObjectsByFilter(context, resultActions, createdObjects, 12582929);
                     CreateObjectsByFilter(context, resultActions, createdObjects, 12582930);
                     CreateObjectsByFilter(context, resultActions, createdObjects, 12582932);
-                    CreateObjectsByFilter(context, resultActions, createdObjects, 16908288);
+                    CreateObjectsByFilter(context, resultActions, createdObjects, ObjTypes.Statistic);
 
-                    foreach (ISyncPairObject _child in pairObj.GetChildren(34603008))
+                    foreach (ISyncPairObject _child in pairObj.GetChildren(ObjTypes.Key))
                     {
                         if (_child.Status != CompareStatuses.Source &&
                             _child.Status != CompareStatuses.Target)
@@ -1376,7 +1376,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                         }
                     }
 
-                    foreach (ISyncPairObject _child in pairObj.GetChildren(12582912))
+                    foreach (ISyncPairObject _child in pairObj.GetChildren(ObjTypes.Index))
                     {
                         if (_child.Status == CompareStatuses.NotEqual &&
                             SyncHelper.IsObjectDifferentExcludeNonSchema(_child) &&
@@ -1415,10 +1415,10 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                             {
                                 sourceDataspace = pairObj.Source.ResolveLevels(
                                     sourceHead.Properties.GetProperty<SearchLevels>(ObjProperty.Infos.Dataspace).Value);
-                                // When the source dataspace is of kind 1572864 (partitioned), the
+                                // When the source dataspace is a partition scheme, the
                                 // partition column name takes part in the comparison, so a change
                                 // of partition column alone also triggers the move.
-                                if (sourceDataspace.LastLevelStrongTypeIndex == 1572864)
+                                if (sourceDataspace.LastLevelStrongTypeIndex == ObjTypes.PartitionScheme)
                                 {
                                     sourcePartitionColumn = pairObj.Source.ResolveLevels(
                                         sourceHead.Properties.GetProperty<SearchLevels>(ObjProperty.Infos.PartitionColumn).Value)
@@ -1435,7 +1435,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                                     pairObj.Target.Properties.GetProperty<SearchLevels>(ObjProperty.Infos.DataspaceIndex).Value);
                                 targetDataspace = pairObj.Target.ResolveLevels(
                                     targetHead.Properties.GetProperty<SearchLevels>(ObjProperty.Infos.Dataspace).Value);
-                                if (targetDataspace.LastLevelStrongTypeIndex == 1572864)
+                                if (targetDataspace.LastLevelStrongTypeIndex == ObjTypes.PartitionScheme)
                                 {
                                     targetPartitionColumn = pairObj.Target.ResolveLevels(
                                         targetHead.Properties.GetProperty<SearchLevels>(ObjProperty.Infos.PartitionColumn).Value)
@@ -1457,9 +1457,9 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                                 string tempColumnName = "tmp_" + Guid.NewGuid().ToString("N");
                                 SearchLevels<string> tableLevels = pairObj.Target.GetSearchLevels();
                                 SearchLevels<string> tempColumnLevels = tableLevels.Clone();
-                                tempColumnLevels.Add(tempColumnName, 8912899);
+                                tempColumnLevels.Add(tempColumnName, ObjTypes.TempColumn);
                                 SearchLevels<string> tempIndexLevels = tableLevels.Clone();
-                                tempIndexLevels.Add(tempIndexName, 12582917);
+                                tempIndexLevels.Add(tempIndexName, ObjTypes.DataOrderedIDXColumns);
 
                                 DDLPropActionEdit editorAddColumn = SyncWorker.CreateDDLActionEditor(
                                     context, tableLevels, ScriptActions.Infos.Alter);
@@ -1492,7 +1492,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                                 if (!string.IsNullOrEmpty(sourcePartitionColumn))
                                 {
                                     SearchLevels<string> partitionColumnLevels = tableLevels.Clone();
-                                    partitionColumnLevels.Add(sourcePartitionColumn, 8912896);
+                                    partitionColumnLevels.Add(sourcePartitionColumn, ObjTypes.Column);
                                     indexEditor.Properties.SetProperty<SearchLevels>(ObjProperty.Infos.PartitionColumn, partitionColumnLevels);
                                     indexEditor.Properties.SetProperty(ObjProperty.Infos.IndexedColumns,
                                         new List<IndexColumn>
@@ -1602,9 +1602,9 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                     CreateObjectsByFilter(context, resultActions, createdObjects, 12582929);
                     CreateObjectsByFilter(context, resultActions, createdObjects, 12582930);
                     CreateObjectsByFilter(context, resultActions, createdObjects, 12582932);
-                    CreateObjectsByFilter(context, resultActions, createdObjects, 16908288);
+                    CreateObjectsByFilter(context, resultActions, createdObjects, ObjTypes.Statistic);
 
-                    foreach (ISyncPairObject _child in pairObj.GetChildren(34603008))
+                    foreach (ISyncPairObject _child in pairObj.GetChildren(ObjTypes.Key))
                     {
                         if (_child.Status != CompareStatuses.Source &&
                             _child.Status != CompareStatuses.Target)
@@ -1620,7 +1620,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                         }
                     }
 
-                    foreach (ISyncPairObject _child in pairObj.GetChildren(12582912))
+                    foreach (ISyncPairObject _child in pairObj.GetChildren(ObjTypes.Index))
                     {
                         if (_child.Status == CompareStatuses.NotEqual &&
                             SyncHelper.IsObjectDifferentExcludeNonSchema(_child) &&
@@ -1666,8 +1666,8 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                     // schema, and the renamed table would still hold the old ones.
                     resultActions.AddRange(GenerateActionsRenameAllConstaraints(context, pairObj));
                     // Children are dropped in the reverse of the creation order used in
-                    // GenerateActionsCreate (…32 first, then 30, 29, 24, 22, 17, and 16908288
-                    // last). This way nothing is dropped while something created later still
+                    // GenerateActionsCreate (index kinds 12582932 down to 12582917 first, and the
+                    // statistics last). This way nothing is dropped while something created later still
                     // depends on it.
                     resultActions.AddRange(GenerateDropActionsForChildren(context, pairObj, 12582932));
                     resultActions.AddRange(GenerateDropActionsForChildren(context, pairObj, 12582930));
@@ -1675,7 +1675,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                     resultActions.AddRange(GenerateDropActionsForChildren(context, pairObj, 12582924));
                     resultActions.AddRange(GenerateDropActionsForChildren(context, pairObj, 12582922));
                     resultActions.AddRange(GenerateDropActionsForChildren(context, pairObj, 12582917));
-                    resultActions.AddRange(GenerateDropActionsForChildren(context, pairObj, 16908288));
+                    resultActions.AddRange(GenerateDropActionsForChildren(context, pairObj, ObjTypes.Statistic));
 
                     // Guid "N" format gives 32 hex digits with no dashes, so the name is "tmp_"
                     // plus 32 characters (36 in all). It is unique per run and needs no escaping.
@@ -1685,7 +1685,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                     // GetParentLevels and Add work on a fresh copy. The pair's own levels are not
                     // changed, because later calls still use pairObj.GetSearchLevels().
                     tempTableLevels = pairObj.GetSearchLevels().GetParentLevels();
-                    tempTableLevels.Add(new SearchLevel<string>(tempTableName, 6291456));
+                    tempTableLevels.Add(new SearchLevel<string>(tempTableName, ObjTypes.Table));
 
                     var recreateMessage = new Message(CommonMessages.Synchronizer.TableRecreate);
                     recreateMessage.Add(CommonMsgArguments.Obj, pairObj.Target.GetSearchLevels());
@@ -1695,7 +1695,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                         SyncManager.GenerateActionsRename(
                             context, pairObj.Target, pairObj.Target.Name, tempTableName));
 
-                    foreach (ISyncPairObject column in pairObj.GetChildren(8912896))
+                    foreach (ISyncPairObject column in pairObj.GetChildren(ObjTypes.Column))
                     {
                         if (ReferenceEquals(column.Source, null) &&
                             !BitWorker.ContainsBitMask(column.Target.TypeIndex, 5))
@@ -1738,9 +1738,9 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                 }
 
                 // Bound rules and bound defaults are separate objects, so they are re-bound after
-                // the create. Only defaults whose resolved type has mask 4259840 are bound. Other
+                // the create. Only defaults whose resolved type is a default object are bound. Other
                 // defaults are created as part of the column definition.
-                foreach (IModelObject _child in pairObj.Source.GetChildren(8912896))
+                foreach (IModelObject _child in pairObj.Source.GetChildren(ObjTypes.Column))
                 {
                     IPropertyValue<SearchLevels> levels;
                     if (_child.Properties.TryGetNotNullProperty(
@@ -1754,7 +1754,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                         ObjProperty.Infos.Default, out levels))
                     {
                         SearchLevels<string> levels2 = context.Model.Source.ResolveLevels(levels.Value, true);
-                        if (BitWorker.ContainsBitMask(levels2.LastLevelTypeIndex, 4259840))
+                        if (BitWorker.ContainsBitMask(levels2.LastLevelTypeIndex, ObjTypes.Default))
                         {
                             resultActions.AddRange(SyncManager.GenerateActionsBind(context, _child, levels2));
                         }
@@ -1768,7 +1768,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                     !BitWorker.ContainsBitMask(pairObj.Source.TypeIndex, 5) &&
                     !BitWorker.ContainsBitMask(pairObj.Target.TypeIndex, 5))
                 {
-                    foreach (ISyncPairObject column in pairObj.GetChildren(8912896))
+                    foreach (ISyncPairObject column in pairObj.GetChildren(ObjTypes.Column))
                     {
                         if (!ReferenceEquals(column.Source, null) &&
                             !ReferenceEquals(column.Target, null) &&
@@ -1792,7 +1792,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                     var disabledIndexes = new List<SearchLevels<string>>();
                     if (Divisors.Conditions.All.More9.IsTrue(context.TargetDivisor))
                     {
-                        foreach (IModelObject indexObject in pairObj.Source.GetChildren(12582912))
+                        foreach (IModelObject indexObject in pairObj.Source.GetChildren(ObjTypes.Index))
                         {
                             // Type bit 3 marks the heap or a primary-key head. It is skipped here,
                             // as the clustered index is below.
@@ -1871,7 +1871,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                     string tableEscapedName = SQLServerHelper.BrackedName.GetName(pairObj.Source.Parent.Name) + "." +
                                               SQLServerHelper.BrackedName.GetName(pairObj.Source.Name);
                     var insertColumns = new List<ISyncPairObject>();
-                    foreach (ISyncPairObject column in pairObj.GetChildren(8912896))
+                    foreach (ISyncPairObject column in pairObj.GetChildren(ObjTypes.Column))
                     {
                         // Source-only columns are dropped columns with no data to copy. Columns
                         // with type bit 5 or 10 are never inserted into directly.
@@ -1966,10 +1966,10 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                         }
 
                         // On target divisors matching AllAzure.More11, a table whose only index
-                        // child is of type 12582915 (a heap) cannot receive rows. The INSERT is
+                        // child is a heap cannot receive rows. The INSERT is
                         // emitted as a comment with a warning instead of a runnable script.
                         if (Divisors.Conditions.AllAzure.More11.IsTrue(context.TargetDivisor) &&
-                            pairObj.Source.GetChildren(12582915).Count() == 1)
+                            pairObj.Source.GetChildren(ObjTypes.Heap).Count() == 1)
                         {
                             var message = new Message(Messages.Synchronizer.CannotMoveDataToTableWithoutClusteredIndex);
                             message.Add(CommonMsgArguments.Obj, pairObj.GetSearchLevels());
@@ -2016,7 +2016,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
         private static SearchLevels<string> GetAllIndexesLevels(ISyncPairObject pairObj)
         {
             SearchLevels<string> levels = pairObj.GetSearchLevels();
-            levels.Add(new SearchLevel<string>(null, 12582912));
+            levels.Add(new SearchLevel<string>(null, ObjTypes.Index));
             return levels;
         }
 
@@ -2028,11 +2028,11 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
         {
             foreach (IModelObject child in
                 syncObject.GetChildren(
-                    8912896,
-                    34603008,
-                    8650752,
-                    50331648,
-                    12582912))
+                    ObjTypes.Column,
+                    ObjTypes.Key,
+                    ObjTypes.Check,
+                    ObjTypes.DefaultDRI,
+                    ObjTypes.Index))
             {
                 SearchLevels<string> levels = child.GetSearchLevels();
                 context.ChangeState(levels, ObjectSyncState.ParentRenamed);
@@ -2090,7 +2090,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                                                                              return
                                                                                  BitWorker.ContainsBitMask(
                                                                                      item.Type.Index,
-                                                                                     12582912) &&
+                                                                                     ObjTypes.Index) &&
                                                                                  !context
                                                                                       .IsDropped(
                                                                                            item.Target
@@ -2114,7 +2114,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                                                       return
                                                           BitWorker.ContainsBitMask(
                                                               item.Type.Index,
-                                                              16908288) &&
+                                                              ObjTypes.Statistic) &&
                                                           !context
                                                                .IsDropped(item.Target.GetSearchLevels());
                                                   }))
@@ -2220,9 +2220,9 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
             List<int> actions = new List<int>();
             List<ISyncPairObject> list = new List<ISyncPairObject>();
             foreach (ISyncPairObject item in syncObject.GetChildren(
-                34603008,
-                8650752, 
-                50331648))
+                ObjTypes.Key,
+                ObjTypes.Check, 
+                ObjTypes.DefaultDRI))
             {
                 // Source-only constraints and constraints already dropped are skipped.
                 // System-named constraints keep their names, because the new table gets fresh
@@ -2303,7 +2303,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
             // The mask keeps the category bits and removes the low 14 bits, so GetChildren gets
             // the whole category. The exact kind is then checked against every bit of
             // filterTypeIndex.
-            foreach (ISyncPairObject _child in syncObject.GetChildren(filterTypeIndex & 2147467264))
+            foreach (ISyncPairObject _child in syncObject.GetChildren(filterTypeIndex & ObjType.Masks.Type))
             {
                 if (_child.Status == CompareStatuses.Source ||
                     (_child.Type.Index & filterTypeIndex) != filterTypeIndex)

@@ -57,7 +57,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                 try
                 {
                     context.Flags |= SyncContextFlags.CreateChilds;
-                    foreach (var child in syncObject.GetChildren(8912896).OrderByOrderIndex())
+                    foreach (var child in syncObject.GetChildren(ObjTypes.Column).OrderByOrderIndex())
                         AddChildActions(SyncManager.GenerateActionsCreate(context, child));
                 }
                 finally
@@ -66,7 +66,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                 }
                 // These children are created after the restore, so they see the caller's flags and
                 // not CreateChilds.
-                foreach (var child in syncObject.GetChildren(34603008, 8650752))
+                foreach (var child in syncObject.GetChildren(ObjTypes.Key, ObjTypes.Check))
                     AddChildActions(SyncManager.GenerateActionsCreate(context, child));
             }
         }
@@ -75,8 +75,8 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
         {
             // Masking keeps the base kind of the referencing object; only two kinds can be bound,
             // any other throws NotSupportedException.
-            var baseType = refObject.TypeIndex & 2147467264;
-            if (baseType == 4259840 || baseType == 4718592)
+            var baseType = refObject.TypeIndex & ObjType.Masks.Type;
+            if (baseType == ObjTypes.Default || baseType == ObjTypes.Rule)
             {
                 var action = context.ActionParent.CreateAction(ScriptActions.Infos.Bind);
                 var actionEdit = (BindActionEdit)action;
@@ -96,8 +96,8 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
         {
             // The reference here is given as search levels, so its kind is read from the last
             // level rather than from a model object.
-            var baseType = refObject.LastLevelTypeIndex & 2147467264;
-            if (baseType == 4259840 || baseType == 4718592)
+            var baseType = refObject.LastLevelTypeIndex & ObjType.Masks.Type;
+            if (baseType == ObjTypes.Default || baseType == ObjTypes.Rule)
             {
                 var action = context.ActionParent.CreateAction(ScriptActions.Infos.Bind);
                 var actionEdit = (BindActionEdit)action;
