@@ -66,7 +66,7 @@ namespace Quest.Schema.MSSQL.Sync
 			// property to the referenced object and returns its result instead of false.
 			if (obj.Type.Index.ContainsBitMask(ObjTypes.Key))
 			{
-				var target = obj.FindObject(((Common.Interfaces.ISearchLevelsResolver)obj.Source).ResolveLevels(obj.Source.Properties.GetProperty(MSSQL.Interfaces.ObjProperty.Infos.ReferencedIndex).Value));
+				var target = obj.FindObject(obj.Source.ResolveLevels(obj.Source.Properties.GetProperty(MSSQL.Interfaces.ObjProperty.Infos.ReferencedIndex).Value));
 				return IsObjectDifferentByProperties(target, properties);
 			}
 
@@ -123,7 +123,7 @@ namespace Quest.Schema.MSSQL.Sync
 
 			if (obj.Type.Index.ContainsBitMask(ObjTypes.Key))
 			{
-				var target = obj.FindObject(((Common.Interfaces.ISearchLevelsResolver)obj.Source).ResolveLevels(obj.Source.Properties.GetProperty(MSSQL.Interfaces.ObjProperty.Infos.ReferencedIndex).Value));
+				var target = obj.FindObject(obj.Source.ResolveLevels(obj.Source.Properties.GetProperty(MSSQL.Interfaces.ObjProperty.Infos.ReferencedIndex).Value));
 				return IsObjectDifferentExcludeNonSchema(target);
 			}
 
@@ -156,7 +156,7 @@ namespace Quest.Schema.MSSQL.Sync
 
 			if (obj.Type.Index.ContainsBitMask(ObjTypes.Key))
 			{
-				var target = obj.FindObject(((Common.Interfaces.ISearchLevelsResolver)obj.Source).ResolveLevels(obj.Source.Properties.GetProperty(MSSQL.Interfaces.ObjProperty.Infos.ReferencedIndex).Value));
+				var target = obj.FindObject(obj.Source.ResolveLevels(obj.Source.Properties.GetProperty(MSSQL.Interfaces.ObjProperty.Infos.ReferencedIndex).Value));
 				return IsObjectDifferentByChildren(target, types);
 			}
 
@@ -192,7 +192,7 @@ namespace Quest.Schema.MSSQL.Sync
 
 			if (obj.Type.Index.ContainsBitMask(ObjTypes.Key))
 			{
-				var target = obj.FindObject(((Common.Interfaces.ISearchLevelsResolver)obj.Source).ResolveLevels(obj.Source.Properties.GetProperty(MSSQL.Interfaces.ObjProperty.Infos.ReferencedIndex).Value));
+				var target = obj.FindObject(obj.Source.ResolveLevels(obj.Source.Properties.GetProperty(MSSQL.Interfaces.ObjProperty.Infos.ReferencedIndex).Value));
 				return IsObjectDifferentExcludeNonSchema(target, excludeProperties);
 			}
 

@@ -54,8 +54,8 @@ namespace Quest.Schema.MSSQL.Sync
 			});
 			selected = add;
 
-			MssqlDivisor sourceDivisor = (MssqlDivisor)((IPairModel)pairModel).Source.Divisor;
-			MssqlDivisor targetDivisor = (MssqlDivisor)((IPairModel)pairModel).Target.Divisor;
+			MssqlDivisor sourceDivisor = (MssqlDivisor)pairModel.Source.Divisor;
+			MssqlDivisor targetDivisor = (MssqlDivisor)pairModel.Target.Divisor;
 			// When the source-to-target version pairing is unsupported, no sync runs and a single
 			// comment action explains why.
 			if (SupportedSyncChecker.Check(sourceDivisor, targetDivisor))

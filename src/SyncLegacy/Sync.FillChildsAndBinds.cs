@@ -85,7 +85,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                             {
                                 foreach (var columnPairObject in pairObject.GetChildren(ObjType.Infos.Column))
                                 {
-                                    if (!ReferenceEquals(((IPairModelObject) columnPairObject).Target, null))
+                                    if (!ReferenceEquals(columnPairObject.Target, null))
                                     {
                                         SyncMethods colMethod = Workers.Sync.SyncManager.GetSyncMethod(m_context,
                                             columnPairObject);
@@ -109,7 +109,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                             {
                                                 m_arrStepsForTreeNode[StepsForTreeNode.UnbindDefaults].AddWithCheck(
                                                     new CommonObjectWithDepend(
-                                                        ((IPairModelObject) columnPairObject).Target, refObject));
+                                                        columnPairObject.Target, refObject));
                                             }
                                         }
                                         if (colDataChanged && colMethod == SyncMethods.Alter ||
@@ -124,7 +124,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                             {
                                                 m_arrStepsForTreeNode[StepsForTreeNode.UnbindRules].AddWithCheck(
                                                     new CommonObjectWithDepend(
-                                                        ((IPairModelObject) columnPairObject).Target, refObject));
+                                                        columnPairObject.Target, refObject));
                                             }
                                         }
                                     }
@@ -137,7 +137,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                             {
                                 foreach (var columnPairObject in pairObject.GetChildren(ObjType.Infos.Column))
                                 {
-                                    if (!ReferenceEquals(((IPairModelObject) columnPairObject).Source, null))
+                                    if (!ReferenceEquals(columnPairObject.Source, null))
                                     {
                                         bool colDataChanged =
                                             Workers.Sync.SyncTable.SyncColumnsWorker.TestColumnDataChanged(
@@ -158,7 +158,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                             {
                                                 m_arrStepsForTreeNode[StepsForTreeNode.BindDefaults].AddWithCheck(
                                                     new CommonObjectWithDepend(
-                                                        ((IPairModelObject) columnPairObject).Source, refObject));
+                                                        columnPairObject.Source, refObject));
                                             }
                                         }
 
@@ -173,7 +173,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                             {
                                                 m_arrStepsForTreeNode[StepsForTreeNode.BindRules].AddWithCheck(
                                                     new CommonObjectWithDepend(
-                                                        ((IPairModelObject) columnPairObject).Source, refObject));
+                                                        columnPairObject.Source, refObject));
                                             }
                                         }
                                     }
@@ -183,7 +183,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                         // Foreign keys found through dependencies in either model are queued,
                         // except those that exist only in the source; constraints owned by the
                         // table itself are handled in the loop further down.
-                        if (!ReferenceEquals(((IPairModelObject) pairObject).Source, null))
+                        if (!ReferenceEquals(pairObject.Source, null))
                         {
                             SearchLevels<string> dependTarget;
                             foreach (Depend depend in SyncHelper.GetDependsUnderSafe(pairObject.Source))
@@ -198,7 +198,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                 }
                             }
                         }
-                        if (!ReferenceEquals(((IPairModelObject) pairObject).Target, null))
+                        if (!ReferenceEquals(pairObject.Target, null))
                         {
                             SearchLevels<string> dependTarget;
                             foreach (Depend depend in SyncHelper.GetDependsUnderSafe(pairObject.Target))
@@ -602,7 +602,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
         /// </summary>
         private void AddPrincipal(IModel model, string principalName)
         {
-            SearchLevels<string> principalLevels = new SearchLevels<string>((byte)4)
+            SearchLevels<string> principalLevels = new SearchLevels<string>(4)
             {
                 {principalName, ObjTypeIndex.Database | ObjTypeIndex.Principal}
             };

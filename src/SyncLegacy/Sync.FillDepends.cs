@@ -98,7 +98,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                 // For a role that exists in the target, every member child names a
                                 // principal. Each principal that is being Added is queued, so it
                                 // exists before the membership is synced.
-                                foreach (IModelObject childPair in ((ISyncPairObject)sourceSyncObject.FindObject(m_model)).Source.GetChildren(new[] { 41943040 }))
+                                foreach (IModelObject childPair in sourceSyncObject.FindObject(m_model).Source.GetChildren(new[] { 41943040 }))
                                 {
                                     SearchLevels sourceSearchLevels;
                                     SearchLevels<string> targetSearchLevels;
@@ -857,9 +857,9 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                                     // in the comparison model.
                                                     foreach (SearchLevels searchLevel in pair.Source.Properties.GetProperty<List<SearchLevels>>(ObjProperty.Infos.RefColumns).Value)
                                                     {
-                                                        SearchLevels<string> columnSearchLevel = ((ISearchLevelsResolver)pair.Source).ResolveLevels(searchLevel);
+                                                        SearchLevels<string> columnSearchLevel = pair.Source.ResolveLevels(searchLevel);
 
-                                                        ISyncPairObject columnPairObject = m_context.Model.FindObject(columnSearchLevel) as ISyncPairObject;
+                                                        ISyncPairObject columnPairObject = m_context.Model.FindObject(columnSearchLevel);
 
                                                         if (columnPairObject.Status != CompareStatuses.Equal)
                                                         {

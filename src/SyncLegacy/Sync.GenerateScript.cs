@@ -132,7 +132,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                     arrtmpBindDefaults.AddRange(SyncManager.GenerateActionsBind(
                         m_context,
                         m_model.Source.GetObject(dependObject.MainObject),
-                        m_model.Source.ResolveLevels((SearchLevels)dependObject.LinkedObject, true)));
+                        m_model.Source.ResolveLevels(dependObject.LinkedObject, true)));
                     if (!m.NextObject())
                     {
                         return;
@@ -156,7 +156,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                     arrtmpBindRules.AddRange(SyncManager.GenerateActionsBind(
                         m_context,
                         m_model.Source.GetObject(dependObject.MainObject),
-                        m_model.Source.ResolveLevels((SearchLevels)dependObject.LinkedObject, true)));
+                        m_model.Source.ResolveLevels(dependObject.LinkedObject, true)));
                     if (!m.NextObject())
                     {
                         return;
@@ -247,7 +247,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                     // For these types the dependency is recorded in the
                                     // DependedKey property. The table found through it, not the
                                     // direct parent, is the one marked dropped.
-                                    var tableSpo = SyncHelper.FindObject(m_model, ((ISearchLevelsResolver)mo).ResolveLevels(mo.Properties.GetProperty<SearchLevels>(ObjProperty.Infos.DependedKey).Value));
+                                    var tableSpo = SyncHelper.FindObject(m_model, mo.ResolveLevels(mo.Properties.GetProperty<SearchLevels>(ObjProperty.Infos.DependedKey).Value));
                                     if (tableSpo.Status != CompareStatuses.NotDefined_In_Target)
                                     {
                                         SetCompareStatus(tableSpo, CompareStatuses.NotDefined_In_Source);

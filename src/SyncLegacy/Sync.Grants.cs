@@ -45,7 +45,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                     // Grants are read from the target model, because the point is to keep the
                     // target's existing grants. The object passed as parent is the target object
                     // as well.
-                    IModelObject target = ((IPairModel)m_context.Model).Target.GetObject(levels);
+                    IModelObject target = m_context.Model.Target.GetObject(levels);
                     foreach (IModelObject holder in target.GetChildren(ObjectType.SchemaObjects))
                     {
                         // A holder dropped by this synchronization cannot receive grants, so it is

@@ -15,7 +15,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 		{
 			// Nothing is produced when the target model has no extended property type or when
 			// options exclude or ignore them.
-			if (!((IPairModel)m_context.Model).Target.ContainsTreeMainType (Quest.Schema.MSSQL.Interfaces.ObjType.Infos.ExtendedProperty) ||
+			if (!m_context.Model.Target.ContainsTreeMainType (Quest.Schema.MSSQL.Interfaces.ObjType.Infos.ExtendedProperty) ||
 				m_context.Options.Get<bool> (Quest.Schema.MSSQL.Interfaces.Options.Model.Sync.ExcludeExtendedProperties) ||
 				m_context.Options.Get<bool> (Quest.Schema.MSSQL.Interfaces.Options.Model.Compare.IgnoreExtendedProperties))
 				yield break;

@@ -72,8 +72,8 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 											IModelObject constraint = m_context.Model.Target.GetObject(constraintLevels);
 											if (!object.ReferenceEquals(constraint, null))
 											{
-												IModelObject referencedIndex = m_model.Target.GetObject(((IPropertyHolder)constraint).Properties.GetProperty<SearchLevels>(ObjProperty.Infos.ReferencedIndex).Value);
-												droppedIndexes.Add(((IModelCommonObject)referencedIndex).GetSearchLevels());
+												IModelObject referencedIndex = m_model.Target.GetObject(constraint.Properties.GetProperty<SearchLevels>(ObjProperty.Infos.ReferencedIndex).Value);
+												droppedIndexes.Add(referencedIndex.GetSearchLevels());
 											}
 										}
 									}
@@ -95,10 +95,10 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 						ObjTypes.FullTextIndex
 					}))
 					{
-						IModelObject usedIndex = m_model.Target.GetObject(((IPropertyHolder)fulltext).Properties.GetProperty<SearchLevels>(ObjProperty.Infos.ReferencedIndex).Value);
+						IModelObject usedIndex = m_model.Target.GetObject(fulltext.Properties.GetProperty<SearchLevels>(ObjProperty.Infos.ReferencedIndex).Value);
 						// Comparison is by search levels, not reference, since the index object
 						// and the full-text target are resolved separately.
-						if (((IModelCommonObject)usedIndex).GetSearchLevels().Equals(indexLevels))
+						if (usedIndex.GetSearchLevels().Equals(indexLevels))
 						{
 							foreach (int id in SyncManager.GenerateActionsDrop(m_context, fulltext))
 							{

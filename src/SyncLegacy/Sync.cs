@@ -92,7 +92,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 			CallBack.InitCallBack(ref callback);
 			FillCollection(selectedObjects);
 
-			if (((ICanceling)callback).IsAborted) return;
+			if (callback.IsAborted) return;
 
 			if (m_context.Options.Get<bool>(SyncOptions.IncludeDependentObjects))
 			{
@@ -102,14 +102,14 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 			{
 				FillChildsAndBinds(callback);
 			}
-			if (((ICanceling)callback).IsAborted) return;
+			if (callback.IsAborted) return;
 
 			PrepareToSync();
 
-			if (((ICanceling)callback).IsAborted) return;
+			if (callback.IsAborted) return;
 
 			GenerateScript(callback);
-			if (((ICanceling)callback).IsAborted) return;
+			if (callback.IsAborted) return;
 			callback.EndProcess();
 		}
 		
@@ -129,7 +129,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 			{
 				FillChildsAndBinds(callback);
 			}
-			if (((ICanceling)callback).IsAborted) return null;
+			if (callback.IsAborted) return null;
 			SelectedObjectCollection resultCollection = new SelectedObjectCollection();
 			
 			foreach (KeyValuePair<SyncLegacy.Steps, SyncObjectCollection> keyValuePair in m_arrSteps)
@@ -154,7 +154,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 					resultCollection.Add(new SelectedObject(so.GetSearchLevels(), so.SelectType));
 				}
 			}
-			if (((ICanceling)callback).IsAborted) return null;
+			if (callback.IsAborted) return null;
 			return resultCollection;
 		}
 

@@ -49,7 +49,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
             // The grant context passes a filter holding only the value 69 to grant generation; the
             // true argument is passed to the FilterList constructor as given.
             FilterList<Int32, Int16> grantFilter = new FilterList<Int32, Int16>(true);
-            grantFilter.Add((Int16)69);
+            grantFilter.Add(69);
             GrantGenerationContext = new ActionGenerationContext(grantFilter);
         }
 
@@ -370,14 +370,14 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
             string schemaName = null;
             // Below schema level, ownership is reset to the schema named "dbo"; at or above schema
             // level the principal name stays null.
-            if(obj.GetSearchLevels().ObjectLevel < (Byte)Scheme.Schema)
+            if(obj.GetSearchLevels().ObjectLevel < Scheme.Schema)
             {
                 schemaName = "dbo";
             }
 
             DDLPropActionEdit alter = CreateDDLActionEditor(context, obj.GetSearchLevels(), ScriptActions.Infos.Alter);
             alter.Properties.SetProperty<SearchLevels>(ObjProperty.Infos.AuthorizationPrincipal,
-                new SearchLevels<string>((Byte)NamespaceLevels.Server, new SearchLevel<string>(schemaName, (Int32)ObjTypeIndexes.NamedSchema)));
+                new SearchLevels<string>(NamespaceLevels.Server, new SearchLevel<string>(schemaName, ObjTypeIndexes.NamedSchema)));
             return SyncManager.SaveInContainer(context, alter);
         }
 
@@ -395,13 +395,13 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
             {
                 string schemaName = null;
 
-                if (obj.GetSearchLevels().ObjectLevel < (Byte)Scheme.Schema)
+                if (obj.GetSearchLevels().ObjectLevel < Scheme.Schema)
                 {
                     schemaName = "dbo";
                 }
 
                 alter.Properties.SetProperty<SearchLevels>(ObjProperty.Infos.AuthorizationPrincipal, 
-                    new SearchLevels<string>((Byte)NamespaceLevels.Server, new SearchLevel<string>(schemaName, (Int32)ObjTypeIndexes.NamedSchema)));
+                    new SearchLevels<string>(NamespaceLevels.Server, new SearchLevel<string>(schemaName, ObjTypeIndexes.NamedSchema)));
             }
             return SyncManager.SaveInContainer(context, alter);
         }

@@ -371,7 +371,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 					// For a CLR user type the column cannot be altered in place: it is renamed to
 					// a temporary name, a native column is created under the old name, the data is
 					// copied, and the temporary column is dropped, in that order.
-					if( ( (IPropertyHolder)refObject ).TypeIndex.ContainsBitMask( TypeFlagClr ) )
+					if( refObject.TypeIndex.ContainsBitMask( TypeFlagClr ) )
 					{
 						var levels = mainObject.GetSearchLevels();
 						var parentLevels = levels.GetParentLevels();
@@ -484,11 +484,11 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 				case ObjectTypeDefault:
 				case ObjectTypeRule:
 				{
-					if( ( (IPropertyHolder)refObject ).TypeIndex.ContainsBitMask( ObjectTypeDefault ) )
+					if( refObject.TypeIndex.ContainsBitMask( ObjectTypeDefault ) )
 					{
 						context.SetReference( mainObject, ObjProperty.Infos.Default, null );
 					}
-					else if( ( (IPropertyHolder)refObject ).TypeIndex.ContainsBitMask( ObjectTypeRule ) )
+					else if( refObject.TypeIndex.ContainsBitMask( ObjectTypeRule ) )
 					{
 						context.SetReference( mainObject, ObjProperty.Infos.Rule, null );
 					}
@@ -606,7 +606,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 		private static SearchLevels<string> GetNativeTypeRef(SyncContext context, IModelObject column)
 		{
 			// CLR type columns map to nvarchar, the same fallback used in SetNativeTypeProperties.
-			var nt = (NativeTypes)((IPropertyHolder)column).Properties.GetProperty( ObjProperty.Infos.NativeType ).Value;
+			var nt = column.Properties.GetProperty( ObjProperty.Infos.NativeType ).Value;
 			if( nt == NativeTypes.ClrType )
 			{
 				nt = NativeTypes.Nvarchar;

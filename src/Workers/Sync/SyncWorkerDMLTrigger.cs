@@ -17,7 +17,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                 // Property 199 stays in the create script only in stub mode or when the object's
                 // type index carries the SQL2008 version bit; otherwise it is dropped.
                 case 199:
-                    return context.TestFlag(SyncContextFlags.StubMode) || syncObject.TypeIndex.ContainsBitMask((byte)DBVersionBits.SQL2008);
+                    return context.TestFlag(SyncContextFlags.StubMode) || syncObject.TypeIndex.ContainsBitMask(DBVersionBits.SQL2008);
                 default:
                     return base.FilterCreateProperty(context, syncObject, prop);
             }

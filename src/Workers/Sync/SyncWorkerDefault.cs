@@ -39,7 +39,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
             }
             // Objects without the Named type flag are scripted from their own body text after name
             // validation. Named objects go through the base property-driven generator.
-            if (syncObject.TypeIndex.ContainsBitMask((byte)TypeFlags.Named) == false)
+            if (syncObject.TypeIndex.ContainsBitMask(TypeFlags.Named) == false)
             {
                 DDLPropActionEdit actPropEdit = CreateDDLActionEditor(context, syncObject.GetSearchLevels(), ScriptActions.Infos.Create);
 
@@ -109,7 +109,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                 yield break;
             }
 
-            if (syncObject.Source.TypeIndex.ContainsBitMask((byte)TypeFlags.Named) == false)
+            if (syncObject.Source.TypeIndex.ContainsBitMask(TypeFlags.Named) == false)
             {
                 string body = ValidateBody(context, syncObject.Source);
                           
@@ -153,7 +153,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
         protected override bool FilterCreateProperty(SyncContext context, IModelObject syncObject, PropertyRecord prop)
         {
             if (context.TestFlag(SyncContextFlags.StubMode))
-                switch (((NamedIndex<short>)prop.Info).Index)
+                switch (prop.Info.Index)
                 {
                     // In stub mode the properties with these indexes are dropped from the stub
                     // header; outside stub mode the base filter decides alone.

@@ -122,7 +122,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 			return
 				!obj.TypeIndex.ContainsBitMask(128) ||
 				 !obj.Properties.TryGetNotNullProperty(ObjProperty.Infos.Schemabound, out value) ||
-				 ((bool)value.Value) ? SyncWorker.NoActions() : base.GenerateActionsRecompile(context, obj);
+				 value.Value ? SyncWorker.NoActions() : base.GenerateActionsRecompile(context, obj);
 		}
 
 		/// <summary>
@@ -130,7 +130,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 		/// </summary>
 		protected override string InitializeStubBody(SyncContext context, IModelObject obj)
 		{
-			return ActionGenerationHelper.BodyStub.Function((IPropertyHolder)obj, "The stub has been generated instead of the encrypted object {0}");
+			return ActionGenerationHelper.BodyStub.Function(obj, "The stub has been generated instead of the encrypted object {0}");
 		}
 	}
 }

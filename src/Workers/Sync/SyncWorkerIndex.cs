@@ -34,7 +34,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
         /// </summary>
         const int ObjCollectionMask = ObjType.Masks.Type;
 
-        static readonly SearchLevels<string> ms_primaryFilegroup = new SearchLevels<string>((byte)ObjTypes.Databases, new SearchLevel<string>("PRIMARY", (int)ObjTypes.Filegroup));
+        static readonly SearchLevels<string> ms_primaryFilegroup = new SearchLevels<string>(ObjTypes.Databases, new SearchLevel<string>("PRIMARY", ObjTypes.Filegroup));
         /// <summary>
         /// Decides between an in-place alter and drop and recreate. An alter is kept only when the
         /// kind of object and all referenced columns are unchanged, and every other changed
@@ -48,7 +48,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 
             // An index cannot be changed into a key or the other way round in place, so a change
             // of kind forces drop and recreate.
-            if ((((IPropertyHolder)pairObj.Source).TypeIndex & ObjTypeMask) != (((IPropertyHolder)pairObj.Target).TypeIndex & ObjTypeMask))
+            if ((pairObj.Source.TypeIndex & ObjTypeMask) != (pairObj.Target.TypeIndex & ObjTypeMask))
                 return SyncMethods.DropCreate;
 
             if (TestReferencesChanged(context, pairObj))
@@ -71,9 +71,9 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                 indexProps.Add(ObjProperty.Infos.MaxDOP);
                 // IGNORE_DUP_KEY only applies to keys and unique indexes, so only for those is it
                 // treated as alterable.
-                if (pairObj.Target.TypeIndex.ContainsBitMask((int)ObjTypes.PKProperty, (int)ObjTypes.UQProperty))
+                if (pairObj.Target.TypeIndex.ContainsBitMask(ObjTypes.PKProperty, ObjTypes.UQProperty))
                     indexProps.Add(ObjProperty.Infos.IgnoreDupKey);
-                else if (pairObj.Target.TypeIndex.ContainsBitMask((int)ObjTypes.Index) && pairObj.Target.Properties.TryGetNotNullProperty(ObjProperty.Infos.IsUnique, out var isUnique) && isUnique.Value)
+                else if (pairObj.Target.TypeIndex.ContainsBitMask(ObjTypes.Index) && pairObj.Target.Properties.TryGetNotNullProperty(ObjProperty.Infos.IsUnique, out var isUnique) && isUnique.Value)
                     indexProps.Add(ObjProperty.Infos.IgnoreDupKey);
             }
             if (SyncHelper.IsObjectDifferentExcludeNonSchema(pairObj, indexProps.ToArray()))
@@ -169,7 +169,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                     {
                         // On the oldest target a key keeps IGNORE_DUP_KEY even without the unique
                         // flag; in all other cases it is written only when the index is unique.
-                        if (Divisors.Conditions.All.Only8.IsTrue(context.TargetDivisor) && syncObject.TypeIndex.ContainsBitMask((int)ObjTypes.PKProperty, (int)ObjTypes.UQProperty))
+                        if (Divisors.Conditions.All.Only8.IsTrue(context.TargetDivisor) && syncObject.TypeIndex.ContainsBitMask(ObjTypes.PKProperty, ObjTypes.UQProperty))
                         {
                             break;
                         }
@@ -211,14 +211,14 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                             if (dbObj.HasTarget)
                             {
                                 if (dbObj.Target.Properties.TryGetNotNullProperty(ObjProperty.Infos.Dataspace, out IPropertyValue<SearchLevels> dataspace_sl))
-                                    dataspace = ((IModelCommonObject)context.Model.Target.GetObject(dataspace_sl.Value)).GetSearchLevels();
+                                    dataspace = context.Model.Target.GetObject(dataspace_sl.Value).GetSearchLevels();
                                 else
                                     throw new ApplicationException("Unknown case with clustered index without dataspace");
                             }
                             else
                             {
-                                IModelObject dataspaceObject = context.Model.Target.GetObject(((ISearchLevelsResolver)obj).ResolveLevels((SearchLevels)value));
-                                if (dataspaceObject == null || dataspaceObject.TypeIndex.ContainsBitMask((int)ObjTypes.PartitionScheme))
+                                IModelObject dataspaceObject = context.Model.Target.GetObject(obj.ResolveLevels((SearchLevels)value));
+                                if (dataspaceObject == null || dataspaceObject.TypeIndex.ContainsBitMask(ObjTypes.PartitionScheme))
                                 {
                                     Message message = new Message(Synchronizer.IgnoreDataspaces_UseDefaultForDataspace);
                                     message.Add(CommonMsgArguments.Obj, editor.Obj);
@@ -226,14 +226,14 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                                 }
                                 else
                                 {
-                                    dataspace = ((IModelCommonObject)dataspaceObject).GetSearchLevels();
+                                    dataspace = dataspaceObject.GetSearchLevels();
                                 }
                             }
                         }
                         else if (dbObj.TryGetPropertyMapping(ObjProperty.Infos.Dataspace, out IPropertyValue<SearchLevels> dataspace_sl))
-                            dataspace = ((IModelCommonObject)context.Model.Target.GetObject(dataspace_sl.Value)).GetSearchLevels();
+                            dataspace = context.Model.Target.GetObject(dataspace_sl.Value).GetSearchLevels();
                         else if (obj.Properties.TryGetNotNullProperty(ObjProperty.Infos.Dataspace, out dataspace_sl))
-                            dataspace = ((ISearchLevelsResolver)obj).ResolveLevels(dataspace_sl.Value);
+                            dataspace = obj.ResolveLevels(dataspace_sl.Value);
 
                         // The column doens't exist in source because of clustered index. MainDataSpace/PRIMARY is used.
                         if (dataspace == null)
@@ -243,14 +243,14 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 
                         // A partition scheme needs its partition column, taken from the same side
                         // whose dataspace was chosen, so that scheme and column stay consistent.
-                        if (dataspace.LastLevelStrongTypeIndex == (int)ObjTypes.PartitionScheme)
+                        if (dataspace.LastLevelStrongTypeIndex == ObjTypes.PartitionScheme)
                         {
                             if (context.Options.Get<bool>(Interfaces.Options.Model.Compare.IgnoreDataspaces) && dbObj != null && dbObj.HasTarget)
                             {
-                                base.SetProperty(context, editor, dbObj.Target, ObjProperty.Infos.PartitionColumn, ((IPropertyHolder)dbObj.Target).Properties.GetProperty(ObjProperty.Infos.PartitionColumn).Value);
+                                base.SetProperty(context, editor, dbObj.Target, ObjProperty.Infos.PartitionColumn, dbObj.Target.Properties.GetProperty(ObjProperty.Infos.PartitionColumn).Value);
                             }
                             else
-                                base.SetProperty(context, editor, obj, ObjProperty.Infos.PartitionColumn, ((IPropertyHolder)obj).Properties.GetProperty(ObjProperty.Infos.PartitionColumn).Value);
+                                base.SetProperty(context, editor, obj, ObjProperty.Infos.PartitionColumn, obj.Properties.GetProperty(ObjProperty.Infos.PartitionColumn).Value);
                         }
                         return;
                     }
@@ -285,7 +285,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                             return;
                         if (context.Options.Get<bool>(Interfaces.Options.Model.Compare.IgnoreDataspaces))
                         {
-                            var idx_p = SyncHelper.FindObjectIfExists(context.Model, ((IModelCommonObject)obj).GetSearchLevels());
+                            var idx_p = SyncHelper.FindObjectIfExists(context.Model, obj.GetSearchLevels());
                             if (idx_p == null || !idx_p.HasTarget)
                                 return;
 
@@ -293,10 +293,10 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                             return;
                         }
 
-                        var parentColumns = obj.Parent.GetChildren((int)ObjTypes.Column);
+                        var parentColumns = obj.Parent.GetChildren(ObjTypes.Column);
                         // Compression is not scripted when the parent has unique constraint
                         // columns, because it is set through those constraints.
-                        if (parentColumns.Any(holder => (holder.TypeIndex & ObjTypeMask).ContainsBitMask((int)ObjTypes.UQProperty, (int)ObjTypes.UQ)))
+                        if (parentColumns.Any(holder => (holder.TypeIndex & ObjTypeMask).ContainsBitMask(ObjTypes.UQProperty, ObjTypes.UQ)))
                             return;
 
                         base.SetProperty(context, editor, obj, property, value ?? MoveProperty.PublicStrategies.PartitionCompression(obj, true));
@@ -330,10 +330,10 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
             bool isEnabledSource = true, isEnabledTarget = true;
             // Keys and unique constraints have no disabled state and are always treated as
             // enabled.
-            if (!syncObject.Source.TypeIndex.ContainsBitMask((int)ObjTypes.UQ, (int)ObjTypes.PK))
+            if (!syncObject.Source.TypeIndex.ContainsBitMask(ObjTypes.UQ, ObjTypes.PK))
             {
-                isEnabledSource = !((IPropertyHolder)syncObject.Source).Properties.GetProperty(ObjProperty.Infos.IsDisabled).Value;
-                isEnabledTarget = !((IPropertyHolder)syncObject.Target).Properties.GetProperty(ObjProperty.Infos.IsDisabled).Value;
+                isEnabledSource = !syncObject.Source.Properties.GetProperty(ObjProperty.Infos.IsDisabled).Value;
+                isEnabledTarget = !syncObject.Target.Properties.GetProperty(ObjProperty.Infos.IsDisabled).Value;
             }
 
             if (isEnabledTarget && !SyncHelper.IsObjectDifferentByPropertiesExclude(syncObject,
@@ -357,11 +357,11 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                     ObjProperty.Infos.NoStatsRecompute
                 );
 
-                if (syncObject.Target.TypeIndex.ContainsBitMask((int)ObjTypes.PKProperty, (int)ObjTypes.UQProperty))
+                if (syncObject.Target.TypeIndex.ContainsBitMask(ObjTypes.PKProperty, ObjTypes.UQProperty))
                 {
                     SetPropertyIfExists(context, _propEdit, syncObject.Source, ObjProperty.Infos.IgnoreDupKey);
                 }
-                else if (syncObject.Target.TypeIndex.ContainsBitMask((int)ObjTypes.Index) && syncObject.Target.Properties.TryGetNotNullProperty(ObjProperty.Infos.IsUnique, out IPropertyValue<bool> isUnique) && isUnique.Value)
+                else if (syncObject.Target.TypeIndex.ContainsBitMask(ObjTypes.Index) && syncObject.Target.Properties.TryGetNotNullProperty(ObjProperty.Infos.IsUnique, out IPropertyValue<bool> isUnique) && isUnique.Value)
                 {
                     SetPropertyIfExists(context, _propEdit, syncObject.Source, ObjProperty.Infos.IgnoreDupKey);
                 }
@@ -392,11 +392,11 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                     ObjProperty.Infos.MaxDOP
                 );
 
-                if (syncObject.Target.TypeIndex.ContainsBitMask((int)ObjTypes.PKProperty, (int)ObjTypes.UQProperty))
+                if (syncObject.Target.TypeIndex.ContainsBitMask(ObjTypes.PKProperty, ObjTypes.UQProperty))
                 {
                     SetPropertyIfExists(context, _propEdit, syncObject.Source, ObjProperty.Infos.IgnoreDupKey);
                 }
-                else if (syncObject.Target.TypeIndex.ContainsBitMask((int)ObjTypes.Index) && syncObject.Target.Properties.TryGetNotNullProperty(ObjProperty.Infos.IsUnique, out IPropertyValue<bool> isUnique) && isUnique.Value)
+                else if (syncObject.Target.TypeIndex.ContainsBitMask(ObjTypes.Index) && syncObject.Target.Properties.TryGetNotNullProperty(ObjProperty.Infos.IsUnique, out IPropertyValue<bool> isUnique) && isUnique.Value)
                 {
                     SetPropertyIfExists(context, _propEdit, syncObject.Source, ObjProperty.Infos.IgnoreDupKey);
                 }
@@ -444,8 +444,8 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
         {
             switch (refObject.TypeIndex & ObjCollectionMask)
             {
-                case (int)ObjTypes.PartitionScheme:
-                    if (mainObject.TypeIndex.ContainsBitMask((int)ObjTypes.Heap))
+                case ObjTypes.PartitionScheme:
+                    if (mainObject.TypeIndex.ContainsBitMask(ObjTypes.Heap))
                     {
                         SearchLevels<string> filegroup = TakeMoveToFilegroup(context, mainObject.Parent);
 
@@ -458,9 +458,9 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 
                         SearchLevels<string> parentLevels = mainObject.GetSearchLevels().GetParentLevels();
                         SearchLevels<string> tmpColumnLevels = parentLevels.Clone();
-                        tmpColumnLevels.Add(tmpIndexColumnName, (int)ObjTypes.TempColumn);
+                        tmpColumnLevels.Add(tmpIndexColumnName, ObjTypes.TempColumn);
                         SearchLevels<string> tmpIndexLevels = parentLevels.Clone();
-                        tmpIndexLevels.Add(tmpIndexName, (int)ObjTypes.DataOrderedIDXColumns);
+                        tmpIndexLevels.Add(tmpIndexName, ObjTypes.DataOrderedIDXColumns);
 
                         Quest.Schema.Common.Interfaces.Actions.DDLPropActionEdit _propEditTable = CreateDDLActionEditor(context, parentLevels, ScriptActions.Infos.Alter);
 
@@ -474,7 +474,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                             context.ActionParent = _propEditTable;
 
                             Quest.Schema.Common.Interfaces.Actions.DDLPropActionEdit _propEditCreateCol = CreateDDLActionEditor(context, tmpColumnLevels, ScriptActions.Infos.Create);
-                            _propEditCreateCol.Properties.SetProperty(ObjProperty.Infos.Type, (SearchLevels)((Quest.Shared.MSSQL.Types.SystemTypeHelper<Quest.Shared.MSSQL.Types.SystemTypeDescriptor<SystemTypeContent>>)SystemTypes.GetHelper(context.TargetDivisor)).GetDescriptor(Quest.Shared.MSSQL.Types.NativeTypes.VARCHAR).Content.SearchLevelsString);
+                            _propEditCreateCol.Properties.SetProperty(ObjProperty.Infos.Type, SystemTypes.GetHelper(context.TargetDivisor).GetDescriptor(Shared.MSSQL.Types.NativeTypes.VARCHAR).Content.SearchLevelsString);
                             _propEditCreateCol.Properties.SetProperty(ObjProperty.Infos.Length, (short)1);
                             _propEditCreateCol.Properties.SetProperty(ObjProperty.Infos.IsNullable, true);
 
@@ -493,7 +493,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                         Quest.Schema.Common.Interfaces.Actions.DDLPropActionEdit _propEditCreateIndex = CreateDDLActionEditor(context, tmpIndexLevels, ScriptActions.Infos.Create);
                         _propEditCreateIndex.Properties.SetProperty(ObjProperty.Infos.IsUnique, false);
                         _propEditCreateIndex.Properties.SetProperty(ObjProperty.Infos.IsClustered, true);
-                        _propEditCreateIndex.Properties.SetProperty(ObjProperty.Infos.Dataspace, (SearchLevels)filegroup);
+                        _propEditCreateIndex.Properties.SetProperty(ObjProperty.Infos.Dataspace, filegroup);
                         _propEditCreateIndex.Properties.SetProperty(ObjProperty.Infos.IndexedColumns, new List<IndexColumn>()
                             {
                                 new IndexColumn()
@@ -501,7 +501,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                                         // The column is given relative to the Columns collection
                                         // of the table, not as a full path, because the index is
                                         // created on the same parent table.
-                                        Column = (SearchLevels)new SearchLevels<string>((byte)ObjTypes.Columns, new SearchLevel<string>(tmpIndexColumnName, (int)ObjTypes.Column)),
+                                        Column = new SearchLevels<string>(ObjTypes.Columns, new SearchLevel<string>(tmpIndexColumnName, ObjTypes.Column)),
                                         SortDirection = SortDirectionTypes.DESC
                                     }
                             }
@@ -537,7 +537,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                         // table on the filegroup and not on the scheme.
                         context.SetReference(mainObject.Parent, ObjProperty.Infos.Dataspace, filegroup);
                     }
-                    else if (mainObject.TypeIndex.ContainsBitMask((int)ObjTypes.PKProperty, (int)ObjTypes.UQProperty))
+                    else if (mainObject.TypeIndex.ContainsBitMask(ObjTypes.PKProperty, ObjTypes.UQProperty))
                     {
                         Quest.Schema.Common.Interfaces.Actions.DDLPropActionEdit _propEditTable = CreateDDLActionEditor(context, mainObject.Parent.GetSearchLevels(), ScriptActions.Infos.Alter);
 
@@ -547,15 +547,15 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                             context.ActionParent = _propEditTable;
 
                             IModelObject constr = SyncHelper.GetRefObjectIfExists(mainObject, ObjProperty.Infos.DependedKey);
-                            Quest.Schema.Common.Interfaces.Actions.DDLPropActionEdit _propEditDelConstr = CreateDDLActionEditor(context, ((IModelCommonObject)constr).GetSearchLevels(), ScriptActions.Infos.Drop);
+                            Quest.Schema.Common.Interfaces.Actions.DDLPropActionEdit _propEditDelConstr = CreateDDLActionEditor(context, constr.GetSearchLevels(), ScriptActions.Infos.Drop);
                             // Only a clustered key holds the table's data, so only then does
                             // dropping it need a target filegroup for the rows to move to, and
                             // only then is the table's dataspace reference updated.
-                            if (((IPropertyHolder)mainObject).Properties.TryGetNotNullProperty(ObjProperty.Infos.IsClustered, out IPropertyValue<bool> isClustered) && isClustered.Value)
+                            if (mainObject.Properties.TryGetNotNullProperty(ObjProperty.Infos.IsClustered, out IPropertyValue<bool> isClustered) && isClustered.Value)
                             {
                                 SearchLevels<string> filegroup = TakeMoveToFilegroup(context, mainObject.Parent);
 
-                                _propEditDelConstr.Properties.SetProperty(ObjProperty.Infos.Dataspace, (SearchLevels)filegroup);
+                                _propEditDelConstr.Properties.SetProperty(ObjProperty.Infos.Dataspace, filegroup);
                                 context.SetReference(mainObject.Parent, ObjProperty.Infos.Dataspace, filegroup);
                             }
 
@@ -575,11 +575,11 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 
                         // A clustered index is moved to a filegroup only when its parent is a user
                         // table or view; otherwise the index is dropped with no dataspace given.
-                        if (mainObject.Parent.TypeIndex.ContainsBitMask((int)(ObjTypes.UserTableProperty | ObjTypes.UserViewProperty)) &&
+                        if (mainObject.Parent.TypeIndex.ContainsBitMask(ObjTypes.UserTableProperty | ObjTypes.UserViewProperty) &&
                             mainObject.Properties.TryGetNotNullProperty(ObjProperty.Infos.IsClustered, out IPropertyValue<bool> isClustered) && isClustered.Value)
                         {
                             SearchLevels<string> filegroup = TakeMoveToFilegroup(context, mainObject.Parent);
-                            _propEditDelIndex.Properties.SetProperty(ObjProperty.Infos.Dataspace, (SearchLevels)filegroup);
+                            _propEditDelIndex.Properties.SetProperty(ObjProperty.Infos.Dataspace, filegroup);
                             context.SetReference(mainObject.Parent, ObjProperty.Infos.Dataspace, filegroup);
                         }
 
@@ -607,17 +607,17 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
             Common.Interfaces.Model.Pair.ISyncPairObject table_so = SyncHelper.FindObject(context.Model, table.GetSearchLevels());
             if (table_so.Source != null)
             {
-                Common.Interfaces.Model.Pair.ISyncPairObject ds_so = SyncHelper.FindObject(context.Model, ((ISearchLevelsResolver)table_so.Source).ResolveLevels(((IPropertyHolder)table_so.Source).Properties.GetProperty(ObjProperty.Infos.DataspaceIndex).Value));
+                Common.Interfaces.Model.Pair.ISyncPairObject ds_so = SyncHelper.FindObject(context.Model, table_so.Source.ResolveLevels(table_so.Source.Properties.GetProperty(ObjProperty.Infos.DataspaceIndex).Value));
                 if (ds_so.Source != null)
                 {
                     if (ds_so.TryGetPropertyMapping(ObjProperty.Infos.Dataspace, out IPropertyValue<SearchLevels> dataspace_sl))
-                        filegroup = ((IModelCommonObject)context.Model.Target.GetObject(dataspace_sl.Value)).GetSearchLevels();
+                        filegroup = context.Model.Target.GetObject(dataspace_sl.Value).GetSearchLevels();
                     else if (ds_so.Source.Properties.TryGetNotNullProperty(ObjProperty.Infos.Dataspace, out dataspace_sl))
-                        filegroup = ((ISearchLevelsResolver)table_so.Source).ResolveLevels(dataspace_sl.Value);
+                        filegroup = table_so.Source.ResolveLevels(dataspace_sl.Value);
                 }
             }
 
-            if (filegroup == null || filegroup.LastLevelStrongTypeIndex != (int)ObjTypes.Filegroup)
+            if (filegroup == null || filegroup.LastLevelStrongTypeIndex != ObjTypes.Filegroup)
                 filegroup = GetDefaultFilegroup(context);
 
             return filegroup;
@@ -628,11 +628,11 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
         /// </summary>
         public static SearchLevels<string> GetDefaultFilegroup(SyncContext context)
         {
-            IModelObject mainObj = context.Model.Target.GetObject((byte)ObjTypes.Databases);
-            foreach (IModelObject fg in mainObj.GetChildren((int)ObjTypes.Filegroup))
+            IModelObject mainObj = context.Model.Target.GetObject(ObjTypes.Databases);
+            foreach (IModelObject fg in mainObj.GetChildren(ObjTypes.Filegroup))
             {
-                if (((IPropertyHolder)fg).Properties.GetProperty(ObjProperty.Infos.IsDefault).Value)
-                    return ((IModelCommonObject)fg).GetSearchLevels();
+                if (fg.Properties.GetProperty(ObjProperty.Infos.IsDefault).Value)
+                    return fg.GetSearchLevels();
             }
 
             return ms_primaryFilegroup;

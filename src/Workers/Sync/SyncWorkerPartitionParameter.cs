@@ -22,7 +22,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 				var descriptor = SQLServerHelper.Types.Descriptors.GetDescriptor((NativeTypes)value);
 				// The level kinds and numeric flags are passed on unchanged; they must match what
 				// the search-level code expects for a system type.
-				var type = new SearchLevels<string>((byte)4, new[]
+				var type = new SearchLevels<string>(4, new[]
 				                                             	{
 				                                             		new SearchLevel<string>("sys", 34078720),
 				                                             		new SearchLevel<string>(descriptor.ScriptName, 3145984)

@@ -28,7 +28,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 			return
 				!obj.TypeIndex.ContainsBitMask(128) ||
 				 !obj.Properties.TryGetNotNullProperty(ObjProperty.Infos.Schemabound, out value) ||
-				 ((bool)value.Value) ? SyncWorker.NoActions() : base.GenerateActionsRecompile(context, obj);
+				 value.Value ? SyncWorker.NoActions() : base.GenerateActionsRecompile(context, obj);
 		}
 	}
 }

@@ -1470,7 +1470,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                                     DDLPropActionEdit columnEditor = SyncWorker.CreateDDLActionEditor(
                                         context, tempColumnLevels, ScriptActions.Infos.Create);
                                     columnEditor.Properties.SetProperty<SearchLevels>(ObjProperty.Infos.Type,
-                                        ((SystemTypeHelper<SystemTypeDescriptor<SystemTypeContent>>)SystemItem.GetHelper(context.TargetDivisor))
+                                        SystemItem.GetHelper(context.TargetDivisor)
                                             .GetDescriptor(NativeTypes.VARCHAR).Content.SearchLevelsString);
                                     columnEditor.Properties.SetProperty<short>(ObjProperty.Infos.Length, 1);
                                     columnEditor.Properties.SetProperty(ObjProperty.Infos.IsNullable, true);

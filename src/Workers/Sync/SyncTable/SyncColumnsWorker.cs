@@ -48,7 +48,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync.SyncTable
               {
                 // The cast assumes every column dependency resolves to a pair object in this
                 // table; a null result would throw here.
-                ISyncPairObject dependedColumn = (ISyncPairObject)table.FindObject(context.Model.Target.ResolveLink(depend.Link.LinkId));
+                ISyncPairObject dependedColumn = table.FindObject(context.Model.Target.ResolveLink(depend.Link.LinkId));
                 if (dependedColumn.Status == CompareStatuses.Created
                     || dependedColumn.Status == CompareStatuses.Deleted
                     || TestColumnDataChanged(context, dependedColumn))
@@ -100,12 +100,12 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync.SyncTable
               // The type itself is unchanged here, so only the persisted and replicated flags that
               // differ are emitted as separate property settings.
               if (column.IsObjectDifferentByProperties(QuestMSSQL.ObjProperty.Infos.IsPersisted)
-                && ((ISyncPairObject)column).Source.Properties.TryGetNotNullProperty(QuestMSSQL.ObjProperty.Infos.IsPersisted, out IPropertyValue<bool> isPersisted))
+                && column.Source.Properties.TryGetNotNullProperty(QuestMSSQL.ObjProperty.Infos.IsPersisted, out IPropertyValue<bool> isPersisted))
               {
                 operations.AddOperationSet(column, column.Source, column.Source.Name, QuestMSSQL.ObjProperty.Infos.IsPersisted, isPersisted.Value);
               }
               if (column.IsObjectDifferentByProperties(QuestMSSQL.ObjProperty.Infos.IsReplicated)
-                && ((ISyncPairObject)column).Source.Properties.TryGetNotNullProperty(QuestMSSQL.ObjProperty.Infos.IsReplicated, out IPropertyValue<bool> isReplicated))
+                && column.Source.Properties.TryGetNotNullProperty(QuestMSSQL.ObjProperty.Infos.IsReplicated, out IPropertyValue<bool> isReplicated))
               {
                 operations.AddOperationSet(column, column.Source, column.Source.Name, QuestMSSQL.ObjProperty.Infos.IsReplicated, isReplicated.Value);
               }
@@ -414,7 +414,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync.SyncTable
       {
         if (column.Target.TypeIndex.ContainsBitMask(CommonData.TypeIndexes.Computations))
         {
-          result = ResolveComputedBody(renameList, ((IPropertyHolder)column.Target).Properties.GetProperty<string>(QuestMSSQL.ObjProperty.Infos.Body).Value);
+          result = ResolveComputedBody(renameList, column.Target.Properties.GetProperty<string>(QuestMSSQL.ObjProperty.Infos.Body).Value);
         }
         else if (renameList != null && renameList.ContainsKey(column.Target.Name))
         {
@@ -442,7 +442,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync.SyncTable
               {
                 Message message = new Message(QuestMSSQL.Messages.Synchronizer.ErrorOccuredIfColumnDataContainsNullValues);
                 message.Add(CommonMsgArguments.Obj, column.Source.GetSearchLevels());
-                message.Add(QuestMSSQL.MsgArguments.Type, column.Source.ResolveLevels(((IPropertyHolder)column.Source).Properties.GetProperty(QuestMSSQL.ObjProperty.Infos.Type).Value));
+                message.Add(QuestMSSQL.MsgArguments.Type, column.Source.ResolveLevels(column.Source.Properties.GetProperty(QuestMSSQL.ObjProperty.Infos.Type).Value));
                 SyncManager.AddActionMessage(context, message);
                 break;
               }
@@ -497,7 +497,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync.SyncTable
           throw new ApplicationException("Wrong logical branch.");
       }
       message.Add(CommonMsgArguments.Obj, column.Source.GetSearchLevels());
-      message.Add(QuestMSSQL.MsgArguments.Type, column.Source.ResolveLevels(((IPropertyHolder)column.Source).Properties.GetProperty<SearchLevels>(QuestMSSQL.ObjProperty.Infos.Type).Value));
+      message.Add(QuestMSSQL.MsgArguments.Type, column.Source.ResolveLevels(column.Source.Properties.GetProperty<SearchLevels>(QuestMSSQL.ObjProperty.Infos.Type).Value));
       SyncManager.AddActionMessage(context, message);
       return constant;
     }
@@ -512,8 +512,8 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync.SyncTable
       }
       else
       {
-        NativeTypes sourceType = ((IPropertyHolder)column.Source).Properties.GetProperty(QuestMSSQL.ObjProperty.Infos.NativeType).Value;
-        NativeTypes targetType = ((IPropertyHolder)column.Target).Properties.GetProperty(QuestMSSQL.ObjProperty.Infos.NativeType).Value;
+        NativeTypes sourceType = column.Source.Properties.GetProperty(QuestMSSQL.ObjProperty.Infos.NativeType).Value;
+        NativeTypes targetType = column.Target.Properties.GetProperty(QuestMSSQL.ObjProperty.Infos.NativeType).Value;
 
         if (targetType == sourceType)
         {
@@ -556,7 +556,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync.SyncTable
             }
             else
             {
-              sourceLength = ((IPropertyHolder)column.Source).Properties.GetProperty(QuestMSSQL.ObjProperty.Infos.Length).Value;
+              sourceLength = column.Source.Properties.GetProperty(QuestMSSQL.ObjProperty.Infos.Length).Value;
               if (sourceLength < 0)
               {
                 sourceLength = short.MaxValue;
@@ -571,7 +571,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync.SyncTable
             }
             else
             {
-              targetLength = ((IPropertyHolder)column.Target).Properties.GetProperty(QuestMSSQL.ObjProperty.Infos.Length).Value;
+              targetLength = column.Target.Properties.GetProperty(QuestMSSQL.ObjProperty.Infos.Length).Value;
               if (targetLength < 0)
               {
                 targetLength = short.MaxValue;
@@ -650,7 +650,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync.SyncTable
 
     public static bool TestAllowUpdateData(this ISyncPairObject column)
     {
-      if (((IPropertyHolder)column.Source).TypeIndex.ContainsBitMask(QuestMSSQL.ModelObject.TypeIndexes.ComputedColumn, QuestMSSQL.ModelObject.TypeIndexes.TimestampColumn))
+      if (column.Source.TypeIndex.ContainsBitMask(QuestMSSQL.ModelObject.TypeIndexes.ComputedColumn, QuestMSSQL.ModelObject.TypeIndexes.TimestampColumn))
       {
         return false;
       }
@@ -680,7 +680,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync.SyncTable
 
     public static bool TestAllowDefaultOrConstant(this ISyncPairObject column)
     {
-      if (((IPropertyHolder)column.Source).TypeIndex.ContainsBitMask(QuestMSSQL.ModelObject.TypeIndexes.ComputedColumn))
+      if (column.Source.TypeIndex.ContainsBitMask(QuestMSSQL.ModelObject.TypeIndexes.ComputedColumn))
       {
         return false;
       }
@@ -714,16 +714,16 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync.SyncTable
       {
         return true;
       }
-      SearchLevels<string> oldType = ((ISyncPairObject)column).Target.ResolveLevels(context.GetReference(((ISyncPairObject)column).Target, QuestMSSQL.ObjProperty.Infos.Type));
-      SearchLevels<string> newType = ((ISyncPairObject)column).Source.ResolveLevels(((IPropertyHolder)column.Source).Properties.GetProperty(QuestMSSQL.ObjProperty.Infos.Type).Value);
+      SearchLevels<string> oldType = column.Target.ResolveLevels(context.GetReference(column.Target, QuestMSSQL.ObjProperty.Infos.Type));
+      SearchLevels<string> newType = column.Source.ResolveLevels(column.Source.Properties.GetProperty(QuestMSSQL.ObjProperty.Infos.Type).Value);
       // Only the last level, the type name, is compared, so the same type name under a different
       // schema counts as unchanged.
       if (!oldType.LastLevel.Equals(newType.LastLevel))
       {
         return true;
       }
-      SearchLevels xmlCollectionOld = context.GetReference(((ISyncPairObject)column).Target, QuestMSSQL.ObjProperty.Infos.XmlCollection);
-      SearchLevels xmlCollectionNew = ((ISyncPairObject)column).Source.GetRefFieldIfExists(QuestMSSQL.ObjProperty.Infos.XmlCollection);
+      SearchLevels xmlCollectionOld = context.GetReference(column.Target, QuestMSSQL.ObjProperty.Infos.XmlCollection);
+      SearchLevels xmlCollectionNew = column.Source.GetRefFieldIfExists(QuestMSSQL.ObjProperty.Infos.XmlCollection);
       // An XML schema collection present on only one side counts as a type change.
       if (!ReferenceEquals(xmlCollectionOld, null) || !ReferenceEquals(xmlCollectionNew, null))
       {
@@ -731,8 +731,8 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync.SyncTable
         {
           return true;
         }
-        SearchLevels<string> xmlCollectionOldName = ((ISyncPairObject)column).Target.ResolveLevels(xmlCollectionOld);
-        SearchLevels<string> xmlCollectionNewName = ((ISyncPairObject)column).Source.ResolveLevels(xmlCollectionNew);
+        SearchLevels<string> xmlCollectionOldName = column.Target.ResolveLevels(xmlCollectionOld);
+        SearchLevels<string> xmlCollectionNewName = column.Source.ResolveLevels(xmlCollectionNew);
         if (!xmlCollectionOldName.LastLevel.Equals(xmlCollectionNewName.LastLevel))
         {
           return true;
@@ -870,7 +870,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync.SyncTable
       foreach (Depend dependBelow in oldColumn.GetDependsUnderSafe())
       {
         SearchLevels<string> levels = oldColumn.Model.ResolveLink(dependBelow.Link.LinkId);
-        if (((SearchLevels)levels).LastLevelTypeIndex.ContainsBitMask(QuestMSSQL.ModelObject.TypeIndexes.ComputedColumnBase))
+        if (levels.LastLevelTypeIndex.ContainsBitMask(QuestMSSQL.ModelObject.TypeIndexes.ComputedColumnBase))
         {
           IModelObject _oldColumn = oldColumn.FindObject(levels);
           ISyncPairObject _original = table.FindObject(_oldColumn.GetSearchLevels());
