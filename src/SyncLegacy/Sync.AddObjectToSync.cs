@@ -64,7 +64,7 @@ public partial class Sync
 				{
 					type = pairObject.Target.TypeIndex;
 				}
-				if (BitWorker.ContainsBitMask(type, 512))
+				if (BitWorker.ContainsBitMask(type, ObjTypeIndex.UserDefined))
 				{
 					AddObjectToSync(Steps.Types, pairObject, manualSync);					
 				}

@@ -130,10 +130,10 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                     }
                                 }
                             }
-                            // Binds are queued for any non-zero sync method, because both an
+                            // Binds are queued for any sync method but Drop, because both an
                             // altered and a recreated table need source bindings applied to
                             // columns that exist in the source.
-                            if (method != 0)
+                            if (method != SyncMethods.Drop)
                             {
                                 foreach (var columnPairObject in pairObject.GetChildren(ObjType.Infos.Column))
                                 {

@@ -260,7 +260,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 			{
 				return true;
 			}
-			if (syncObject.Target.TypeIndex.ContainsBitMask(64))
+			if (syncObject.Target.TypeIndex.ContainsBitMask(TypeFlags.Named))
 			{
 				return true;
 			}
@@ -271,7 +271,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 			foreach (Depend depend in SyncHelper.GetDependsAboveSafe(syncObject.Target))
 			{
 				SearchLevels<string> searchLevels = m_model.Target.ResolveLink(depend.Link.LinkId);
-				if (searchLevels.LastLevel.TypeIndex.ContainsBitMask(64))
+				if (searchLevels.LastLevel.TypeIndex.ContainsBitMask(TypeFlags.Named))
 				{
 					return true;
 				}

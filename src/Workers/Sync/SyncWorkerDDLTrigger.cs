@@ -3,6 +3,7 @@ using Quest.Schema.Common.Interfaces.Tree.Search;
 using Quest.Schema.MSSQL.Sync.Workers.Sync.Context;
 using Quest.Schema.Common.Interfaces;
 using System.Collections.Generic;
+using Quest.Schema.MSSQL.Interfaces;
 using Quest.Schema.MSSQL.Interfaces.ObjProperty;
 using System;
 using Quest.Schema.Common.Interfaces.ObjectProperties.Collection;
@@ -19,11 +20,11 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
         {
             var infoIndex = prop.Info.Index;
 
-            // Index 199 is kept in stub mode, or when the object's type index carries bit mask 64.
+            // Index 199 is kept in stub mode, or when the object's type index carries TypeFlags.Named.
             if (infoIndex == 199)
             {
                 return context.TestFlag(SyncContextFlags.StubMode) ||
-                    BitWorker.ContainsBitMask(syncObject.TypeIndex, 64);
+                    BitWorker.ContainsBitMask(syncObject.TypeIndex, TypeFlags.Named);
             }
             return base.FilterCreateProperty(context, syncObject, prop);
         }

@@ -598,7 +598,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
             {
                 foreach (Depend under in syncObject.Depends.Under)
                 {
-                    if (under.Type.FromProperty && under.Type.PropertyIndex == 13)
+                    if (under.Type.FromProperty && under.Type.PropertyIndex == ObjProperty.Infos.Indices.AuthorizationPrincipal)
                     {
                         ISyncPairObject refObjPair = SyncHelper.FindObject(context.Model, context.Model.Target.GetObjectByLink(under.Link.LinkId).GetSearchLevels());
 

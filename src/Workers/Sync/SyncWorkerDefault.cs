@@ -157,8 +157,8 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                 {
                     // In stub mode the properties with these indexes are dropped from the stub
                     // header; outside stub mode the base filter decides alone.
-                    case 17:
-                    case 52:
+                    case ObjProperty.Infos.Indices.Encrypted:
+                    case ObjProperty.Infos.Indices.Schemabound:
                         {
                             return false; //отрезаем свойства заголовка при создании заглушки
                         }

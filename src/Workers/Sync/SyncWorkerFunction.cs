@@ -75,13 +75,13 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 
 		internal override void InitializeCreateChilds(SyncContext context, IModelObject syncObject)
 		{
-			if (context.TestFlag(SyncContextFlags.StubMode) || syncObject.TypeIndex.ContainsBitMask(64))
+			if (context.TestFlag(SyncContextFlags.StubMode) || syncObject.TypeIndex.ContainsBitMask(TypeFlags.Named))
 			{
 				if (syncObject.TypeIndex.ContainsBitMask(3))
 				{
-					// Inline table bodies are skipped unless mask 64 is set, since GetProperty
+					// Inline table bodies are skipped unless TypeFlags.Named is set, since GetProperty
 					// reads Inline without a null check.
-					if (syncObject.TypeIndex.ContainsBitMask(64) ||
+					if (syncObject.TypeIndex.ContainsBitMask(TypeFlags.Named) ||
 						!syncObject.Properties.GetProperty<bool>(ObjProperty.Infos.Inline).Value)
 					{
 						// CreateChilds must only apply to these children; restoring in finally

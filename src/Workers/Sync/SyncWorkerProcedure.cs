@@ -13,8 +13,8 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 	{
 		internal override void InitializeCreateChilds(SyncContext context, IModelObject syncObject)
 		{
-			// Parameters are built only in stub mode or when the object carries mask 64.
-			if (context.TestFlag(SyncContextFlags.StubMode) || syncObject.TypeIndex.ContainsBitMask(64))
+			// Parameters are built only in stub mode or when the object carries TypeFlags.Named.
+			if (context.TestFlag(SyncContextFlags.StubMode) || syncObject.TypeIndex.ContainsBitMask(TypeFlags.Named))
 			{
 				SyncWorkerFunction.InitializeCreateChilds_Parameters(this, context, syncObject);
 			}

@@ -577,9 +577,9 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
         }
 
         /// <summary>
-        /// Filters which table properties go into a CREATE TABLE. Properties 71, 102, 110, 111 and
-        /// 178 appear only when they are not at their default. Property 61 appears only when
-        /// FileTableDirectory differs from the table name. Properties 62 to 64 appear only when
+        /// Filters which table properties go into a CREATE TABLE. Properties 71, 102, PartitionCompression, 111 and
+        /// 178 appear only when they are not at their default. FileTableDirectory appears only when
+        /// it differs from the table name. The FileTable constraint names appear only when
         /// they are not null or empty.
         /// </summary>
         protected override bool FilterCreateProperty(
@@ -591,25 +591,25 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
             IPropertyValue<string> property;
             switch (prop.Info.Index)
             {
-                case 39:
+                case ObjProperty.Infos.Indices.IsReplicated:
                     return false;
 
                 case 71:
                 case 102:
-                case 110:
+                case ObjProperty.Infos.Indices.PartitionCompression:
                 case 111:
                 case 178:
                     if (syncObject.Properties.IsPropertyDefault(prop.Info))
                         return false;
                     break;
 
-                case 61:
+                case ObjProperty.Infos.Indices.FileTableDirectory:
                     property = syncObject.Properties.GetProperty<string>(ObjProperty.Infos.FileTableDirectory);
                     return property.Value != syncObject.Name;
 
-                case 62:
-                case 63:
-                case 64:
+                case ObjProperty.Infos.Indices.FileTablePrimaryKeyConstraintName:
+                case ObjProperty.Infos.Indices.FileTableStreamidUniqueConstraintName:
+                case ObjProperty.Infos.Indices.FileTableFullpathUniqueConstraintName:
                     property = (IPropertyValue<string>)(object)syncObject.Properties.GetProperty(prop.Info);
                     return !ReferenceEquals(property, null) && !string.IsNullOrEmpty(property.Value);
             }
@@ -618,7 +618,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
         }
 
         /// <summary>
-        /// Properties 109 and 59 are dataspace references and are mapped to target objects. With
+        /// LOBDataspace and FilestreamDataspace are dataspace references and are mapped to target objects. With
         /// IgnoreDataspaces set, an existing table keeps its target dataspace. A new table falls
         /// back to the default, with a message, when the mapped object is missing or a
         /// partition scheme.
@@ -628,7 +628,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
         {
             switch (property.Index)
             {
-                case 109:
+                case ObjProperty.Infos.Indices.LOBDataspace:
                     {
                         SearchLevels resultLevels = null;
 
@@ -688,7 +688,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                     }
                     break;
 
-                case 59:
+                case ObjProperty.Infos.Indices.FilestreamDataspace:
                     {
                         SearchLevels resultLevels = null;
 
