@@ -66,8 +66,8 @@ namespace Quest.Schema.MSSQL.Sync
 			// property to the referenced object and returns its result instead of false.
 			if (obj.Type.Index.ContainsBitMask(ObjTypes.Key))
 			{
-				var target = obj.FindObject(obj.Source.ResolveLevels(obj.Source.Properties.GetProperty(MSSQL.Interfaces.ObjProperty.Infos.ReferencedIndex).Value));
-				return IsObjectDifferentByProperties(target, properties);
+				var referencedIndex = obj.FindObject(obj.Source.ResolveLevels(obj.Source.Properties.GetProperty(MSSQL.Interfaces.ObjProperty.Infos.ReferencedIndex).Value));
+				return IsObjectDifferentByProperties(referencedIndex, properties);
 			}
 
 			return false;
@@ -123,8 +123,8 @@ namespace Quest.Schema.MSSQL.Sync
 
 			if (obj.Type.Index.ContainsBitMask(ObjTypes.Key))
 			{
-				var target = obj.FindObject(obj.Source.ResolveLevels(obj.Source.Properties.GetProperty(MSSQL.Interfaces.ObjProperty.Infos.ReferencedIndex).Value));
-				return IsObjectDifferentExcludeNonSchema(target);
+				var referencedIndex = obj.FindObject(obj.Source.ResolveLevels(obj.Source.Properties.GetProperty(MSSQL.Interfaces.ObjProperty.Infos.ReferencedIndex).Value));
+				return IsObjectDifferentExcludeNonSchema(referencedIndex);
 			}
 
 			return false;
@@ -156,8 +156,8 @@ namespace Quest.Schema.MSSQL.Sync
 
 			if (obj.Type.Index.ContainsBitMask(ObjTypes.Key))
 			{
-				var target = obj.FindObject(obj.Source.ResolveLevels(obj.Source.Properties.GetProperty(MSSQL.Interfaces.ObjProperty.Infos.ReferencedIndex).Value));
-				return IsObjectDifferentByChildren(target, types);
+				var referencedIndex = obj.FindObject(obj.Source.ResolveLevels(obj.Source.Properties.GetProperty(MSSQL.Interfaces.ObjProperty.Infos.ReferencedIndex).Value));
+				return IsObjectDifferentByChildren(referencedIndex, types);
 			}
 
 			return false;
@@ -192,8 +192,8 @@ namespace Quest.Schema.MSSQL.Sync
 
 			if (obj.Type.Index.ContainsBitMask(ObjTypes.Key))
 			{
-				var target = obj.FindObject(obj.Source.ResolveLevels(obj.Source.Properties.GetProperty(MSSQL.Interfaces.ObjProperty.Infos.ReferencedIndex).Value));
-				return IsObjectDifferentExcludeNonSchema(target, excludeProperties);
+				var referencedIndex = obj.FindObject(obj.Source.ResolveLevels(obj.Source.Properties.GetProperty(MSSQL.Interfaces.ObjProperty.Infos.ReferencedIndex).Value));
+				return IsObjectDifferentExcludeNonSchema(referencedIndex, excludeProperties);
 			}
 
 			return false;
@@ -232,7 +232,7 @@ namespace Quest.Schema.MSSQL.Sync
 			// loop looks only for an owner above it.
 			for (int i = 0; i < objectLevels.Count - 1; i++)
 			{
-				if (objectLevels[i].TypeIndex.ContainsBitMask(0x2080000))
+				if (objectLevels[i].TypeIndex.ContainsBitMask(ObjTypeGroup.Infos.Permission))
 				{
 					// Under an owner the database object lies one level deeper, so the path is cut
 					// to level 5 instead of 4.
@@ -251,7 +251,7 @@ namespace Quest.Schema.MSSQL.Sync
 				objectLevels.RemoveLastLevel();
 
 			// If the level kept at 4 is itself an owner type, it is mapped to its resolved owner.
-			if (objectLevels.LastLevel.TypeIndex.ContainsBitMask(0x2080000))
+			if (objectLevels.LastLevel.TypeIndex.ContainsBitMask(ObjTypeGroup.Infos.Permission))
 			{
 				objectLevels = model.ResolveOwner(objectLevels);
 			}
@@ -268,7 +268,7 @@ namespace Quest.Schema.MSSQL.Sync
 
 			for (int i = 0; i < objectLevels.Count - 1; i++)
 			{
-				if (objectLevels[i].TypeIndex.ContainsBitMask(0x2080000))
+				if (objectLevels[i].TypeIndex.ContainsBitMask(ObjTypeGroup.Infos.Permission))
 				{
 					while (objectLevels.ObjectLevel > 5)
 						objectLevels.RemoveLastLevel();
@@ -283,7 +283,7 @@ namespace Quest.Schema.MSSQL.Sync
 			while (objectLevels.ObjectLevel > 4)
 				objectLevels.RemoveLastLevel();
 
-			if (objectLevels.LastLevel.TypeIndex.ContainsBitMask(0x2080000))
+			if (objectLevels.LastLevel.TypeIndex.ContainsBitMask(ObjTypeGroup.Infos.Permission))
 			{
 				objectLevels = model.ResolveOwner(objectLevels);
 			}
@@ -301,7 +301,7 @@ namespace Quest.Schema.MSSQL.Sync
 
 			for (int i = 0; i < objectLevels.Count - 1; i++)
 			{
-				if (objectLevels[i].TypeIndex.ContainsBitMask(0x2080000))
+				if (objectLevels[i].TypeIndex.ContainsBitMask(ObjTypeGroup.Infos.Permission))
 				{
 					while (objectLevels.ObjectLevel > 5)
 						objectLevels.RemoveLastLevel();
@@ -327,7 +327,7 @@ namespace Quest.Schema.MSSQL.Sync
 		{
 			for (SearchLevels<string> parentLevels = objectLevels.GetParentLevels(); parentLevels.Count > 0; parentLevels = parentLevels.GetParentLevels())
 			{
-				if (parentLevels.LastLevel.TypeIndex.ContainsBitMask(0x2080000))
+				if (parentLevels.LastLevel.TypeIndex.ContainsBitMask(ObjTypeGroup.Infos.Permission))
 					return parentLevels;
 			}
 
@@ -347,11 +347,11 @@ namespace Quest.Schema.MSSQL.Sync
 		private static SearchLevels<string> ResolveOwner<T>(TwoPartDivisor<IntervalDivisor<Version>, ArrayDivisor<ServerEngineEditions>> divisor, SearchLevels<string> ownerLevels, FindObjectDelegate<T> method)
 			where T : IModelCommonObject
 		{
-			if (!ownerLevels.LastLevel.TypeIndex.ContainsBitMask(0x2080000))
+			if (!ownerLevels.LastLevel.TypeIndex.ContainsBitMask(ObjTypeGroup.Infos.Permission))
 				throw new Exception("Invalid logical branch");
 
 			// The owner's type index depends on the version condition of the model's divisor.
-			int lastIndex = (Divisors.Conditions.All.More9.IsTrue(divisor) ? ObjTypes.Schema : ObjTypes.DatabasePrincipal);
+			int ownerTypeIndex = (Divisors.Conditions.All.More9.IsTrue(divisor) ? ObjTypes.Schema : ObjTypes.DatabasePrincipal);
 
 			// Copies all levels but the last, then replaces the last with the same index under the
 			// chosen type.
@@ -359,7 +359,7 @@ namespace Quest.Schema.MSSQL.Sync
 			for (int i = 0; i < ownerLevels.Count - 1; i++)
 				levels.Add(ownerLevels[i]);
 
-			levels.Add(ownerLevels.LastLevel.Index, lastIndex);
+			levels.Add(ownerLevels.LastLevel.Index, ownerTypeIndex);
 
 			T target = method(levels);
 			// When the object is not found, the built levels are returned so the caller still gets

@@ -48,11 +48,10 @@ namespace Quest.Schema.MSSQL.Sync
 			}
 			// The root object's type index is added to the list, so recursion always descends from
 			// the root; children are walked only for types in this list.
-			SelectedObjectCollection add = selected ?? SelectAllObjects(pairModel.SyncStatusManager, pairModel.GetObject(3), new List<int>
+			selected = selected ?? SelectAllObjects(pairModel.SyncStatusManager, pairModel.GetObject(3), new List<int>
 			{
-				34078720
+				ObjTypeGroup.Infos.Permission
 			});
-			selected = add;
 
 			MssqlDivisor sourceDivisor = (MssqlDivisor)pairModel.Source.Divisor;
 			MssqlDivisor targetDivisor = (MssqlDivisor)pairModel.Target.Divisor;
@@ -65,12 +64,12 @@ namespace Quest.Schema.MSSQL.Sync
 				// module's own options stay unchanged.
 				OptionsStorage options = Options.Clone();
 				options.Apply(pairModel.CompareContext.Options);
-				var c = new SyncContext(pairModel, manager, converter, options);
+				var context = new SyncContext(pairModel, manager, converter, options);
 				// The save handler must be set before processing so actions saved during the sync
 				// go through the context.
-				manager.SetSaveHandling(c.ActionSaveHandling);
-				SyncLegacy.Sync contextualizer = new SyncLegacy.Sync(c);
-				contextualizer.Process(selected, callback);
+				manager.SetSaveHandling(context.ActionSaveHandling);
+				SyncLegacy.Sync sync = new SyncLegacy.Sync(context);
+				sync.Process(selected, callback);
 			}
 			else
 			{

@@ -498,26 +498,26 @@ public partial class Sync
 				{
 					if (BitWorker.ContainsBitMask(authorizationPrincipal.TypeIndex, 17039366, 17039377))
 					{
-						ISyncPairObject spPairObject = SyncHelper.FindObjectIfExists(m_model, authorizationPrincipal.GetSearchLevels());
-						if (!ReferenceEquals(spPairObject, null) && m_arrSteps[Steps.Roles].Contains(spPairObject.GetSearchLevels()))
+						ISyncPairObject ownerPairObject = SyncHelper.FindObjectIfExists(m_model, authorizationPrincipal.GetSearchLevels());
+						if (!ReferenceEquals(ownerPairObject, null) && m_arrSteps[Steps.Roles].Contains(ownerPairObject.GetSearchLevels()))
 						{
-							bool dependRoleFound = m_lstDropRolesInRightSequence.Contains(spPairObject);
+							bool dependRoleFound = m_lstDropRolesInRightSequence.Contains(ownerPairObject);
 							if (roleDropped)
 							{
 								// The RemoveAt has to happen before the owner's index is read
 								// again. Otherwise the insert position would be off by one.
-								if (dependRoleFound && m_lstDropRolesInRightSequence.IndexOf(so) > m_lstDropRolesInRightSequence.IndexOf(spPairObject))
+								if (dependRoleFound && m_lstDropRolesInRightSequence.IndexOf(so) > m_lstDropRolesInRightSequence.IndexOf(ownerPairObject))
 								{
 									// Удаляем этот объект и вставляем перед объектом authorizationPrincipal
 									m_lstDropRolesInRightSequence.RemoveAt(m_lstDropRolesInRightSequence.IndexOf(so));
-									m_lstDropRolesInRightSequence.Insert(m_lstDropRolesInRightSequence.IndexOf(spPairObject), so);
+									m_lstDropRolesInRightSequence.Insert(m_lstDropRolesInRightSequence.IndexOf(ownerPairObject), so);
 								}
 							}
 							else if (dependRoleFound)
 							{
 								// This role is not placed yet but its owner is, so it goes
 								// straight in front of the owner.
-								m_lstDropRolesInRightSequence.Insert(m_lstDropRolesInRightSequence.IndexOf(spPairObject), so);
+								m_lstDropRolesInRightSequence.Insert(m_lstDropRolesInRightSequence.IndexOf(ownerPairObject), so);
 							}
 							else
 							{

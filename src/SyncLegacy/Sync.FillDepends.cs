@@ -30,8 +30,8 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
         {
             // Both casts throw if a divisor is not this exact two-part type, so the method
             // requires that shape on both models.
-            var sourceDivisor = ((TwoPartDivisor <IntervalDivisor <Version>, ArrayDivisor <ServerEngineEditions>>) Model.Target.Divisor);
-            var targetDivisor = ((TwoPartDivisor <IntervalDivisor <Version>, ArrayDivisor <ServerEngineEditions>>) Model.Source.Divisor);
+            var targetDivisor = ((TwoPartDivisor <IntervalDivisor <Version>, ArrayDivisor <ServerEngineEditions>>) Model.Target.Divisor);
+            var sourceDivisor = ((TwoPartDivisor <IntervalDivisor <Version>, ArrayDivisor <ServerEngineEditions>>) Model.Source.Divisor);
 
             // The outer loop repeats until TestAllProcessed reports nothing left. Any step below
             // can queue objects into a step that has already run in this pass, and only a later
@@ -57,11 +57,11 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                         {
                             // The two divisor conditions are tested independently, so either call,
                             // both or neither can run for a Missed user.
-                            if (Divisors.Conditions.All.More9.IsTrue(sourceDivisor) == true)
+                            if (Divisors.Conditions.All.More9.IsTrue(targetDivisor) == true)
                             {
                                 AddAuthorizedObjects(sourceSyncObject);
                             }
-                            if (Divisors.Conditions.All.Only8.IsTrue(sourceDivisor) == true)
+                            if (Divisors.Conditions.All.Only8.IsTrue(targetDivisor) == true)
                             {
                                 AddOwnedObjects(sourceSyncObject);
                             }
@@ -98,12 +98,12 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                 // For a role that exists in the target, every member child names a
                                 // principal. Each principal that is being Added is queued, so it
                                 // exists before the membership is synced.
-                                foreach (IModelObject childPair in sourceSyncObject.FindObject(m_model).Source.GetChildren(new[] { 41943040 }))
+                                foreach (IModelObject roleMember in sourceSyncObject.FindObject(m_model).Source.GetChildren(new[] { 41943040 }))
                                 {
                                     SearchLevels sourceSearchLevels;
                                     SearchLevels<string> targetSearchLevels;
 
-                                    sourceSearchLevels = childPair.Properties.GetProperty<SearchLevels>(
+                                    sourceSearchLevels = roleMember.Properties.GetProperty<SearchLevels>(
                                                                 ObjProperty.Infos.ReferencedPrincipal).Value;
 
                                     // The referenced principal is resolved through the source
@@ -122,7 +122,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                             }
                             else
                             {
-                                if (Divisors.Conditions.All.More9.IsTrue(sourceDivisor) == true)
+                                if (Divisors.Conditions.All.More9.IsTrue(targetDivisor) == true)
                                 {
                                     AddAuthorizedObjects(sourceSyncObject);
                                 }
@@ -210,10 +210,10 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                     {
                         // Owners are resolved only when source and target meet the same version
                         // condition. Otherwise the owner is marked processed with nothing queued.
-                        if (((Divisors.Conditions.All.Only8.IsTrue(sourceDivisor) == true) &&
-                             (Divisors.Conditions.All.Only8.IsTrue(targetDivisor) == true)) ||
-                            ((Divisors.Conditions.All.More9.IsTrue(sourceDivisor) == true) &&
-                             (Divisors.Conditions.All.More9.IsTrue(targetDivisor) == true)))
+                        if (((Divisors.Conditions.All.Only8.IsTrue(targetDivisor) == true) &&
+                             (Divisors.Conditions.All.Only8.IsTrue(sourceDivisor) == true)) ||
+                            ((Divisors.Conditions.All.More9.IsTrue(targetDivisor) == true) &&
+                             (Divisors.Conditions.All.More9.IsTrue(sourceDivisor) == true)))
                         {
                             ISyncPairObject pairObject = sourceSyncObject.FindObject(m_model);
 
@@ -450,18 +450,18 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                             // the type is bound to them.
                             if (sourceSyncObject.Status != CompareStatuses.Missed)
                             {
-                                IModelObject rule = SyncHelper.GetRefObjectIfExists(pairObject.Source, ObjProperty.Infos.Default);
-                                if (!ReferenceEquals(rule, null))
+                                IModelObject refObject = SyncHelper.GetRefObjectIfExists(pairObject.Source, ObjProperty.Infos.Default);
+                                if (!ReferenceEquals(refObject, null))
                                 {
-                                    ISyncPairObject newPairObject = SyncHelper.FindObjectIfExists(m_model, rule.GetSearchLevels());
+                                    ISyncPairObject newPairObject = SyncHelper.FindObjectIfExists(m_model, refObject.GetSearchLevels());
                                     if (!ReferenceEquals(newPairObject, null) && (newPairObject.Status == CompareStatuses.Added || newPairObject.Status == CompareStatuses.Modified))
                                         AddObjectToSync(Steps.Defaults, newPairObject);
                                 }
 
-                                rule = SyncHelper.GetRefObjectIfExists(pairObject.Source, ObjProperty.Infos.Rule);
-                                if (!ReferenceEquals(rule, null))
+                                refObject = SyncHelper.GetRefObjectIfExists(pairObject.Source, ObjProperty.Infos.Rule);
+                                if (!ReferenceEquals(refObject, null))
                                 {
-                                    ISyncPairObject newPairObject = SyncHelper.FindObjectIfExists(m_model, rule.GetSearchLevels());
+                                    ISyncPairObject newPairObject = SyncHelper.FindObjectIfExists(m_model, refObject.GetSearchLevels());
                                     if (!ReferenceEquals(newPairObject, null) && (newPairObject.Status == CompareStatuses.Added || newPairObject.Status == CompareStatuses.Modified))
                                         AddObjectToSync(Steps.Rules, newPairObject);
                                 }
@@ -508,10 +508,10 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 
                                         SearchLevels<string> newObjectSearchLevels = SyncHelper.ResolveDatabaseObject(Model.Target, searchLevels);
 
-                                        ISyncPairObject functionPair = SyncHelper.FindObjectIfExists(m_model, newObjectSearchLevels);
+                                        ISyncPairObject tablePair = SyncHelper.FindObjectIfExists(m_model, newObjectSearchLevels);
 
-                                        if (!ReferenceEquals(functionPair, null))
-                                            AddObjectToSync(Steps.Tables, functionPair, true);
+                                        if (!ReferenceEquals(tablePair, null))
+                                            AddObjectToSync(Steps.Tables, tablePair, true);
                                     }
                                 }
 

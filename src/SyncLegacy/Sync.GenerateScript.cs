@@ -85,9 +85,9 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                     // The parent of the foreign key is the table. Whether that table is itself
                     // being synchronized decides whether the key is recreated from the source or
                     // restored from the target.
-                    ISyncPairObject curPairConstraint = SyncHelper.FindObject(m_model, curObj.GetSearchLevels().GetParentLevels());
-                    SearchLevels<string> tableSearchLevels = curPairConstraint.GetSearchLevels();
-                    if (curPairConstraint.Status != CompareStatuses.NotDefined_In_Target)
+                    ISyncPairObject curPairTable = SyncHelper.FindObject(m_model, curObj.GetSearchLevels().GetParentLevels());
+                    SearchLevels<string> tableSearchLevels = curPairTable.GetSearchLevels();
+                    if (curPairTable.Status != CompareStatuses.NotDefined_In_Target)
                     {
                         // If the table is being synchronized, the source definition is recreated
                         // when one exists. Otherwise the target key is put back as it was, because
@@ -173,7 +173,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                     IModelObject mo = m_model.Target.GetObject(dependObject.MainObject);
                     IModelObject moDpnd = m_model.Target.GetObject(dependObject.LinkedObject);
 
-                    var curObjectParent = SyncHelper.FindObject(m_model, dependObject.MainObject);
+                    var curObjectPair = SyncHelper.FindObject(m_model, dependObject.MainObject);
 
                     var curTypeIndex = mo.TypeIndex;
                     // For these type masks, unless the parent matches the second mask, the work
@@ -183,7 +183,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                         && !BitWorker.ContainsBitMask(mo.Parent.TypeIndex, ObjTypes.Table))
                     {
                         mo = mo.Parent;
-                        curObjectParent = SyncHelper.FindObject(m_model, mo.GetSearchLevels());
+                        curObjectPair = SyncHelper.FindObject(m_model, mo.GetSearchLevels());
                         curTypeIndex = mo.TypeIndex;
                     }
                     // Only the high bits above the low 14 are compared, so the low flag bits do
@@ -199,9 +199,9 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                 // create it from the source instead of altering it. The
                                 // NotDefined_In_Target check keeps an object that exists only in
                                 // the target from being turned into a create.
-                                if (curObjectParent.Status != CompareStatuses.NotDefined_In_Target)
+                                if (curObjectPair.Status != CompareStatuses.NotDefined_In_Target)
                                 {
-                                    SetCompareStatus(curObjectParent, CompareStatuses.NotDefined_In_Source);
+                                    SetCompareStatus(curObjectPair, CompareStatuses.NotDefined_In_Source);
                                 }
                             }
                             else
@@ -211,14 +211,14 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                     case ObjTypes.Type:
                                     case ObjTypes.XmlCollection:
                                         arrtmpDropDepends.AddRange(UnbindColumnDepends(mo));
-                                        if (curObjectParent.Status != CompareStatuses.NotDefined_In_Target)
+                                        if (curObjectPair.Status != CompareStatuses.NotDefined_In_Target)
                                         {
                                             arrtmpDropDepends.AddRange(SyncManager.GenerateActionsUnbind(m_context, mo, m_model.Target.GetObject(dependObject.LinkedObject)));
                                             // An identical pair is flagged as different, so that
                                             // the unbound link gets restored by a later alter.
-                                            if (curObjectParent.Status == CompareStatuses.ExistingBoth_In_SourceTarget)
+                                            if (curObjectPair.Status == CompareStatuses.ExistingBoth_In_SourceTarget)
                                             {
-                                                SetCompareStatus(curObjectParent, CompareStatuses.ExistingBoth_But_Different);
+                                                SetCompareStatus(curObjectPair, CompareStatuses.ExistingBoth_But_Different);
                                             }
                                         }
                                         else
@@ -230,8 +230,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                             }
                             // The owner of the dropped or unbound object is flagged as different
                             // so its own step regenerates it.
-                            var pairParent = mo.Parent;
-                            var spoParent = SyncHelper.FindObject(m_model, pairParent.GetSearchLevels());
+                            var spoParent = SyncHelper.FindObject(m_model, mo.Parent.GetSearchLevels());
                             if (spoParent.Status == CompareStatuses.ExistingBoth_In_SourceTarget)
                             {
                                 SetCompareStatus(spoParent, CompareStatuses.ExistingBoth_But_Different);
@@ -241,8 +240,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                             arrtmpDropDepends.AddRange(SyncManager.GenerateActionsUnbind(m_context, mo, moDpnd));
                             if (!BitWorker.ContainsBitMask(mo.TypeIndex, 3))
                             {
-                                var curTypeIndex2 = mo.TypeIndex;
-                                if (BitWorker.ContainsBitMask(curTypeIndex2, new[] { 6, 9 }))
+                                if (BitWorker.ContainsBitMask(mo.TypeIndex, new[] { 6, 9 }))
                                 {
                                     // For these types the dependency is recorded in the
                                     // DependedKey property. The table found through it, not the
@@ -259,15 +257,14 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                 }
                                 else
                                 {
-                                    if (curObjectParent.Status != CompareStatuses.NotDefined_In_Target)
+                                    if (curObjectPair.Status != CompareStatuses.NotDefined_In_Target)
                                     {
-                                        SetCompareStatus(curObjectParent, CompareStatuses.NotDefined_In_Source);
+                                        SetCompareStatus(curObjectPair, CompareStatuses.NotDefined_In_Source);
                                     }
-                                    m_context.MarkDropped(curObjectParent.Target.GetSearchLevels());
+                                    m_context.MarkDropped(curObjectPair.Target.GetSearchLevels());
                                 }
                             }
-                            var pairParent1 = mo.Parent;
-                            var spoParent1 = SyncHelper.FindObject(m_model, pairParent1.GetSearchLevels());
+                            var spoParent1 = SyncHelper.FindObject(m_model, mo.Parent.GetSearchLevels());
                             if (spoParent1.Status == CompareStatuses.ExistingBoth_In_SourceTarget)
                             {
                                 SetCompareStatus(spoParent1, CompareStatuses.ExistingBoth_But_Different);
@@ -275,14 +272,13 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                             break;
                         case ObjTypes.Check:
                             arrtmpDropDepends.AddRange(SyncManager.GenerateActionsDrop(m_context, mo));
-                            if (curObjectParent.Status != CompareStatuses.NotDefined_In_Target)
+                            if (curObjectPair.Status != CompareStatuses.NotDefined_In_Target)
                             {
-                                SetCompareStatus(curObjectParent, CompareStatuses.NotDefined_In_Source);
+                                SetCompareStatus(curObjectPair, CompareStatuses.NotDefined_In_Source);
                             }
-                            m_context.MarkDropped(curObjectParent.Target.GetSearchLevels());
+                            m_context.MarkDropped(curObjectPair.Target.GetSearchLevels());
 
-                            var pairParent2 = mo.Parent;
-                            var spoParent2 = SyncHelper.FindObject(m_model, pairParent2.GetSearchLevels());
+                            var spoParent2 = SyncHelper.FindObject(m_model, mo.Parent.GetSearchLevels());
                             if (spoParent2.Status == CompareStatuses.ExistingBoth_In_SourceTarget)
                             {
                                 SetCompareStatus(spoParent2, CompareStatuses.ExistingBoth_But_Different);
@@ -296,14 +292,13 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
                                 curRefObject,
                                 mo));
 
-                            if (curObjectParent.Status != CompareStatuses.NotDefined_In_Target)
+                            if (curObjectPair.Status != CompareStatuses.NotDefined_In_Target)
                             {
-                                SetCompareStatus(curObjectParent, CompareStatuses.NotDefined_In_Source);
+                                SetCompareStatus(curObjectPair, CompareStatuses.NotDefined_In_Source);
                             }
-                            m_context.MarkDropped(curObjectParent.Target.GetSearchLevels());
+                            m_context.MarkDropped(curObjectPair.Target.GetSearchLevels());
 
-                            var pairParent3 = mo.Parent;
-                            var spoParent3 = SyncHelper.FindObject(m_model, pairParent3.GetSearchLevels());
+                            var spoParent3 = SyncHelper.FindObject(m_model, mo.Parent.GetSearchLevels());
                             if (spoParent3.Status == CompareStatuses.ExistingBoth_In_SourceTarget)
                             {
                                 SetCompareStatus(spoParent3, CompareStatuses.ExistingBoth_But_Different);

@@ -125,9 +125,9 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
         {
             var children = syncObject.GetChildren(ObjectType.SchemaObjects);
 
-            foreach (var item in children)
+            foreach (var holder in children)
             {
-                var children2 = item.GetChildren(ObjectType.Permission);
+                var children2 = holder.GetChildren(ObjectType.Permission);
                 foreach (var permission in children2)
                 {
                     foreach (int action in SyncManager.GenerateActionsCreateGrant(m_context, syncObject, permission))

@@ -92,7 +92,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 			switch (syncObject.TypeIndex & ObjType.Masks.Type) {
 				case ObjTypes.Schema:
 				case ObjTypes.DatabasePrincipal:
-				case 34078720:
+				case ObjTypeGroup.Infos.Permission:
 					yield break;
 			}
 			foreach (var child in syncObject.GetChildren (0))
@@ -116,7 +116,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 			{
 				case ObjTypes.Schema:
 				case ObjTypes.DatabasePrincipal:
-				case 34078720:
+				case ObjTypeGroup.Infos.Permission:
 					yield break;
 			}
 			foreach (var child in syncPair.GetChildren (0))

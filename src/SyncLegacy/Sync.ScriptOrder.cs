@@ -28,12 +28,12 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 		private IEnumerable<int> GenerateActionsDropFulltext(params IEnumerable<int>[] actions)
 		{
 			List<SearchLevels<string>> droppedIndexes = new List<SearchLevels<string>>();
-			foreach (IEnumerable<int> enumerable in actions)
+			foreach (IEnumerable<int> actionIds in actions)
 			{
-				foreach (int item in enumerable)
+				foreach (int id in actionIds)
 				{
 					ModelAction action;
-					if (m_context.ActionManager.NewActions.TryGetAction(item, out action))
+					if (m_context.ActionManager.NewActions.TryGetAction(id, out action))
 					{
 						if (action.Info == ScriptActions.Infos.Drop)
 						{
@@ -57,11 +57,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 									if (subAction.Info == ScriptActions.Infos.Drop)
 									{
 										DDLActionContent subContent = (DDLActionContent)subAction.Content;
-										if (subContent.Obj.LastLevelTypeIndex.ContainsBitMask(new int[]
-										{
-											ObjTypes.Key,
-											536936448
-										}))
+										if (subContent.Obj.LastLevelTypeIndex.ContainsBitMask(ObjTypes.Key, 536936448))
 										{
 											// The constraint is looked up by the alter's object
 											// path plus the sub-drop's last-level index, so the
@@ -90,10 +86,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 				// children; other parents are skipped.
 				if (table.TypeIndex.ContainsBitMask(ObjTypes.Table))
 				{
-					foreach (IModelObject fulltext in table.GetChildren(new int[]
-					{
-						ObjTypes.FullTextIndex
-					}))
+					foreach (IModelObject fulltext in table.GetChildren(ObjTypes.FullTextIndex))
 					{
 						IModelObject usedIndex = m_model.Target.GetObject(fulltext.Properties.GetProperty<SearchLevels>(ObjProperty.Infos.ReferencedIndex).Value);
 						// Comparison is by search levels, not reference, since the index object
@@ -131,7 +124,6 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 				}
 				i++;
 			}
-			yield break;
 		}
 
 		/// <summary>
@@ -170,7 +162,6 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 					}
 				}
 			}
-			yield break;
 		}
 
 		private ActionBehaviours GetActionBehaviour(ModelAction action)
@@ -204,8 +195,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 					bool allowCreate = true;
 					foreach (Depend depend in SyncHelper.GetDependsAboveSafe(obj))
 					{
-						IModelObject objectByLink = m_model.Source.GetObjectByLink(depend.Link.LinkId);
-						if (objects.ContainsKey(objectByLink.GetSearchLevels()))
+						if (objects.ContainsKey(m_model.Source.GetObjectByLink(depend.Link.LinkId).GetSearchLevels()))
 						{
 							allowCreate = false;
 							break;
@@ -237,7 +227,6 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 					objectList.RemoveAt(0);
 				}
 			}
-			yield break;
 		}
 
 		/// <summary>

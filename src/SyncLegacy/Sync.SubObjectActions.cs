@@ -47,7 +47,6 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 					yield return id;
 				}
 			}
-			yield break;
 		}
 
 		/// <summary>
@@ -59,52 +58,52 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 		{
 			for (int i = 0; i < actions.Length; i++)
 			{
-				List<int> list = actions[i];
-				for (int j = 0; j < list.Count; j++)
+				List<int> actionIds = actions[i];
+				for (int j = 0; j < actionIds.Count; j++)
 				{
-					int num = list[j];
+					int actionId = actionIds[j];
 					ModelAction modelAction;
-					if (this.m_context.ActionManager.NewActions.TryGetAction(num, out modelAction))
+					if (this.m_context.ActionManager.NewActions.TryGetAction(actionId, out modelAction))
 					{
 						if (modelAction.Info == ScriptActions.Infos.Drop)
 						{
-							DDLActionContent ddlactionContent = (DDLActionContent)modelAction.Content;
-							if (ddlactionContent.Obj.LastLevelTypeIndex.ContainsBitMask(ObjTypes.Index, ObjTypes.Statistic))
+							DDLActionContent dropContent = (DDLActionContent)modelAction.Content;
+							if (dropContent.Obj.LastLevelTypeIndex.ContainsBitMask(ObjTypes.Index, ObjTypes.Statistic))
 							{
-								IModelObject modelObject = this.m_context.Model.Target.GetObject(ddlactionContent.Obj);
+								IModelObject modelObject = this.m_context.Model.Target.GetObject(dropContent.Obj);
 								if (!object.ReferenceEquals(modelObject, null))
 								{
 									// Removing at j shifts the next item into j, so j is stepped
 									// back to avoid skipping it.
-									list.RemoveAt(j);
+									actionIds.RemoveAt(j);
 									j--;
-									yield return num;
+									yield return actionId;
 								}
 							}
 						}
 						else if (modelAction.Info.SupportSubActions && modelAction.Info == ScriptActions.Infos.Alter)
 						{
-							DDLActionContent ddlactionContent = (DDLActionContent)modelAction.Content;
-							if (ddlactionContent.Obj.LastLevelTypeIndex.ContainsBitMask(ObjTypes.Table, ObjTypes.View))
+							DDLActionContent alterContent = (DDLActionContent)modelAction.Content;
+							if (alterContent.Obj.LastLevelTypeIndex.ContainsBitMask(ObjTypes.Table, ObjTypes.View))
 							{
-								foreach (ModelAction modelAction2 in modelAction.SubActions)
+								foreach (ModelAction subAction in modelAction.SubActions)
 								{
-									if (modelAction2.Info == ScriptActions.Infos.Drop)
+									if (subAction.Info == ScriptActions.Infos.Drop)
 									{
-										DDLActionContent ddlactionContent2 = (DDLActionContent)modelAction2.Content;
-										if (ddlactionContent2.Obj.LastLevelTypeIndex.ContainsBitMask(536936448))
+										DDLActionContent subContent = (DDLActionContent)subAction.Content;
+										if (subContent.Obj.LastLevelTypeIndex.ContainsBitMask(536936448))
 										{
 											// The sub-action's level is appended to a copy of the
 											// parent path, so the parent's own search levels stay
 											// unchanged.
-											SearchLevels<string> searchLevels = ddlactionContent.Obj.Clone();
-											searchLevels.Add(ddlactionContent2.Obj.LastLevel.Index, 536936448);
-											IModelObject modelObject2 = this.m_context.Model.Target.GetObject(searchLevels);
-											if (!object.ReferenceEquals(modelObject2, null))
+											SearchLevels<string> searchLevels = alterContent.Obj.Clone();
+											searchLevels.Add(subContent.Obj.LastLevel.Index, 536936448);
+											IModelObject subObject = this.m_context.Model.Target.GetObject(searchLevels);
+											if (!object.ReferenceEquals(subObject, null))
 											{
-												list.RemoveAt(j);
+												actionIds.RemoveAt(j);
 												j--;
-												yield return num;
+												yield return actionId;
 												// One matching sub-drop is enough to move the whole
 												// alter, and the action must not be removed twice.
 												break;
@@ -117,7 +116,6 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 					}
 				}
 			}
-			yield break;
 		}
 	}
 }

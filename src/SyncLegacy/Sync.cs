@@ -184,10 +184,10 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 		private void RestoreCompareStatuses()
 		{
 			ISyncPairObject obj;
-			foreach (KeyValuePair<SearchLevels<string>, CompareStatuses> savedStatuse in m_savedStatuses)
+			foreach (KeyValuePair<SearchLevels<string>, CompareStatuses> savedStatus in m_savedStatuses)
 			{
-				obj = SyncHelper.FindObject(m_model, savedStatuse.Key);
-				obj.SetStatus(savedStatuse.Value);
+				obj = SyncHelper.FindObject(m_model, savedStatus.Key);
+				obj.SetStatus(savedStatus.Value);
 			}
 		}
 		

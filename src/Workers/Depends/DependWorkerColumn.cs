@@ -15,9 +15,9 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Depends
 		/// dependents; a move alone falls through to the base rule.
 		/// </summary>
 		protected override bool IsSyncCriticalChange(ISyncPairModel model, ISyncPairObject obj) {
-			foreach (var item in obj.Properties) {
-				if (item.Key.Index != ObjProperty.Infos.OrderIndex.Index) 
-					if (SyncHelper.IsDifferent(item.Value.Status))
+			foreach (var prop in obj.Properties) {
+				if (prop.Key.Index != ObjProperty.Infos.OrderIndex.Index) 
+					if (SyncHelper.IsDifferent(prop.Value.Status))
 						return true;
 			}
 			return base.IsSyncCriticalChange(model, obj);

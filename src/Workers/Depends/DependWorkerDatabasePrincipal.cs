@@ -39,8 +39,8 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Depends
                 {
                     var parentLevels = levels.GetParentLevels();
                     // The sibling path is built from the parent levels plus the last level's index
-                    // under type 34078720.
-                    parentLevels.Add(levels.LastLevel.Index, 34078720);
+                    // under the owner node type.
+                    parentLevels.Add(levels.LastLevel.Index, ObjTypeGroup.Infos.Permission);
                     yield return parentLevels;
                 }
                 yield break;

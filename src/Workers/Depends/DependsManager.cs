@@ -94,7 +94,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Depends
 			// Masking keeps only the type bits of the index, so all variants of a type map to one
 			// worker.
 			var ix = searchLevels.LastLevel.TypeIndex & ObjType.Masks.Type;
-			var worker = default(DependWorker);
+			DependWorker worker;
 			if (ms_workers.Value.TryGetValue(ix, out worker))
 				return worker;
 			// Kinds with no registered worker fall back to the shared empty worker instead of
@@ -106,7 +106,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Depends
 			return new Dictionary<int, DependWorker>()
 			{
 				{ObjTypes.DatabasePrincipal, new DependWorkerDatabasePrincipal()},
-				{34078720, new DependWorkerOwner()},
+				{ObjTypeGroup.Infos.Permission, new DependWorkerOwner()},
 				{ObjTypes.Assembly, new DependWorkerAssembly()},
 				{ObjTypes.Schema, new DependWorkerSchema()},
 				{ObjTypes.Default, new DependWorkerOwnedObject()},

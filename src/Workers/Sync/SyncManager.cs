@@ -73,9 +73,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 		{
 		    // Only bits 14 through 30 of the type index select the worker; the low 14 bits and the
 		    // sign bit are masked off, so indexes that differ only there share one worker.
-		    const int base38Types = ObjType.Masks.Type;
-
-            int idx = typeIndex & base38Types;
+            int idx = typeIndex & ObjType.Masks.Type;
 		    SyncWorker result;
 		    // An unknown type yields SyncWorkerEmpty rather than null, so callers can dispatch
 		    // without a null check.

@@ -152,10 +152,9 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
         #region helper
         protected static DDLPropActionEdit CreateDDLActionEditor(SyncContext context, SearchLevels<string> searchLevels, ActionInfo actionInfo)
         {
-            IActionEdit edit = context.ActionParent.CreateAction(actionInfo);
-            DDLPropActionEdit alter = (DDLPropActionEdit)edit;
-            alter.SetObject(context.ActionGenerator.NormalizeObjectName(alter.Info, searchLevels));
-            return alter;
+            DDLPropActionEdit editor = (DDLPropActionEdit)context.ActionParent.CreateAction(actionInfo);
+            editor.SetObject(context.ActionGenerator.NormalizeObjectName(editor.Info, searchLevels));
+            return editor;
         }
         protected internal void AddChildActions(IEnumerable<Int32> actions)
         {
@@ -223,12 +222,12 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
         {
             try
             {
-                IPropertyDeclarationCollection targetInfo;
+                IPropertyDeclarationCollection declarations;
                 // A property is accepted when the target declares it for this type, or when the
                 // source does not declare it (or has no declarations for the type); only a
                 // property the source declares and the target lacks is rejected.
-                return context.Model.Target.PropertyDeclaration.TryGetPropertyDeclarationCollection(typeIndex, out targetInfo) && (targetInfo.Contains(property)) ||
-                        (!context.Model.Source.PropertyDeclaration.TryGetPropertyDeclarationCollection(typeIndex, out targetInfo) || (!targetInfo.Contains(property)));
+                return context.Model.Target.PropertyDeclaration.TryGetPropertyDeclarationCollection(typeIndex, out declarations) && (declarations.Contains(property)) ||
+                        (!context.Model.Source.PropertyDeclaration.TryGetPropertyDeclarationCollection(typeIndex, out declarations) || (!declarations.Contains(property)));
             }
             catch (Exception)
             {
@@ -348,8 +347,8 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
         public virtual IEnumerable<Int32> GenerateActionsRecompile(SyncContext context, IModelObject obj)
         {
             IActionEdit action = context.ActionParent.CreateAction(ScriptActions.Infos.Recompile);
-            DDLActionEdit<DDLActionContent> alter = (DDLActionEdit<DDLActionContent>)action;
-            alter.SetObject(obj.GetSearchLevels());
+            DDLActionEdit<DDLActionContent> editor = (DDLActionEdit<DDLActionContent>)action;
+            editor.SetObject(obj.GetSearchLevels());
             return SyncManager.SaveInContainer(context, action);
         }
 

@@ -21,9 +21,9 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 		{
 			base.InitializeCreateProperties(context, syncObject, editor);
 			// Only the first matching child sets Content; any others are ignored.
-			foreach (IModelObject current in syncObject.GetChildren(786435))
+			foreach (IModelObject assemblyFile in syncObject.GetChildren(786435))
 			{
-				SetPropertyIfExists(context, editor, current, ObjProperty.Infos.Content);
+				SetPropertyIfExists(context, editor, assemblyFile, ObjProperty.Infos.Content);
 				break;
 			}
 		}

@@ -202,9 +202,9 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                     // Identifiers are paired with expected names purely by position: the first
                     // identifier in the body is checked against names[0], the second against
                     // names[1], and so on; identifiers beyond names.Count are never looked at.
-                    SearchLevels<string> item = names[arrIndex];
+                    SearchLevels<string> expectedName = names[arrIndex];
                     //если имя не совпадает со списком 
-                    if (item != null && !qname.Equals(item.ToIndexArray(), syncObject.Parent.Comparer.EqualityComparer, false))
+                    if (expectedName != null && !qname.Equals(expectedName.ToIndexArray(), syncObject.Parent.Comparer.EqualityComparer, false))
                     {
                         // The mismatch message is added at most once per object, however many
                         // identifiers get replaced.
@@ -214,7 +214,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                             context.AddActionMessage(new Message(Synchronizer.BodyNameDoesNotMutch).Add(CommonMsgArguments.Obj, syncObject.GetSearchLevels()));
                         }
                         //заключение идентификатора в скобки [idetifiers]
-                        string bdName = Shared.MSSQL.Helper.SQLServerHelper.BrackedName.GetMultiName(item.Indexes);
+                        string bdName = Shared.MSSQL.Helper.SQLServerHelper.BrackedName.GetMultiName(expectedName.Indexes);
                         //замена найденного идентификатора на корректное имя
                         body = body.Remove(qname.Offset + offset, qname.Length);
                         // Identifiers come back with offsets into the original body, so each

@@ -25,8 +25,8 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                 {
                     // Column levels are resolved against the source model, so only columns present
                     // on the source side are checked.
-                    var lPair = SyncHelper.ResolveLevels(context.Model.Source, l);
-                    var obj = syncObject.FindObject(lPair);
+                    var columnLevels = SyncHelper.ResolveLevels(context.Model.Source, l);
+                    var obj = syncObject.FindObject(columnLevels);
 
                     // Order index, default and rule changes on a column do not count as a changed
                     // reference.
@@ -38,8 +38,8 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                 if (SyncHelper.IsDifferent(prop.Status)) return true;
                 foreach (var l in prop.SourceValue.Value)
                 {
-                    var lPair = SyncHelper.ResolveLevels(context.Model.Source, l);
-                    var obj = syncObject.FindObject(lPair);
+                    var columnLevels = SyncHelper.ResolveLevels(context.Model.Source, l);
+                    var obj = syncObject.FindObject(columnLevels);
                     // A referenced column that cannot be found ends the whole check with false,
                     // skipping the remaining referenced columns.
                     if (obj == null) return false;

@@ -22,19 +22,17 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 		public static void InitializeCreateChilds_Parameters(SyncWorker worker, SyncContext context, IModelObject syncObject)
 		{
 			// Mask 16842757 children are created first, before the ordered parameters.
-			foreach (IModelObject value in syncObject.GetChildren(
+			foreach (IModelObject parameter in syncObject.GetChildren(
 				16842757))
 			{
-				worker.AddChildActions(SyncManager.GenerateActionsCreate(context, value));
+				worker.AddChildActions(SyncManager.GenerateActionsCreate(context, parameter));
 			}
 
-			IEnumerable<IModelObject> source = syncObject.GetChildren(
-				ObjTypeIndex.Parameter);
 			// Excludes the children already created above, so none is created twice.
-			Func<IModelObject, bool> predicate = par => (par.TypeIndex & (5)) != (5);
-			foreach (IModelObject value2 in source.Where(predicate).OrderByOrderIndex())
+			foreach (IModelObject parameter in syncObject.GetChildren(
+				ObjTypeIndex.Parameter).Where(par => (par.TypeIndex & 5) != 5).OrderByOrderIndex())
 			{
-				worker.AddChildActions(SyncManager.GenerateActionsCreate(context, value2));
+				worker.AddChildActions(SyncManager.GenerateActionsCreate(context, parameter));
 			}
 		}
 
@@ -50,7 +48,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 			{
 				return result;
 			}
-			if ((pairObj.Source.TypeIndex & (31)) != (pairObj.Target.TypeIndex & (31)))
+			if ((pairObj.Source.TypeIndex & 31) != (pairObj.Target.TypeIndex & 31))
 			{
 				return SyncMethods.DropCreate;
 			}
@@ -90,10 +88,10 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 						try
 						{
 							context.Flags |= SyncContextFlags.CreateChilds;
-							foreach (IModelObject value in syncObject.GetChildren(
+							foreach (IModelObject column in syncObject.GetChildren(
 								ObjTypes.Column).OrderByOrderIndex())
 							{
-								AddChildActions(SyncManager.GenerateActionsCreate(context, value));
+								AddChildActions(SyncManager.GenerateActionsCreate(context, column));
 							}
 						}
 						finally
@@ -102,10 +100,10 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 						}
 						// These children are created outside the CreateChilds flag and without
 						// ordering.
-						foreach (IModelObject value2 in syncObject.GetChildren(
+						foreach (IModelObject constraint in syncObject.GetChildren(
 							ObjTypes.Key, ObjTypes.Check))
 						{
-							AddChildActions(SyncManager.GenerateActionsCreate(context, value2));
+							AddChildActions(SyncManager.GenerateActionsCreate(context, constraint));
 						}
 					}
 				}

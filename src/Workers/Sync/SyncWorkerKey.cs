@@ -29,9 +29,9 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
             // base still chose Alter, the key is recreated.
             if (!SyncHelper.IsObjectDifferentExcludeNonSchema(pairObj))
                 return SyncMethods.DropCreate;
-            var targetFKIndex = pairObj.Source.ResolveLevels(pairObj.Source.Properties.GetProperty<SearchLevels>(ObjProperty.Infos.ReferencedIndex).Value);
-            var fk = pairObj.FindObject(targetFKIndex);
-            var actionsMethod = SyncManager.GetSyncMethod(context, fk);
+            var indexLevels = pairObj.Source.ResolveLevels(pairObj.Source.Properties.GetProperty<SearchLevels>(ObjProperty.Infos.ReferencedIndex).Value);
+            var indexPair = pairObj.FindObject(indexLevels);
+            var actionsMethod = SyncManager.GetSyncMethod(context, indexPair);
             // The key can be altered only when its referenced index can be altered as well;
             // otherwise both are recreated.
             return actionsMethod == SyncMethods.Alter ? SyncMethods.Alter : SyncMethods.DropCreate;
@@ -49,18 +49,18 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
         internal override void InitializeCreateProperties(SyncContext context, IModelObject syncObject, DDLPropActionEdit editor)
         {
             base.InitializeCreateProperties(context, syncObject, editor);
-            var referencedFK = syncObject.FindObject(syncObject.Properties.GetProperty<SearchLevels>(ObjProperty.Infos.ReferencedIndex).Value);
-            var fStrategy = SyncManager.GetSyncWorker(referencedFK.TypeIndex);
+            var referencedIndex = syncObject.FindObject(syncObject.Properties.GetProperty<SearchLevels>(ObjProperty.Infos.ReferencedIndex).Value);
+            var fStrategy = SyncManager.GetSyncWorker(referencedIndex.TypeIndex);
             // The index worker adds its create properties to the same editor after the
             // constraint's own properties.
-            fStrategy.InitializeCreateProperties(context, referencedFK, editor);
+            fStrategy.InitializeCreateProperties(context, referencedIndex, editor);
 
         }
         internal override void InitializeCreateChilds(SyncContext context, IModelObject syncObject)
         {
-            var referencedFK = syncObject.FindObject(syncObject.Properties.GetProperty<SearchLevels>(ObjProperty.Infos.ReferencedIndex).Value);
-            var fStrategy = SyncManager.GetSyncWorker(referencedFK.TypeIndex);
-            fStrategy.InitializeCreateChilds(context, referencedFK);
+            var referencedIndex = syncObject.FindObject(syncObject.Properties.GetProperty<SearchLevels>(ObjProperty.Infos.ReferencedIndex).Value);
+            var fStrategy = SyncManager.GetSyncWorker(referencedIndex.TypeIndex);
+            fStrategy.InitializeCreateChilds(context, referencedIndex);
         }
 
         public override IEnumerable<int> GenerateActionsAlter(SyncContext context, ISyncPairObject syncObject)
@@ -77,8 +77,8 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
             {
                 // Unbinding from a table is forwarded to the object named by ReferencedIndex; any
                 // other kind of referenced object throws NotSupportedException.
-                var object1 = SyncHelper.GetRefObjectIfExists(mainObject, ObjProperty.Infos.ReferencedIndex);
-                return SyncManager.GenerateActionsUnbind(context, object1, refObject);
+                var referencedIndex = SyncHelper.GetRefObjectIfExists(mainObject, ObjProperty.Infos.ReferencedIndex);
+                return SyncManager.GenerateActionsUnbind(context, referencedIndex, refObject);
             }
             else
                 throw new NotSupportedException();

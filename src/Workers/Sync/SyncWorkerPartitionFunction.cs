@@ -19,10 +19,10 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 		internal override void InitializeCreateChilds(SyncContext context, IModelObject syncObject)
 		{
 			// Children are created in their order index so their sequence is kept.
-			foreach (IModelObject value in syncObject.GetChildren(
+			foreach (IModelObject parameter in syncObject.GetChildren(
 				ObjTypes.PartitionParameter).OrderByOrderIndex())
 			{
-				AddChildActions(SyncManager.GenerateActionsCreate(context, value));
+				AddChildActions(SyncManager.GenerateActionsCreate(context, parameter));
 			}
 		}
 	}

@@ -45,10 +45,10 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                 foreach (var column in (List<SearchLevels>)((IValue)columnsRecord.SourceValue).Value)
                 {
                     // find object collumn by name
-                    var columnObj = SyncHelper.ResolveLevels(context.Model.Source, column);
+                    var columnLevels = SyncHelper.ResolveLevels(context.Model.Source, column);
 
                     // Find statistic column
-                    var statCol = FindIndexColumn(syncObject, columnObj);
+                    var statCol = FindIndexColumn(syncObject, columnLevels);
 
                     // column is different
                     // Exclude order index, default and rule.

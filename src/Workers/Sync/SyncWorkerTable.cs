@@ -165,14 +165,14 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                         }
 
                         SearchLevels<string> _src = null;
-                        IPropertyValue<SearchLevels> value;
-                        if (obj.TryGetPropertyMapping(ObjProperty.Infos.Dataspace, out value))
+                        IPropertyValue<SearchLevels> dataspace;
+                        if (obj.TryGetPropertyMapping(ObjProperty.Infos.Dataspace, out dataspace))
                         {
-                            _src = context.Model.Target.GetObject(value.Value).GetSearchLevels();
+                            _src = context.Model.Target.GetObject(dataspace.Value).GetSearchLevels();
                         }
-                        else if (obj.Source.Properties.TryGetNotNullProperty(ObjProperty.Infos.Dataspace, out value))
+                        else if (obj.Source.Properties.TryGetNotNullProperty(ObjProperty.Infos.Dataspace, out dataspace))
                         {
-                            _src = pairObj.Source.ResolveLevels(value.Value);
+                            _src = pairObj.Source.ResolveLevels(dataspace.Value);
                         }
 
                         if (!ReferenceEquals(_src, null))
@@ -251,18 +251,18 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 
                     var keyColumns = new List<SearchLink>();
 
-                    IPropertyValue<List<IndexColumn>> property;
-                    if (headObject.Properties.TryGetNotNullProperty(ObjProperty.Infos.IndexedColumns, out property) &&
-                        property.Value.Count != 0)
+                    IPropertyValue<List<IndexColumn>> indexedColumns;
+                    if (headObject.Properties.TryGetNotNullProperty(ObjProperty.Infos.IndexedColumns, out indexedColumns) &&
+                        indexedColumns.Value.Count != 0)
                     {
-                        keyColumns.AddRange(property.Value.Select(column => (SearchLink)(object)column.Column));
+                        keyColumns.AddRange(indexedColumns.Value.Select(column => (SearchLink)column.Column));
                     }
 
-                    IPropertyValue<List<SearchLevels>> property2;
-                    if (headObject.Properties.TryGetNotNullProperty(ObjProperty.Infos.IncludedColumns, out property2) &&
-                        property2.Value.Count != 0)
+                    IPropertyValue<List<SearchLevels>> includedColumns;
+                    if (headObject.Properties.TryGetNotNullProperty(ObjProperty.Infos.IncludedColumns, out includedColumns) &&
+                        includedColumns.Value.Count != 0)
                     {
-                        keyColumns.AddRange(property2.Value.Select(levels => (SearchLink)(object)levels));
+                        keyColumns.AddRange(includedColumns.Value.Select(levels => (SearchLink)levels));
                     }
 
                     foreach (ISyncPairObject Column in pairObj.GetChildren(ObjTypes.Column))
@@ -610,7 +610,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                 case ObjProperty.Infos.Indices.FileTablePrimaryKeyConstraintName:
                 case ObjProperty.Infos.Indices.FileTableStreamidUniqueConstraintName:
                 case ObjProperty.Infos.Indices.FileTableFullpathUniqueConstraintName:
-                    property = (IPropertyValue<string>)(object)syncObject.Properties.GetProperty(prop.Info);
+                    property = (IPropertyValue<string>)syncObject.Properties.GetProperty(prop.Info);
                     return !ReferenceEquals(property, null) && !string.IsNullOrEmpty(property.Value);
             }
 
@@ -933,7 +933,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                             case (SyncAction.SetProperty):
                                 foreach (SyncColumnOperation _colOper in _iter.Value)
                                 {
-                                    DDLPropActionEdit editor1 = SyncWorker.CreateDDLActionEditor(
+                                    DDLPropActionEdit editorSetProperty = SyncWorker.CreateDDLActionEditor(
                                         context, pairObj.GetSearchLevels(), ScriptActions.Infos.Alter);
                                     // SaveContext and RestoreContext bracket each change to
                                     // ActionParent. Child actions are then attached to this
@@ -942,21 +942,21 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                                     context.SaveContext();
                                     try
                                     {
-                                        context.ActionParent = editor1;
+                                        context.ActionParent = editorSetProperty;
                                         AddOperationMessages(context, _colOper);
-                                        DDLPropActionEdit editor2 = SyncWorker.CreateDDLActionEditor(
+                                        DDLPropActionEdit columnEditor = SyncWorker.CreateDDLActionEditor(
                                             context, _colOper.NewColumn.GetSearchLevels(), ScriptActions.Infos.Alter);
 
-                                        editor2.Properties.SetProperty(
+                                        columnEditor.Properties.SetProperty(
                                             _colOper.Property, new PropertyValue<bool>(_colOper.PropertyValue));
 
-                                        AddChildActions(SyncManager.SaveInContainer(context, editor2));
+                                        AddChildActions(SyncManager.SaveInContainer(context, columnEditor));
                                     }
                                     finally
                                     {
                                         context.RestoreContext();
                                     }
-                                    resultActions.AddRange(SyncManager.SaveInContainer(context, editor1));
+                                    resultActions.AddRange(SyncManager.SaveInContainer(context, editorSetProperty));
                                 }
                                 break;
                             case (SyncAction.AddComputed):
@@ -1096,7 +1096,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                                                     if (_addTempDefault)
                                                     {
                                                         _addTempDefault = false;
-                                                        var parentEditor = (DDLPropActionEdit)(object)args.Editor;
+                                                        var parentEditor = (DDLPropActionEdit)args.Editor;
                                                         context.SaveContext();
                                                         try
                                                         {
@@ -1168,13 +1168,13 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                                 }
                                 break;
                             case (SyncAction.AlterData):
-                                foreach (SyncColumnOperation _colOper2 in _iter.Value)
+                                foreach (SyncColumnOperation _colOper in _iter.Value)
                                 {
                                     // Implicitly truncating conversions would fail with
                                     // ANSI_WARNINGS ON. The option is switched off just around
                                     // this one ALTER and back on right after.
                                     bool convertTypeTruncate =
-                                        SyncColumnsWorker.GetColumnConvertType(context, _colOper2.Original) ==
+                                        SyncColumnsWorker.GetColumnConvertType(context, _colOper.Original) ==
                                         SqlTypeConvert.ConvertType.ImplicitTruncate;
                                     if (convertTypeTruncate)
                                     {
@@ -1182,15 +1182,15 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                                                                                              SessionOptions.Infos.
                                                                                                  AnsiWarnings));
                                     }
-                                    AddConvertTruncateMessages(context, _colOper2.Original);
+                                    AddConvertTruncateMessages(context, _colOper.Original);
                                     DDLPropActionEdit editorAlterData = SyncWorker.CreateDDLActionEditor(
                                         context, pairObj.GetSearchLevels(), ScriptActions.Infos.Alter);
                                     context.SaveContext();
                                     try
                                     {
                                         context.ActionParent = editorAlterData;
-                                        AddOperationMessages(context, _colOper2);
-                                        AddChildActions(SyncManager.GenerateActionsAlter(context, _colOper2.Original, true));
+                                        AddOperationMessages(context, _colOper);
+                                        AddChildActions(SyncManager.GenerateActionsAlter(context, _colOper.Original, true));
                                     } 
                                     finally
                                     {
@@ -1210,10 +1210,10 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                                 // Columns already dropped, for example with their parent, are
                                 // filtered out. No empty ALTER container is emitted when none are
                                 // left.
-                                List<SyncColumnOperation> findAll = _iter.Value.FindAll(
+                                List<SyncColumnOperation> dropOperations = _iter.Value.FindAll(
                                     item => !context.IsDropped(item.OldColumn.GetSearchLevels()));
 
-                                if (findAll.Count > 0)
+                                if (dropOperations.Count > 0)
                                 {
                                     DDLPropActionEdit editorDropData = SyncWorker.CreateDDLActionEditor(
                                         context, pairObj.GetSearchLevels(), ScriptActions.Infos.Alter);
@@ -1221,7 +1221,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                                     try
                                     {
                                         context.ActionParent = editorDropData;
-                                        foreach (SyncColumnOperation _colOper in findAll)
+                                        foreach (SyncColumnOperation _colOper in dropOperations)
                                         {
                                             AddOperationMessages(context, _colOper);
                                             // A ColumnDrop message is raised only for true drops
@@ -1382,8 +1382,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                             SyncHelper.IsObjectDifferentExcludeNonSchema(_child) &&
                             !createdObjects.Contains(_child))
                         {
-                            int index2 = _child.Source.TypeIndex;
-                            if (BitWorker.ContainsBitMask(index2, 5, 10, 12, 17, 18, 20))
+                            if (BitWorker.ContainsBitMask(_child.Source.TypeIndex, 5, 10, 12, 17, 18, 20))
                             {
                                 resultActions.AddRange(SyncManager.GenerateActionsAlter(context, _child, true));
                             }
@@ -1626,8 +1625,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                             SyncHelper.IsObjectDifferentExcludeNonSchema(_child) &&
                             !createdObjects.Contains(_child))
                         {
-                            int index2 = _child.Source.TypeIndex;
-                            if (BitWorker.ContainsBitMask(index2, 5, 10, 12, 17, 18, 20))
+                            if (BitWorker.ContainsBitMask(_child.Source.TypeIndex, 5, 10, 12, 17, 18, 20))
                             {
                                 resultActions.AddRange(SyncManager.GenerateActionsAlter(context, _child, true));
                             }
@@ -1746,17 +1744,17 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                     if (_child.Properties.TryGetNotNullProperty(
                         ObjProperty.Infos.Rule, out levels))
                     {
-                        SearchLevels<string> levels2 = context.Model.Source.ResolveLevels(levels.Value, false);
-                        resultActions.AddRange(SyncManager.GenerateActionsBind(context, _child, levels2));
+                        SearchLevels<string> resolvedLevels = context.Model.Source.ResolveLevels(levels.Value, false);
+                        resultActions.AddRange(SyncManager.GenerateActionsBind(context, _child, resolvedLevels));
                     }
 
                     if (_child.Properties.TryGetNotNullProperty(
                         ObjProperty.Infos.Default, out levels))
                     {
-                        SearchLevels<string> levels2 = context.Model.Source.ResolveLevels(levels.Value, true);
-                        if (BitWorker.ContainsBitMask(levels2.LastLevelTypeIndex, ObjTypes.Default))
+                        SearchLevels<string> resolvedLevels = context.Model.Source.ResolveLevels(levels.Value, true);
+                        if (BitWorker.ContainsBitMask(resolvedLevels.LastLevelTypeIndex, ObjTypes.Default))
                         {
-                            resultActions.AddRange(SyncManager.GenerateActionsBind(context, _child, levels2));
+                            resultActions.AddRange(SyncManager.GenerateActionsBind(context, _child, resolvedLevels));
                         }
                     }
                 }
@@ -2190,8 +2188,8 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
         {
             if (ReferenceEquals(column.Target, null))
                 return;
-            SqlTypeConvert.ConvertType action = SyncColumnsWorker.GetColumnConvertType(context, column);
-            switch (action)
+            SqlTypeConvert.ConvertType convertType = SyncColumnsWorker.GetColumnConvertType(context, column);
+            switch (convertType)
             {
                 case SqlTypeConvert.ConvertType.NotAllowed:
                     {
@@ -2218,7 +2216,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
         private IEnumerable<int> GenerateActionsRenameAllConstaraints(SyncContext context, ISyncPairObject syncObject)
         {
             List<int> actions = new List<int>();
-            List<ISyncPairObject> list = new List<ISyncPairObject>();
+            List<ISyncPairObject> constraintsToRename = new List<ISyncPairObject>();
             foreach (ISyncPairObject item in syncObject.GetChildren(
                 ObjTypes.Key,
                 ObjTypes.Check, 
@@ -2260,15 +2258,15 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
                         break;
                 }
 
-                list.Add(item);
+                constraintsToRename.Add(item);
             }
 
-            if (list.Count == 0)
+            if (constraintsToRename.Count == 0)
             {
                 yield break;
             }
 
-            foreach (ISyncPairObject _child in list)
+            foreach (ISyncPairObject _child in constraintsToRename)
             {
                 string tempRenameName = "tmp_" + Guid.NewGuid().ToString("N");
 

@@ -65,10 +65,10 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
 		}
 
 		public override IEnumerable<int> GenerateActionsRecompile(SyncContext context, IModelObject obj) {
-			IPropertyValue<bool> dummy;
+			IPropertyValue<bool> schemabound;
 			// Recompiles only when Schemabound is present, not null and false; a schema-bound view
 			// or one with no value for it gets no actions.
-			if (obj.Properties.TryGetNotNullProperty<bool>(ObjProperty.Infos.Schemabound, out dummy) && !dummy.Value)
+			if (obj.Properties.TryGetNotNullProperty<bool>(ObjProperty.Infos.Schemabound, out schemabound) && !schemabound.Value)
 				return base.GenerateActionsRecompile(context, obj);
 			else
 				return SyncWorker.NoActions();

@@ -131,8 +131,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync.Context
 		/// between stay changed.
 		/// </summary>
 		public void SaveContext() {
-			SyncContext copy = new SyncContext(this);
-			m_savedContext = copy;
+			m_savedContext = new SyncContext(this);
 		}
 
 		/// <summary>

@@ -208,7 +208,7 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync.SyncTable
           rowGUIDColumnOriginal = child;
         }
         if (rowGUIDColumnSource == null && child.Source != null
-          && child.Source.Properties.TryGetNotNullProperty(QuestMSSQL.ObjProperty.Infos.IsRowGUID, out IPropertyValue<bool> isRowGUID2) && isRowGUID2.Value)
+          && child.Source.Properties.TryGetNotNullProperty(QuestMSSQL.ObjProperty.Infos.IsRowGUID, out IPropertyValue<bool> isSourceRowGUID) && isSourceRowGUID.Value)
         {
           rowGUIDColumnSource = child;
         }
