@@ -22,14 +22,14 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 		{
 			if (syncObject.Status == CompareStatuses.Created)
 			{
-				foreach (int id in SyncManager.GenerateActionsCreate(this.m_context, syncObject.Source))
+				foreach (int id in SyncManager.GenerateActionsCreate(m_context, syncObject.Source))
 				{
 					yield return id;
 				}
 			}
 			else if (syncObject.Status == CompareStatuses.Deleted)
 			{
-				foreach (int id in SyncManager.GenerateActionsDrop(this.m_context, syncObject.Target))
+				foreach (int id in SyncManager.GenerateActionsDrop(m_context, syncObject.Target))
 				{
 					yield return id;
 				}
@@ -38,11 +38,11 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 			{
 				// Drop comes before create so the recreated object does not collide with the one
 				// still in the target.
-				foreach (int id in SyncManager.GenerateActionsDrop(this.m_context, syncObject.Target))
+				foreach (int id in SyncManager.GenerateActionsDrop(m_context, syncObject.Target))
 				{
 					yield return id;
 				}
-				foreach (int id in SyncManager.GenerateActionsCreate(this.m_context, syncObject.Source))
+				foreach (int id in SyncManager.GenerateActionsCreate(m_context, syncObject.Source))
 				{
 					yield return id;
 				}
@@ -63,14 +63,14 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 				{
 					int actionId = actionIds[j];
 					ModelAction modelAction;
-					if (this.m_context.ActionManager.NewActions.TryGetAction(actionId, out modelAction))
+					if (m_context.ActionManager.NewActions.TryGetAction(actionId, out modelAction))
 					{
 						if (modelAction.Info == ScriptActions.Infos.Drop)
 						{
 							DDLActionContent dropContent = (DDLActionContent)modelAction.Content;
 							if (dropContent.Obj.LastLevelTypeIndex.ContainsBitMask(ObjTypes.Index, ObjTypes.Statistic))
 							{
-								IModelObject modelObject = this.m_context.Model.Target.GetObject(dropContent.Obj);
+								IModelObject modelObject = m_context.Model.Target.GetObject(dropContent.Obj);
 								if (!object.ReferenceEquals(modelObject, null))
 								{
 									// Removing at j shifts the next item into j, so j is stepped
@@ -98,7 +98,7 @@ namespace Quest.Schema.MSSQL.Sync.SyncLegacy
 											// unchanged.
 											SearchLevels<string> searchLevels = alterContent.Obj.Clone();
 											searchLevels.Add(subContent.Obj.LastLevel.Index, 536936448);
-											IModelObject subObject = this.m_context.Model.Target.GetObject(searchLevels);
+											IModelObject subObject = m_context.Model.Target.GetObject(searchLevels);
 											if (!object.ReferenceEquals(subObject, null))
 											{
 												actionIds.RemoveAt(j);
