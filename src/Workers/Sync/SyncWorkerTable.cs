@@ -577,10 +577,10 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
         }
 
         /// <summary>
-        /// Filters which table properties go into a CREATE TABLE. Properties 71, 102, PartitionCompression, 111 and
-        /// 178 appear only when they are not at their default. FileTableDirectory appears only when
-        /// it differs from the table name. The FileTable constraint names appear only when
-        /// they are not null or empty.
+        /// Filters which table properties go into a CREATE TABLE. Properties 71, 102,
+        /// PartitionCompression, 111 and 178 appear only when they are not at their default.
+        /// FileTableDirectory appears only when it differs from the table name. The FileTable
+        /// constraint names appear only when they are not null or empty.
         /// </summary>
         protected override bool FilterCreateProperty(
             SyncContext context, IModelObject syncObject, PropertyRecord prop)
@@ -618,10 +618,10 @@ namespace Quest.Schema.MSSQL.Sync.Workers.Sync
         }
 
         /// <summary>
-        /// LOBDataspace and FilestreamDataspace are dataspace references and are mapped to target objects. With
-        /// IgnoreDataspaces set, an existing table keeps its target dataspace. A new table falls
-        /// back to the default, with a message, when the mapped object is missing or a
-        /// partition scheme.
+        /// LOBDataspace and FilestreamDataspace are dataspace references and are mapped to target
+        /// objects. With IgnoreDataspaces set, an existing table keeps its target dataspace. A new
+        /// table falls back to the default, with a message, when the mapped object is missing or
+        /// a partition scheme.
         /// </summary>
         internal override void SetProperty(
             SyncContext context, DDLPropActionEdit editor, IModelObject obj, PropertyInfo property, object value)
